@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+
+
+namespace Cyvanix.Cobitto
+{
+    public enum Gender
+    {
+        Neutral,
+        Female,
+        Male,
+        /// <summary>
+        /// Both has the same value as Neutral, so the two cannot be told apart once stored or
+        /// compared.
+        /// </summary>
+        Both = Neutral,
+    }
+
+    public class User
+    {
+        public System.Guid Id { get; set; }
+        public string AccountName { get; set; }
+        public string DisplayName { get; set; }
+        public string Thumbnail { get; set; }
+        public Profile Profile { get; set; }
+        public Popularity Popularity { get; set; }
+        public object Tag { get; set; }
+        public System.Collections.Generic.List<Cyvanix.Cobitto.Avatar> Avatars { get; set; }
+
+        /// <summary>
+        /// This class only stores the callback and never invokes it itself.
+        /// </summary>
+        public Action<User> TagChanged { get; set; }
+
+
+    }
+}

@@ -4,18 +4,6 @@ using System.Collections.Generic;
 
 namespace Cyvanix.Cobitto
 {
-    public enum Gender
-    {
-        Neutral,
-        Female,
-        Male,
-        /// <summary>
-        /// Both has the same value as Neutral, so the two cannot be told apart once stored or
-        /// compared.
-        /// </summary>
-        Both = Neutral,
-    }
-
     public class User
     {
         public System.Guid Id { get; set; }

@@ -163,6 +163,11 @@ namespace Cyvanix.Cobitto
         public bool IsValid { get; set; }
 
         /// <summary>
+        /// How the document is drawn at run time; not stored in the document.
+        /// </summary>
+        public RuntimePreference RuntimePreference = new RuntimePreference();
+
+        /// <summary>
         /// The order per model matters. Bones are updated first, then inverse kinematics adjusts
         /// them, then movement is limited per frame. Skin transforms are built last from the final
         /// bone state.

@@ -22,7 +22,7 @@ namespace Cyvanix.Cobitto
             XmlElement element = Helper.Get(parent, "PositionAnimationKeys");
             if (element != null)
             {
-                int count = Helper.ReadInt32(element, "Count");
+                int count = Helper.ReadInt32(element, "Count", 0);
 
                 var layouts = ReadLayouts(element);
                 var time = Helper.Find(layouts, "Time");
@@ -47,7 +47,7 @@ namespace Cyvanix.Cobitto
             XmlElement element = Helper.Get(parent, "MorphKeys");
             if (element != null)
             {
-                int count = Helper.ReadInt32(element, "Count");
+                int count = Helper.ReadInt32(element, "Count", 0);
 
                 var layouts = ReadLayouts(element);
                 var time = Helper.Find(layouts, "Time");
@@ -75,7 +75,7 @@ namespace Cyvanix.Cobitto
             }
 
             List<KeyValuePair<float, CurveQuad>> keys = new List<KeyValuePair<float, CurveQuad>>();
-            int count = Helper.ReadInt32(element, "Count");
+            int count = Helper.ReadInt32(element, "Count", 0);
 
             var layouts = ReadLayouts(element);
             var time = Helper.Find(layouts, "Time");
@@ -105,7 +105,7 @@ namespace Cyvanix.Cobitto
             XmlElement element = Helper.Get(parent, "AnimationKeys");
             if (element != null)
             {
-                int count = Helper.ReadInt32(element, "Count");
+                int count = Helper.ReadInt32(element, "Count", 0);
 
                 var layouts = ReadLayouts(element);
                 var time = Helper.Find(layouts, "Time");
@@ -459,6 +459,7 @@ namespace Cyvanix.Cobitto
                 material.SpecularPower = Helper.ReadSingle(element, "SpecularPower", 1.0f);
                 material.DoubleSided = Helper.ReadBoolean(element, "DoubleSided", true);
                 material.Texture = Helper.ReadString(element, "Texture");
+                material.Normal = Helper.ReadString(element, "Normal");
             }
 
             return material;
@@ -570,7 +571,7 @@ namespace Cyvanix.Cobitto
         public List<Embedded> ReadEmbeddeds(XmlElement parent)
         {
             List<Embedded> embeddeds = new List<Embedded>();
-            foreach (XmlElement current in parent.GetElementsByTagName("Embeddeds"))
+            foreach (XmlElement current in parent.GetElementsByTagName("Embedded"))
             {
                 embeddeds.Add(ReadEmbedded(current));
             }
@@ -678,7 +679,7 @@ namespace Cyvanix.Cobitto
             if (element != null)
             {
                 // バッファベース
-                int count = Helper.ReadInt32(element, "Count");
+                int count = Helper.ReadInt32(element, "Count", 0);
                 var data = ReadBuffer(element);
                 var layouts = ReadLayouts(element);
                 var parentIndex = Helper.Find(layouts, "ParentIndex");
@@ -735,7 +736,7 @@ namespace Cyvanix.Cobitto
             DistributionChannels result = new DistributionChannels();
             result.Composite = Helper.ReadBoolean(current, "Composite", false);
             result.DevelopersGame = Helper.ReadBoolean(current, "DevelopersGame", false);
-            result.LocalMarketplace = Helper.ReadBoolean(current, "LocalMarketPlace", false);
+            result.LocalMarketplace = Helper.ReadBoolean(current, "LocalMarketplace", false);
             result.Marketplace = Helper.ReadBoolean(current, "Marketplace", false);
             result.OfficialGift = Helper.ReadBoolean(current, "OfficialGift", false);
             result.Random = Helper.ReadBoolean(current, "Random", false);
@@ -941,7 +942,7 @@ namespace Cyvanix.Cobitto
             List<Layout> layouts = ReadLayouts(current);
             Layout indexLayout = Helper.Find(layouts, "Index");
 
-            int count = Helper.ReadInt32(current, "Count");
+            int count = Helper.ReadInt32(current, "Count", 0);
             byte[] data = ReadBuffer(current);
 
             switch (indexLayout.Format)
@@ -968,7 +969,7 @@ namespace Cyvanix.Cobitto
         {
             var layouts = ReadLayouts(parent);
             var data = ReadBuffer(parent);
-            int count = Helper.ReadInt32(parent, "Count");
+            int count = Helper.ReadInt32(parent, "Count", 0);
 
             List<MorphVertex> vertices = new List<MorphVertex>(count);
             var index = Helper.Find(layouts, "Index");
@@ -1020,7 +1021,7 @@ namespace Cyvanix.Cobitto
             if (element != null)
             {
                 var layouts = ReadLayouts(element);
-                int count = Helper.ReadInt32(element, "Count");
+                int count = Helper.ReadInt32(element, "Count", 0);
                 var data = ReadBuffer(element);
                 var position = Helper.Find(layouts, "Position");
                 var normal = Helper.Find(layouts, "Normal");
@@ -1066,6 +1067,7 @@ namespace Cyvanix.Cobitto
                     var element = current as XmlElement;
                     var model = Model.CreateEmpty();
                     model.Name = Helper.ReadString(element, "Name");
+                    model.Source = Helper.ReadString(element, "Source");
                     model.Visible = Helper.ReadBoolean(element, "Visible", true);
                     model.DrawingStyle = Helper.Read<DrawingStyle>(element, "DrawingStyle", DrawingStyle.Inherit);
                     model.Transform.Value = Helper.ReadDualQuaternion(element, "Transform");

@@ -183,12 +183,12 @@ namespace Cyvanix.Cobitto
       result = new Quaternion(-a.x * num, -a.y * num, -a.z * num, a.w * num);
     }
 
-    public static float ToDegrees(float radians)
+    public static float ToDegrees(this float radians)
     {
       return radians * (180f / (float)Math.PI);
     }
 
-    public static float ToRadians(float degrees)
+    public static float ToRadians(this float degrees)
     {
       return degrees * ((float)Math.PI / 180f);
     }
@@ -731,7 +731,7 @@ namespace Cyvanix.Cobitto
     /// A missing or unparsable value gives a fresh Guid when createNewGuid is set, otherwise
     /// Guid.Empty.
     /// </summary>
-    public static Guid ReadGuid(this System.Xml.XmlElement node, string name, bool createNewGuid)
+    public static Guid ReadGuid(this System.Xml.XmlElement node, string name, bool createNewGuid = false)
     {
       var a = node.Attributes[name];
       if(a == null)
@@ -829,7 +829,7 @@ namespace Cyvanix.Cobitto
       return int.Parse(value);
     }
 
-    public static long ReadInt64(this System.Xml.XmlElement node, string name, int defaultValue)
+    public static long ReadInt64(this System.Xml.XmlElement node, string name, int defaultValue = 0)
     {
       var a = node.Attributes[name];
       if(a == null) return defaultValue;
@@ -906,7 +906,7 @@ namespace Cyvanix.Cobitto
     /// Returns the first layout matching both semantic and index, or null, which the buffer readers
     /// treat as zero.
     /// </summary>
-    public static Layout Find(this List<Layout> layouts, string semantic, Int32 semanticIndex)
+    public static Layout Find(this List<Layout> layouts, string semantic, Int32 semanticIndex = 0)
     {
       for(var i = 0; i < layouts.Count; i += 1)
       {

@@ -38,6 +38,14 @@ namespace Cyvanix.Cobitto
 		public DrawingStyle		DrawingStyle {get; set;}
 
 		/// <summary>
+		/// The triangle indices of each mesh, in mesh order.
+		/// </summary>
+		public int[][] MeshTriangles
+		{
+			get {return Meshes.Select(mesh => Indices.GetRange(mesh.IndexStart, mesh.IndexCount).ToArray()).ToArray();}
+		}
+
+		/// <summary>
 		/// Every list is non-null here, which Clear, Copy and Join rely on.
 		/// </summary>
 		public static Model CreateEmpty()

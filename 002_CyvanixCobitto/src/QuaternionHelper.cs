@@ -9,7 +9,8 @@ namespace Cyvanix.Cobitto
         public static readonly Quaternion Identity = new Quaternion(0, 0, 0, 1);
 
         /// <summary>
-        /// The angle is in degrees, because Quaternion.AngleAxis takes degrees.
+        /// The angle is in radians, as every caller passes it; Quaternion.AngleAxis takes degrees, so
+        /// it is converted.
         /// </summary>
         public static Quaternion CreateFromAxisAngle(Vector3 axis, float angle)
         {
@@ -20,7 +21,7 @@ namespace Cyvanix.Cobitto
 
         public static void CreateFromAxisAngle(ref Vector3 axis, float angle, out Quaternion result)
         {
-            result = Quaternion.AngleAxis(angle, axis);
+            result = Quaternion.AngleAxis(Helper.ToDegrees(angle), axis);
         }
 
         public static void CreateFromRotationMatrix(ref Matrix4x4 matrix, out Quaternion result)

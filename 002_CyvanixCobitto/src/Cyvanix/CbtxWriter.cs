@@ -1406,6 +1406,30 @@ namespace Cyvanix
                 }
             }
 
+            /// <summary>
+            /// The bytes go onto the Embedded element itself, like an image's.
+            /// </summary>
+            void Write(XmlElement parent, Embedded value)
+            {
+                var element = Helper.AppendChild(parent, "Embedded");
+                Helper.AppendAttribute(element, "Name", value.Name);
+                WriteBuffer(element, value.Data);
+            }
+
+            /// <summary>
+            /// A null list writes nothing.
+            /// </summary>
+            void Write(XmlElement parent, List<Embedded> value)
+            {
+                if (value == null) return;
+
+                var element = Helper.AppendChild(parent, "Embeddeds");
+                foreach (var current in value)
+                {
+                    Write(element, current);
+                }
+            }
+
             void Write(XmlElement parent, List<Camera> value)
             {
                 var element = Helper.AppendChild(parent, "Cameras");
@@ -1563,6 +1587,7 @@ namespace Cyvanix
                 Write(root, document.Sequences, "AnimationSequences", Write);
                 Write(root, document.Avatars);
                 Write(root, document.Scenes);
+                Write(root, document.Embeddeds);
 
                 // Nothing is written to the stream until the whole tree is built, so an exception
                 // part-way through leaves the output stream untouched.

@@ -1,0 +1,4 @@
+namespace Cyvanix.Cobitto.Unity
+{
+    // Net/ItemManagerClient.cs imports this namespace; nothing in it is used any more.
+}

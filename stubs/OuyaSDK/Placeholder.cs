@@ -1,1 +1,0 @@
-// A stand-in for the OUYA controller SDK (filled by the issue "003_Cobitto compiles").

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Cyvanix.AppTemplate;
 using Cyvanix.Cobitto;
 using Cyvanix.Cobitto.Net;
 
@@ -36,7 +35,7 @@ public class AddFriends : SceneScript {
 	/// <summary>
 	/// Shows every status, including users with no relation yet.
 	/// </summary>
-	private FriendStatus status = FriendStatus.AllIncludeNoRelation; // 4 | 2 | 1 | 8 | 16;
+	private FriendStatus status = FriendStatus.Default; // 4 | 2 | 1 | 8 | 16;
 
 	public int ItemsPerPage = 5;
 
@@ -50,7 +49,7 @@ public class AddFriends : SceneScript {
 		// The search runs only after sign-in succeeds.
 		Core.SignIn(delegate(Result<bool> react, Exception ex) {
 			if (Core.Test(react, ex)) {
-				GetFriends(FriendStatus.AllIncludeNoRelation);
+				GetFriends(FriendStatus.Default);
 			}
 		});
 	}
@@ -69,7 +68,7 @@ public class AddFriends : SceneScript {
 
 	private void GetFriends(FriendStatus status) {
 		this.status = status;
-		GetFriends(Direction.First);
+		GetFriends(Direction.Current);
 	}
 
 	/// <summary>
@@ -79,7 +78,7 @@ public class AddFriends : SceneScript {
 	private bool GetFriends<T>(Result<T> react, Exception ex, Friend target, FriendStatus willBe) {
 		var done = Core.Test(react, ex);
 		Core.RemoveTargetIfLeft(friends.Items, status, done, target, willBe);
-		GetFriends(Direction.First);
+		GetFriends(Direction.Current);
 		return done;
 	}
 
@@ -131,7 +130,7 @@ public class AddFriends : SceneScript {
 				FocusedStyle = resources.SearchFocusedStyle,
 				IsEnabled = () => { return !string.IsNullOrEmpty(accountName); },
 				Click = () => {
-					GetFriends(FriendStatus.AllIncludeNoRelation);
+					GetFriends(FriendStatus.Default);
 				}
 			},
 		}.Concat(CreateDevItems())

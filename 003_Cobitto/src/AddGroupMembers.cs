@@ -27,7 +27,7 @@ public class AddGroupMembers : SceneScript
 		// The list is built before the fetch so OnGUI has something to draw while the request is
 		// in flight.
 		UpdateItems();
-		GetCandidates(Direction.REFRESH);
+		GetCandidates(Direction.Current);
 	}
 
 	/// <summary>
@@ -44,7 +44,7 @@ public class AddGroupMembers : SceneScript
 				.Concat(new List<ItemFolder>
 				{
 					ItemFolder.BeginArea(new Rect(180f, 340f, 736f, 634f)),
-					Core.CreateTabItem(TextResource.button_add_group_members, () => true, () => GetCandidates(Direction.REFRESH)),
+					Core.CreateTabItem(TextResource.button_add_group_members, () => true, () => GetCandidates(Direction.Current)),
 					new ItemFolder((int)FolderType.Button)
 					{
 						IsCollapsed = () => !Core.HasParentLevel("Messages"),
@@ -76,12 +76,12 @@ public class AddGroupMembers : SceneScript
 									Click = () =>
 									{
 										Core.CloseDialog();
-										// A new Friend with status NONE is passed to the profile,
+										// A new Friend with status None is passed to the profile,
 										// so the profile screen does not treat the candidate as an
 										// existing friend.
 										Core.ShowProfile(new Friend
 										{
-											Status = Cyvanix.Cobitto.FriendStatus.NONE,
+											Status = Cyvanix.Cobitto.FriendStatus.None,
 											User = candidate.User,
 										});
 									},
@@ -102,7 +102,7 @@ public class AddGroupMembers : SceneScript
 												// The member count and success dialog change only
 												// when the add passed the group test; the candidates
 												// are reloaded either way.
-												if (GetCandidates(react, ex, candidate, Cyvanix.Cobitto.Net.MemberStatus.JOINED))
+												if (GetCandidates(react, ex, candidate, Cyvanix.Cobitto.Net.MemberStatus.Joined))
 												{
 													Core.Group.JoinedMemberCount++;
 													Core.ShowOkDialog(string.Format(TextResource.group_member_added, candidate.User.DisplayName));
@@ -137,18 +137,18 @@ public class AddGroupMembers : SceneScript
 	private bool GetCandidates<T>(Result<T> react, Exception ex, Friend target, Cyvanix.Cobitto.Net.MemberStatus willBe)
 	{
 		bool group = Core.GroupTalkTest(react, ex);
-		Core.RemoveTargetIfLeft(candidates, Cyvanix.Cobitto.Net.MemberStatus.NONE, group, target, willBe);
-		GetCandidates(Direction.REFRESH);
+		Core.RemoveTargetIfLeft(candidates, Cyvanix.Cobitto.Net.MemberStatus.NotJoined, group, target, willBe);
+		GetCandidates(Direction.Current);
 		return group;
 	}
 
 	/// <summary>
-	/// Fetches one page of friends who can still be added. REFRESH starts again from an empty list,
-	/// NONE does nothing, and without a current group the list is just emptied.
+	/// Fetches one page of friends who can still be added. Current starts again from an empty list,
+	/// None does nothing, and without a current group the list is just emptied.
 	/// </summary>
 	private void GetCandidates(Direction direction)
 	{
-		if (direction == Direction.NONE)
+		if (direction == Direction.None)
 		{
 			return;
 		}
@@ -159,7 +159,7 @@ public class AddGroupMembers : SceneScript
 		}
 		else
 		{
-			if (direction == Direction.REFRESH)
+			if (direction == Direction.Current)
 			{
 				// Clearing first means Range.Create builds the request from an empty list, so a
 				// refresh always starts from the first page.

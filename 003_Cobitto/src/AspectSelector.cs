@@ -5,7 +5,6 @@ using UnityEngine;
 
 using Cyvanix.Cobitto;
 
-using Cyvanix.Frenbee.Unity;
 
 class AspectSelector : MonoBehaviour
 {

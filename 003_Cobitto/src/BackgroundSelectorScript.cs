@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Cyvanix.AppTemplate;
 using Cyvanix.Cobitto;
-using Cyvanix.Frenbee.Unity;
 using Cyvanix.Cobitto.Net;
 
 /// <summary>

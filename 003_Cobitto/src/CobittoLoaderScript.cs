@@ -414,8 +414,12 @@ public partial class CobittoLoaderScript : MonoBehaviour
 			var meshFilters = this.GetComponent<MeshFilter>();
 			var mesh = meshFilters.sharedMesh;
 			
-			// Clears the triangles of the mesh being replaced before a new Mesh takes its place.
-			mesh.triangles = new int[0];
+			// Clears the triangles of the mesh being replaced, if any, before a new Mesh takes its
+			// place.
+			if(mesh != null)
+			{
+				mesh.triangles = new int[0];
+			}
 			
 			mesh = new Mesh();
 			mesh.name = "Cloth" + model.Name;
@@ -433,32 +437,16 @@ public partial class CobittoLoaderScript : MonoBehaviour
 				var v = model.Vertices[n];
 				vertices[n] = v.Position;
 				normals[n] = v.Normal;
-				uvs[n] = v.Texcoord;
+				uvs[n] = v.TextureCoordinate;
 				var bw = new BoneWeight();
-				// Unity skinning takes at most four influences; weights past the fourth are
-				// dropped and the rest are not renormalized.
-				if(v.Weights.Count > 0)
-				{
-					bw.boneIndex0 = v.Weights[0].Index;
-					bw.weight0 = v.Weights[0].Weight;
-					if(v.Weights.Count > 1)
-					{
-						bw.boneIndex1 = v.Weights[1].Index;
-						bw.weight1 = v.Weights[1].Weight;
-						
-						if(v.Weights.Count > 2)
-						{
-							bw.boneIndex2 = v.Weights[2].Index;
-							bw.weight2 = v.Weights[2].Weight;
-							
-							if(v.Weights.Count > 3)
-							{
-								bw.boneIndex3 = v.Weights[3].Index;
-								bw.weight3 = v.Weights[3].Weight;
-							}
-						}
-					}
-				}
+				// The document stores three influences per vertex; Unity's fourth stays unused and
+				// the weights are not renormalized.
+				bw.boneIndex0 = v.BoneIndices.X;
+				bw.weight0 = v.BoneWeights.x;
+				bw.boneIndex1 = v.BoneIndices.Y;
+				bw.weight1 = v.BoneWeights.y;
+				bw.boneIndex2 = v.BoneIndices.Z;
+				bw.weight2 = v.BoneWeights.z;
 				boneWeights[n] = bw;
 			}
 			
@@ -491,14 +479,15 @@ public partial class CobittoLoaderScript : MonoBehaviour
 				var m = cm.Material;
 				var texture = GetTextureFromMaterial(m, textures, this.context);
 				
-				var material = new Material(cm.Unlit ? this.unlitShader : this.defaultShader);
+				var material = new Material(model.DrawingStyle == DrawingStyle.Unlit ? this.unlitShader : this.defaultShader);
 				{
-					material.name = m.Name;
-					material.color = new Color(cm.Material.Diffuse.R, cm.Material.Diffuse.G, cm.Material.Diffuse.B, cm.Material.Diffuse.A);
+					material.name = cm.Name;
+					material.color = new Color(cm.Material.DiffuseColor.x, cm.Material.DiffuseColor.y, cm.Material.DiffuseColor.z, cm.Material.Alpha);
 					material.mainTexture = texture;
 					material.mainTextureOffset = acs.RuntimePreference.TextureOffset.RGB;
 					material.mainTextureScale = acs.RuntimePreference.TextureScale.RGB;
-					material.SetFloat("_AllowTransparentAnimation", cm.AllowTransparentAnimation ? 1f : 0f);
+					// The document has no per-mesh switch for animated transparency, so it stays off.
+					material.SetFloat("_AllowTransparentAnimation", 0f);
 					
 					if(acs.RuntimePreference.IsTransparent)
 					{
@@ -551,34 +540,37 @@ public partial class CobittoLoaderScript : MonoBehaviour
 			var armature = this.transform.FindChild("Armature");
 			if(armature != null)
 			{
-				// Destroys any armature left from an earlier conversion so bone names found by
-				// FindChild stay unique.
+				// Destroys any armature left from an earlier conversion so only the new bones
+				// remain.
 				DestroyImmediate(armature.gameObject);
 			}
 			
 			armature = new GameObject("Armature").transform;
 			armature.parent = this.transform;
 			
-			// A parent must be created before its child, or FindChild fails and the child is
-			// skipped. The index from TryGetIndex overwrites the loop key.
+			var bones = new Transform[model.Bones.Count];
+			// A parent must be created before its child, or its transform is missing and the
+			// child is left outside the armature. The parent's index overwrites the loop key.
 			foreach(var kv in model.Bones.ToIndexedKeyValuePairs())
 			{
 				var index = kv.Key;
 				var bone = kv.Value;
-				var childObject = new GameObject(bone.Name);
+				var childObject = new GameObject(bone.Names.Default);
 				var childTransform = childObject.transform;
-				if(bone.ParentName != null)
+				bones[index] = childTransform;
+				if(bone.ParentIndex != -1)
 				{
-					if(!model.BoneTable.TryGetIndex(bone.ParentName, out index))
+					index = bone.ParentIndex;
+					if(index < 0 || index >= model.Bones.Count)
 					{
-						Core.LogWarning("Failed to get bone index: " + bone.ParentName + ", this element is = " + bone.Name);
+						Core.LogWarning("Failed to get bone index: " + bone.ParentIndex + ", this element is = " + bone.Names.Default);
 						continue;
 					}
 					var parentBone = model.Bones[index];
-					var parentTransform = armature.FindChild(parentBone.Name);
+					var parentTransform = bones[index];
 					if(parentTransform == null)
 					{
-						Core.LogWarning("Failed to get parent transform: " + parentBone.Name + ", this element is = " + bone.Name);
+						Core.LogWarning("Failed to get parent transform: " + parentBone.Names.Default + ", this element is = " + bone.Names.Default);
 						continue;
 					}
 					childTransform.parent = parentTransform;
@@ -587,21 +579,16 @@ public partial class CobittoLoaderScript : MonoBehaviour
 				{
 					childTransform.parent = armature;
 				}
-				childTransform.localRotation = bone.Rotation;
-				childTransform.localPosition = bone.Position; 
+				childTransform.localRotation = bone.Transform.Value.Real;
+				childTransform.localPosition = bone.Transform.Position; 
 			}
 			
-			var bones = new Transform[model.Bones.Count];
 			var defaultMatrices = new Matrix4x4[model.Bones.Count];
 			foreach(var kv in model.Bones.ToIndexedKeyValuePairs())
 			{
 				var index = kv.Key;
 				var bone = kv.Value;
-				// FindChild searches only direct children of the armature, so nested bones come
-				// back null here.
-				var boneTransform = armature.FindChild(bone.Name);
-				bones[index] = boneTransform;
-				defaultMatrices[index] = bone.DefaultTransform.AsMatrix;
+				defaultMatrices[index] = bone.BindPose.AsMatrix;
 			}
 			
 			renderer.bones = bones;
@@ -884,8 +871,8 @@ public partial class CobittoLoaderScript : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Marks every vertex that appears in a model's first Shape morph. Indices must be below
-	/// vertexCount.
+	/// Marks every vertex that appears in a model's first Absolute morph, the reference morph that
+	/// lists by vertex index every vertex the morphs move. Indices must be below vertexCount.
 	/// </summary>
 	public static bool[] GetMorphVertexFlags(int vertexCount, Cbtx document)
 	{
@@ -893,7 +880,7 @@ public partial class CobittoLoaderScript : MonoBehaviour
 
 		document.Models.ForEach(model =>
 		{
-			var shape = model.Morphs.Find(morph => morph.Style == MorphStyle.Shape);
+			var shape = model.Morphs.Find(morph => morph.Style == MorphStyle.Absolute);
 			if(shape != null)
 			{
 				shape.Vertices.ForEach(v =>

@@ -3,7 +3,6 @@ using System.IO;
 using System.Diagnostics;
 using System.Collections;
 using System.Collections.Generic;
-using Cyvanix.Frenbee;
 using Cyvanix.Cobitto;
 
 public class CobittoTestScript : UnityEngine.MonoBehaviour
@@ -97,39 +96,38 @@ public class CobittoTestScript : UnityEngine.MonoBehaviour
 				mesh.name = model.Name;
 
 				// vertex data
-				UnityEngine.Vector3[] vertices     = new UnityEngine.Vector3[model.VertexCount];
-				UnityEngine.Vector3[] normals      = new UnityEngine.Vector3[model.VertexCount];
-				UnityEngine.Vector2[] uv           = new UnityEngine.Vector2[model.VertexCount];
-				UnityEngine.BoneWeight[] weights   = new UnityEngine.BoneWeight[model.VertexCount];
-				UnityEngine.Matrix4x4[] bindPoses  = new UnityEngine.Matrix4x4[model.BoneCount];
+				UnityEngine.Vector3[] vertices     = new UnityEngine.Vector3[model.Vertices.Count];
+				UnityEngine.Vector3[] normals      = new UnityEngine.Vector3[model.Vertices.Count];
+				UnityEngine.Vector2[] uv           = new UnityEngine.Vector2[model.Vertices.Count];
+				UnityEngine.BoneWeight[] weights   = new UnityEngine.BoneWeight[model.Vertices.Count];
+				UnityEngine.Matrix4x4[] bindPoses  = new UnityEngine.Matrix4x4[model.Bones.Count];
 
 				// all vertices
 				foreach (Vertex vertex in model.Vertices)
 				{
 					// position
-					float px = vertex.X;
-					float py = vertex.Y;
-					float pz = vertex.Z;
+					float px = vertex.Position.x;
+					float py = vertex.Position.y;
+					float pz = vertex.Position.z;
 					vertices[count] = new UnityEngine.Vector3(px, py, pz);
 
 					// normal
-					float nx = vertex.NX;
-					float ny = vertex.NY;
-					float nz = vertex.NZ;
+					float nx = vertex.Normal.x;
+					float ny = vertex.Normal.y;
+					float nz = vertex.Normal.z;
 					normals[count] = new UnityEngine.Vector3(nx, ny, nz);
 
 					// uv
-					uv[count] = new UnityEngine.Vector2(vertex.U, vertex.V);
+					uv[count] = vertex.TextureCoordinate;
 
-					// weight
-					weights[count].boneIndex0 = vertex.BoneIndex0;
-					weights[count].boneIndex1 = vertex.BoneIndex1;
-					weights[count].boneIndex2 = vertex.BoneIndex2;
-					weights[count].boneIndex3 = vertex.BoneIndex3;
-					weights[count].weight0 = vertex.Weight0;
-					weights[count].weight1 = vertex.Weight1;
-					weights[count].weight2 = vertex.Weight2;
-					weights[count].weight3 = vertex.Weight3;
+					// weight (the document stores three weights; the fourth stays 0)
+					weights[count].boneIndex0 = vertex.BoneIndices.X;
+					weights[count].boneIndex1 = vertex.BoneIndices.Y;
+					weights[count].boneIndex2 = vertex.BoneIndices.Z;
+					weights[count].boneIndex3 = vertex.BoneIndices.W;
+					weights[count].weight0 = vertex.BoneWeights.x;
+					weights[count].weight1 = vertex.BoneWeights.y;
+					weights[count].weight2 = vertex.BoneWeights.z;
 
 					count++;
 				}
@@ -145,7 +143,7 @@ public class CobittoTestScript : UnityEngine.MonoBehaviour
 				// bindPoses
 				foreach (Bone bone in model.Bones)
 				{
-					var bindPose = bone.BindPose;
+					var bindPose = bone.BindPose.AsMatrix;
 					// The Vector4 constructor arguments are columns, so m00, m10, m20, m30 form
 					// the first column and the matrix keeps the same row/column layout as the
 					// source bind pose.
@@ -171,19 +169,13 @@ public class CobittoTestScript : UnityEngine.MonoBehaviour
 					mesh.RecalculateNormals();
 					mesh.RecalculateBounds();
 
-					// calculate tangent
-					new TangentSolver(mesh).Solve();
-
 					// convert
-					var icbt = Cbt.ConvertFrom(model);
 					normals = mesh.normals;
 
 					// convert remap vertex
-					for (int i = 0; i < icbt.VertexCount; i++)
+					for (int i = 0; i < model.Vertices.Count; i++)
 					{
-						model.Vertices[i].NX = normals[i].x;
-						model.Vertices[i].NY = normals[i].y;
-						model.Vertices[i].NZ = normals[i].z;
+						model.Vertices[i].Normal = normals[i];
 					}
 
 					yield return null;
@@ -197,10 +189,10 @@ public class CobittoTestScript : UnityEngine.MonoBehaviour
 				foreach (Mesh data in model.Meshes)
 				{
 					// write index
-					int[] indices = new int[data.Size];
-					for (int i = 0; i < data.Size; i++)
+					int[] indices = new int[data.IndexCount];
+					for (int i = 0; i < data.IndexCount; i++)
 					{
-						indices[i] = data.Vertices[i];
+						indices[i] = model.Indices[data.IndexStart + i];
 					}
 
 					// initialize
@@ -221,7 +213,7 @@ public class CobittoTestScript : UnityEngine.MonoBehaviour
 					String path = null;
 					if (m != null)
 					{
-						path = m.DiffuseTexturePath;
+						path = m.Texture;
 						
 						// web
 						if (path != null)
@@ -239,7 +231,7 @@ public class CobittoTestScript : UnityEngine.MonoBehaviour
 					materials[count] = new UnityEngine.Material(shader);
 					if (m != null)
 					{
-						materials[count].SetColor("_Color", new UnityEngine.Color(m.DiffuseRed, m.DiffuseGreen, m.DiffuseBlue, m.DiffuseAlpha));
+						materials[count].SetColor("_Color", new UnityEngine.Color(m.DiffuseColor.x, m.DiffuseColor.y, m.DiffuseColor.z, m.Alpha));
 					}
 					if (path != null)
 					{
@@ -259,7 +251,7 @@ public class CobittoTestScript : UnityEngine.MonoBehaviour
 			renderer.enabled = false;
 
 			// initialize
-			UnityEngine.Debug.Log(model.DynamicBones.Count + " dynamic bones has been found.");
+			UnityEngine.Debug.Log(model.Bones.Count + " dynamic bones has been found.");
 		}
 
 		// Passing false stops the stopwatch and shows null path fields, so the elapsed time covers
@@ -459,7 +451,7 @@ public class CobittoTestScript : UnityEngine.MonoBehaviour
 					// particle
 					if (particle != null)
 					{
-						UnityEngine.Instantiate(particle, hit.point, transform.rotation);
+						UnityEngine.Object.Instantiate(particle, hit.point, transform.rotation);
 					}
 
 					// test

@@ -11,6 +11,7 @@ using System.Text.RegularExpressions;
 using Cyvanix.Cobitto;
 using Cyvanix.Cobitto.Net;
 using UnityEngine;
+using Group = Cyvanix.Cobitto.Net.Group;
 using KeyValuePair_string_string=System.Collections.Generic.KeyValuePair<string,string>;
 
 public static class Core
@@ -73,7 +74,7 @@ public static class Core
 			try{
 				return (Gender) (byte) Enum.Parse (typeof(Gender), PlayerPrefs.GetString ("Gender"));
 			}catch{
-				return Gender.Unknown;
+				return Gender.None;
 			}
 		}
 		set{
@@ -878,6 +879,12 @@ public static class Core
 		}
 	}
 
+	public static void LogWarning(string text)
+	{
+		Debug.LogWarning(text);
+		Log(text);
+	}
+
 	public static void Log<T>(Result<T> result, Exception ex)
 	{
 		Log(ex);
@@ -913,7 +920,7 @@ public static class Core
 			{
 				ShowOkDialog(react, ex);
 				SignOutWithoutRequest();
-				EnterBusy(); SetAvatarToDefault(ResourcesScript, Gender.Unknown, ()=>{ LeaveBusy(); PopLevel("Top"); });
+				EnterBusy(); SetAvatarToDefault(ResourcesScript, Gender.None, ()=>{ LeaveBusy(); PopLevel("Top"); });
 			}else{
 				ShowOkDialog(react, ex);
 			}
@@ -996,7 +1003,7 @@ public static class Core
 						}
 						Avatar avatar = user.Avatars.FirstOrDefault();
 						AvatarAspect currentAspect = avatar.Aspects.Find(aspect => aspect.Semantic == "Current");
-						if(currentAspect.Gender == Gender.Null)
+						if(currentAspect.Gender == Gender.None)
 						{
 							Debug.Log("Server-side current aspect is empty.");
 						}
@@ -1061,7 +1068,7 @@ public static class Core
 		switch(result)
 		{
 		default:
-			return Direction.Stay;
+			return Direction.None;
 		case 1:
 			return Direction.Previous;
 		case 2:
@@ -1081,7 +1088,7 @@ public static class Core
 		switch(result)
 		{
 		default:
-			return Direction.Stay;
+			return Direction.None;
 		case 1:
 			return Direction.Previous;
 		case 2:
@@ -1089,7 +1096,7 @@ public static class Core
 		}
 	}
 
-	public static void HandleListInput<T>(List<T> items, ref int selectedIndex, int itemsPerPage, Action previous, Action next)
+	public static void HandleListInput<T>(List<T> items, ref int selectedIndex, int itemsPerPage, Action previous = null, Action next = null)
 	{
 		if(items.Count > 0)
 		{
@@ -1478,7 +1485,7 @@ public static class Core
 		{
 			int width = reader.ReadInt32();
 			int height = reader.ReadInt32();
-			return new Image{ Width = width, Height = height, Format = Format.RGBA32, Data = reader.ReadBytes(width * height * 4) };
+			return new Image{ Width = width, Height = height, Format = Format.Rgba32, Data = reader.ReadBytes(width * height * 4) };
 		}
 	}
 	
@@ -2025,7 +2032,7 @@ public static class Core
 	  	}
 	}
 	
-	public static void PopLevel(string name)
+	public static void PopLevel(string name = null)
 	{
 	  	try
 		{
@@ -2290,7 +2297,7 @@ public static class Core
 			return FrenbeeScript.Visible;
 		}
 		set{
-			if(Gender == Gender.Unknown || Gender == Gender.Null){
+			if(Gender == Gender.None){
 				FrenbeeScript.Visible = false;
 			}else{
 				FrenbeeScript.Visible = value;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Cyvanix.AppTemplate;
 using Cyvanix.Cobitto;
 using Cyvanix.Cobitto.Net;
 
@@ -141,7 +140,7 @@ public class CreateAccountScript : SceneScript {
 						Core.Client.SetAccount(account);
 						// 入力受付を停止
 						Core.EnterBusy();
-						Core.Client.Sign(SignAction.Create, delegate(Cyvanix.Cobitto.Net.Result<bool> react, Exception ex) {
+						Core.Client.Sign(SignAction.SignUp, delegate(Cyvanix.Cobitto.Net.Result<bool> react, Exception ex) {
 							if (Core.TestResult(react, ex)) {
 								// Success work runs through the task queue, and busy is left there
 								// before leaving the scene.

@@ -6,7 +6,7 @@ using System.Linq;
 using UnityEngine;
 using FolderButtonGUIHandler = Cyvanix.Cobitto.ItemFolderGUIHandler;
 using Group = Cyvanix.Cobitto.Net.Group;
-using GroupAdministrator = Cyvanix.Cobitto.Net.User;
+using GroupAdministrator = Cyvanix.Cobitto.User;
 using ItemFolder = Cyvanix.Cobitto.ItemFolder;
 using ItemList = Cyvanix.Cobitto.ItemList;
 using MemberStatus = Cyvanix.Cobitto.Net.MemberStatus;
@@ -47,7 +47,7 @@ public class CreateGroupScript : SceneScript
 		get
 		{
 			// Editing is allowed when creating a group, or for a joined member who owns the group.
-			return NewGroup || Core.Group.MemberStatus == MemberStatus.JOINED && Core.Group.IsOwner;
+			return NewGroup || Core.Group.MemberStatus == MemberStatus.Joined && Core.Group.IsOwner;
 		}
 	}
 
@@ -216,17 +216,17 @@ public class CreateGroupScript : SceneScript
 				new ItemFolder((int)FolderType.Button)
 				{
 					Width = 0f,
-					GetName = () => (edit.Permission == Cyvanix.Cobitto.Net.GroupPermission.PRIVATE) ? TextResource.button_make_public : TextResource.button_make_private,
-					IsCollapsed = () => !Editable || NewGroup || (edit.Permission != Cyvanix.Cobitto.Net.GroupPermission.PRIVATE && edit.Permission != Cyvanix.Cobitto.Net.GroupPermission.PUBLIC),
+					GetName = () => (edit.Permission == Cyvanix.Cobitto.Net.GroupPermission.Private) ? TextResource.button_make_public : TextResource.button_make_private,
+					IsCollapsed = () => !Editable || NewGroup || (edit.Permission != Cyvanix.Cobitto.Net.GroupPermission.Private && edit.Permission != Cyvanix.Cobitto.Net.GroupPermission.Public),
 					Click = () =>
 					{
 						switch (edit.Permission)
 						{
-						case Cyvanix.Cobitto.Net.GroupPermission.PUBLIC:
-							edit.Permission = Cyvanix.Cobitto.Net.GroupPermission.PRIVATE;
+						case Cyvanix.Cobitto.Net.GroupPermission.Public:
+							edit.Permission = Cyvanix.Cobitto.Net.GroupPermission.Private;
 							break;
-						case Cyvanix.Cobitto.Net.GroupPermission.PRIVATE:
-							edit.Permission = Cyvanix.Cobitto.Net.GroupPermission.PUBLIC;
+						case Cyvanix.Cobitto.Net.GroupPermission.Private:
+							edit.Permission = Cyvanix.Cobitto.Net.GroupPermission.Public;
 							break;
 						}
 					},
@@ -254,10 +254,10 @@ public class CreateGroupScript : SceneScript
 				{
 					Width = 0f,
 					Name = TextResource.button_add_group,
-					IsCollapsed = () => NewGroup || Core.Group.MemberStatus != MemberStatus.NONE,
+					IsCollapsed = () => NewGroup || Core.Group.MemberStatus != MemberStatus.NotJoined,
 					Click = delegate
 					{
-						// The group is captured before the request, so the REQUESTING status goes
+						// The group is captured before the request, so the Waiting status goes
 						// to the group the request was made for even if Core.Group changes
 						// meanwhile.
 						Group group = Core.Group;
@@ -271,7 +271,7 @@ public class CreateGroupScript : SceneScript
 								{
 									if (Core.Test(react, ex))
 									{
-										group.MemberStatus = MemberStatus.REQUESTING;
+										group.MemberStatus = MemberStatus.Waiting;
 										Core.ShowOkDialog(string.Format(TextResource.group_request_sent, group.Name));
 									}
 									Core.LeaveBusy();
@@ -387,15 +387,15 @@ public class CreateGroupScript : SceneScript
 	private void AddForum()
 	{
 		Core.EnterBusy();
-		edit.Permission = Cyvanix.Cobitto.Net.GroupPermission.PASSIVE;
+		edit.Permission = Cyvanix.Cobitto.Net.GroupPermission.Forum;
 		Core.Client.AddGroup(edit, OnSaved);
 	}
 
 	private void AddGroup()
 	{
 		Core.EnterBusy();
-		// Groups created here always start as PRIVATE, whatever privacy was chosen on the form.
-		edit.Permission = Cyvanix.Cobitto.Net.GroupPermission.PRIVATE;
+		// Groups created here always start as Private, whatever privacy was chosen on the form.
+		edit.Permission = Cyvanix.Cobitto.Net.GroupPermission.Private;
 		Core.Client.AddGroup(edit, OnSaved);
 	}
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Cyvanix.AppTemplate;
 
 /// <summary>
 /// Quits on start; in the editor it pauses play instead, since Application.Quit does nothing there.

@@ -38,7 +38,7 @@ public class FindGroupsScript : SceneScript
 		Core.SearchGroupTag = groupTag;
 	}
 
-	MemberStatus filter = MemberStatus.Inviting | MemberStatus.Member | MemberStatus.Pending | MemberStatus.Left;
+	MemberStatus filter = MemberStatus.NotJoined | MemberStatus.Joined | MemberStatus.Waiting | MemberStatus.Blocked;
 
 	/// <summary>
 	/// Used as the follow-up after a join or cancel request. It prunes the changed group by the
@@ -183,11 +183,11 @@ public class FindGroupsScript : SceneScript
 					return r;
 				},
 				Click = () => {
-					// Inviting and Pending open the same action dialog. The buttons in it depend
+					// NotJoined and Waiting open the same action dialog. The buttons in it depend
 					// on the status.
 					switch (group.MemberStatus)
 					{
-						case MemberStatus.Inviting:
+						case MemberStatus.NotJoined:
 						{
 							var title = string.Format(Resource.group_request_to_send, group.Name);
 							var message = new ItemList(0)
@@ -197,11 +197,11 @@ public class FindGroupsScript : SceneScript
 							Core.ShowDialog(title, message);
 						}
 							break;
-						case MemberStatus.Member:
+						case MemberStatus.Joined:
 							Core.Group = group;
 							Core.PushLevel("Messages");
 							break;
-						case MemberStatus.Pending:
+						case MemberStatus.Waiting:
 						{
 							var title = string.Format(Resource.group_request_to_cancel, group.Name);
 							var message = new ItemList(0)
@@ -211,7 +211,7 @@ public class FindGroupsScript : SceneScript
 							Core.ShowDialog(title, message);
 						}
 							break;
-						case MemberStatus.Left:
+						case MemberStatus.Blocked:
 							Core.ShowOkDialog(string.Format(Resource.failed_to_enter_group, group.Name), null);
 							break;
 					}
@@ -224,15 +224,15 @@ public class FindGroupsScript : SceneScript
 
 
 	/// <summary>
-	/// Builds dialog buttons: info for any status except Left, join for Inviting, cancel for
-	/// Pending. After a successful request, the status is updated locally before the list reloads.
+	/// Builds dialog buttons: info for any status except Blocked, join for NotJoined, cancel for
+	/// Waiting. After a successful request, the status is updated locally before the list reloads.
 	/// </summary>
 	public static IEnumerable<ItemFolder> CreateActionItems(Group group, Core.GetListHandler<bool, Group, MemberStatus> getGroups)
 	{
 		yield return ItemFolder.BeginDialogButtonsArea;
 		yield return ItemFolder.BeginHorizontal;
 		yield return ItemFolder.FlexibleSpace;
-		if (group.MemberStatus != MemberStatus.Left)
+		if (group.MemberStatus != MemberStatus.Blocked)
 			yield return new ItemFolder(FolderType.Button) {
 				Name = Resource.scene_group_info,
 				Width = 0,
@@ -243,7 +243,7 @@ public class FindGroupsScript : SceneScript
 					Core.PushLevel("CreateGroup");
 				}
 			};
-		if (group.MemberStatus == MemberStatus.Inviting) {
+		if (group.MemberStatus == MemberStatus.NotJoined) {
 			yield return new ItemFolder(FolderType.Button) {
 				Name = Resource.button_add_group,
 				Width = 0,
@@ -255,9 +255,9 @@ public class FindGroupsScript : SceneScript
 						Core.EnterBusy();
 						Core.Client.ApplyGroupMember(group.Id, new React<bool>((react, ex) => { Core.EnqueueTask(() => {
 							if (Core.Test(react, ex)) {
-								group.MemberStatus = MemberStatus.Pending;
+								group.MemberStatus = MemberStatus.Waiting;
 								Core.ShowOkDialog(string.Format(Resource.group_request_sent, group.Name), null);
-								getGroups(react, ex, group, MemberStatus.Pending);
+								getGroups(react, ex, group, MemberStatus.Waiting);
 							}
 							// Busy ends whether or not the request succeeded, balancing the
 							// EnterBusy above.
@@ -267,7 +267,7 @@ public class FindGroupsScript : SceneScript
 				}
 			};
 		}
-		if (group.MemberStatus == MemberStatus.Pending) {
+		if (group.MemberStatus == MemberStatus.Waiting) {
 			yield return new ItemFolder(FolderType.Button) {
 				Name = Resource.button_cancel_request,
 				Width = 0,
@@ -276,9 +276,9 @@ public class FindGroupsScript : SceneScript
 					Core.EnterBusy();
 					Core.Client.RemoveGroupMember(group.Id, Core.AccountName, new React<bool>((react, ex) => { Core.EnqueueTask(() => {
 						if (Core.Test(react, ex)) {
-							group.MemberStatus = MemberStatus.Inviting;
+							group.MemberStatus = MemberStatus.NotJoined;
 							Core.ShowOkDialog(Resource.group_request_canceled, null);
-							getGroups(react, ex, group, MemberStatus.Inviting);
+							getGroups(react, ex, group, MemberStatus.NotJoined);
 						}
 						Core.LeaveBusy();
 					});}));

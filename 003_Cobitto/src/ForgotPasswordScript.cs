@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Cyvanix.AppTemplate;
 using Cyvanix.Cobitto;
 using Cyvanix.Cobitto.Net;
 

@@ -187,8 +187,8 @@ public class FrenbeeScript : MonoBehaviour
     private void LoadAvatar()
     {
         CobittoLoaderScript script = GetFrenbeeGameObject("MyAvatar", ref this.avatar);
-        // For Lady or Unknown the avatar is hidden and nothing is loaded.
-        if (Core.Gender == Gender.Lady || Core.Gender == Gender.Unknown)
+        // For Both or None the avatar is hidden and nothing is loaded.
+        if (Core.Gender == Gender.Both || Core.Gender == Gender.None)
         {
             SkinnedMeshRenderer element = this.avatar.GetComponent<SkinnedMeshRenderer>();
             if (element != null)

@@ -28,7 +28,7 @@ public class FriendsScript : SceneScript
     /// The tab being shown; the tab items and every page request read it, so it must change before
     /// a refetch.
     /// </summary>
-    FriendStatus status = FriendStatus.Accepted;
+    FriendStatus status = FriendStatus.Connected;
 	Vector2 scrollPosition = new Vector2();
     /// <summary>
     /// Page direction of the request in flight, kept so UpdateItems can merge the reply with
@@ -51,7 +51,7 @@ public class FriendsScript : SceneScript
         {
             if (Core.Test(react, ex))
             {
-                GetFriends(FriendStatus.Accepted);
+                GetFriends(FriendStatus.Connected);
             }
         });
     }
@@ -70,7 +70,7 @@ public class FriendsScript : SceneScript
     {
         this.status = status;
         this.friends.Items = new List<Friend>(0);
-        GetFriends(Direction.Right);
+        GetFriends(Direction.Current);
     }
 
     /// <summary>
@@ -83,7 +83,7 @@ public class FriendsScript : SceneScript
         var result = Core.Test(react, ex);
         Core.RemoveTargetIfLeft(this.friends.Items, this.status, result, target, willBe);
         // Reloads even when the call failed, so the list stays in step with the server.
-        GetFriends(Direction.Right);
+        GetFriends(Direction.Current);
         return result;
     }
 
@@ -119,7 +119,7 @@ public class FriendsScript : SceneScript
     {
         // Opening the received-requests tab updates the inbox view timestamp; it is queued instead
         // of called here, since this also runs from inside queued tasks.
-        if (this.status == FriendStatus.InvitationReceived)
+        if (this.status == FriendStatus.Received)
         {
             Core.EnqueueTask(delegate
             {
@@ -135,8 +135,8 @@ public class FriendsScript : SceneScript
         listItems.Add(ItemFolder.BeginVertical(736f, 400f));
         listItems.Add(new ItemFolder() { Name = TextResource.scene_my_profile, Click = () => { Core.ShowMyProfile(); } });
         listItems.Add(new ItemFolder() { Name = TextResource.scene_add_friends, Click = () => { Core.PushLevel("AddFriends"); } });
-        listItems.Add(Core.CreateTabItem(TextResource.scene_friends, () => status == FriendStatus.Accepted, () => GetFriends(FriendStatus.Accepted)));
-        listItems.Add(Core.CreateTabItem(TextResource.scene_friends_invitations, () => status == FriendStatus.InvitationReceived, () => GetFriends(FriendStatus.InvitationReceived)));
+        listItems.Add(Core.CreateTabItem(TextResource.scene_friends, () => status == FriendStatus.Connected, () => GetFriends(FriendStatus.Connected)));
+        listItems.Add(Core.CreateTabItem(TextResource.scene_friends_invitations, () => status == FriendStatus.Received, () => GetFriends(FriendStatus.Received)));
         listItems.Add(Core.CreateTabItem(TextResource.scene_friends_block_list, () => status == FriendStatus.Blocked, () => GetFriends(FriendStatus.Blocked)));
         listItems.Add(ItemFolder.EndVertical);
         listItems.Add(ItemFolder.BeginVertical(resourcesScript.TabSelectedStyle, GUILayout.Height(700)));
@@ -216,7 +216,7 @@ public class FriendsScript : SceneScript
 
         yield return new ItemFolder() { Name = TextResource.button_profile, Width = 0, Click = () => { Core.CloseDialog(); Core.ShowProfile(friend); } };
 
-        if (friend.Status == FriendStatus.Accepted)
+        if (friend.Status == FriendStatus.Connected)
         {
             yield return new ItemFolder()
             {
@@ -252,7 +252,7 @@ public class FriendsScript : SceneScript
             };
         }
 
-        if (friend.Status == FriendStatus.InvitationReceived)
+        if (friend.Status == FriendStatus.Received)
         {
             yield return new ItemFolder()
             {
@@ -288,7 +288,7 @@ public class FriendsScript : SceneScript
             };
         }
 
-        if (friend.Status == FriendStatus.InvitationSent)
+        if (friend.Status == FriendStatus.Sent)
         {
             yield return new ItemFolder()
             {
@@ -318,8 +318,8 @@ public class FriendsScript : SceneScript
         }
 
         // Block is offered for accepted friends and received requests, never for users already
-        // blocked, unknown, unrelated or with a pending outgoing request.
-        if (friend.Status != FriendStatus.Blocked && friend.Status != FriendStatus.Unknown && friend.Status != FriendStatus.None && friend.Status != FriendStatus.InvitationSent)
+        // blocked, the user themself, unrelated users or those with a pending outgoing request.
+        if (friend.Status != FriendStatus.Blocked && friend.Status != FriendStatus.Me && friend.Status != FriendStatus.None && friend.Status != FriendStatus.Sent)
         {
             yield return new ItemFolder()
             {
@@ -380,9 +380,9 @@ public class FriendsScript : SceneScript
                                         {
                                             Core.EnqueueTask(delegate
                                             {
-                                                // Unblocking moves the user to Accepted, which takes
+                                                // Unblocking moves the user to Connected, which takes
                                                 // the row off the block list.
-                                                if (getFriends(react2, ex2, friend, FriendStatus.Accepted))
+                                                if (getFriends(react2, ex2, friend, FriendStatus.Connected))
                                                 {
                                                     Core.ShowOkDialog(string.Format(TextResource.friend_unblocked, friend.User.DisplayName));
                                                 }
@@ -396,7 +396,7 @@ public class FriendsScript : SceneScript
             };
         }
 
-        if (friend.Status == FriendStatus.InvitationReceived)
+        if (friend.Status == FriendStatus.Received)
         {
             yield return new ItemFolder()
             {
@@ -412,7 +412,7 @@ public class FriendsScript : SceneScript
                         {
                             Core.EnqueueTask(delegate
                             {
-                                getFriends(react, ex, friend, FriendStatus.Accepted);
+                                getFriends(react, ex, friend, FriendStatus.Connected);
                             });
                         }
                     );
@@ -484,11 +484,11 @@ public class FriendsScript : SceneScript
                     {
                         Core.EnqueueTask(delegate
                         {
-                            if (getFriends(react, ex, friend, FriendStatus.InvitationSent))
+                            if (getFriends(react, ex, friend, FriendStatus.Sent))
                             {
                                 // Only after success does the friend object itself become
-                                // InvitationSent, so its next dialog offers Cancel instead of Add.
-                                friend.Status = FriendStatus.InvitationSent;
+                                // Sent, so its next dialog offers Cancel instead of Add.
+                                friend.Status = FriendStatus.Sent;
                                 Core.ShowOkDialog(string.Format(TextResource.friend_request_sent, friend.User.DisplayName));
                             }
                             else

@@ -34,7 +34,7 @@ public class GroupMembers : SceneScript
                 {
                     // The first page is fetched only after sign-in succeeds. members is empty at
                     // this point, so the range starts from nothing.
-                    GetMembers(Direction.NEXT);
+                    GetMembers(Direction.Next);
                 }
             });
     }
@@ -52,7 +52,7 @@ public class GroupMembers : SceneScript
         // when members is empty and only the notice is added.
         list.Items = ((IEnumerable<ItemFolder>)new ItemFolder[]
             { ItemFolder.BeginArea(new UnityEngine.Rect(548F, 340F, 824F, 634F), resourcesScript.PaneStyle)
-            , new ItemFolder(ItemType.Button){Name=TextResource.button_add_group_members, Width = 750F, Height = (float?)96F, IsCollapsed=()=>Core.Group.Permission == GroupPermission.DENY && !Core.Group.IsOwner || !Core.AddGroupMembersEnabled, Click=()=>Core.PushLevel("AddGroupMembers")}
+            , new ItemFolder(ItemType.Button){Name=TextResource.button_add_group_members, Width = 750F, Height = (float?)96F, IsCollapsed=()=>Core.Group.Permission == GroupPermission.Private && !Core.Group.IsOwner || !Core.AddGroupMembersEnabled, Click=()=>Core.PushLevel("AddGroupMembers")}
             }).Concat(members.Select(member=>Core.CreateMemberItem(member, GetMembers)))
                 .Concat(Core.CreateNoticeIfEmpty(members))
                 .Concat(new ItemFolder[]{ItemFolder.EndArea})
@@ -72,20 +72,20 @@ public class GroupMembers : SceneScript
         // would shift the range.
         Core.RemoveTargetIfLeft(members, Core.TargetMemberStatus, done, target, willBe);
 
-        GetMembers(Direction.NEXT);
+        GetMembers(Direction.Next);
         return done;
     }
 
 
     /// <summary>
-    /// Fetches the page in the given direction. NONE means no page button was pressed and does
+    /// Fetches the page in the given direction. None means no page button was pressed and does
     /// nothing.
     /// </summary>
     void GetMembers(Direction direction)
     {
         // OnGUI calls this on every GUI event, so this early return is what keeps requests from
         // being sent each frame.
-        if (direction== Direction.NONE)
+        if (direction== Direction.None)
         {
             return;
         }
@@ -141,7 +141,7 @@ public class GroupMembers : SceneScript
         yield return ItemFolder.BeginHorizontal;
         yield return ItemFolder.FlexibleSpace;
         // A member the user is blocking gets no profile button.
-        if(member.FriendStatus != FriendStatus.BLOCKING)
+        if(member.FriendStatus != FriendStatus.Blocking)
         {
             yield return new ItemFolder(ItemType.Button){Name=TextResource.button_profile, Width = 0F, Click=()=> {
                 Core.CloseDialog(); Core.ShowProfile(member, member.User.Profile);
@@ -149,7 +149,7 @@ public class GroupMembers : SceneScript
         }
         // Blocking is only for permitted members that are not already blocked, and only the owner
         // sees it.
-        if(member.MemberStatus==MemberStatus.PERMIT && Core.Group.IsOwner && member.FriendStatus!=FriendStatus.BLOCKED)
+        if(member.MemberStatus==MemberStatus.Joined && Core.Group.IsOwner && member.FriendStatus!=FriendStatus.Blocked)
         {
             yield return new ItemFolder(ItemType.Button){Name=TextResource.button_block, Width = 0F, Click=()=>
                 {
@@ -177,10 +177,10 @@ public class GroupMembers : SceneScript
                                                                     // counted.
                                                                     Core.Group.JoinedMemberCount--;
                                                                     Core.ShowOkDialog(string.Format(TextResource.group_member_blocked, member.Name), null);
-                                                                    // BLOCK_LEFT is the status the member will have, so
+                                                                    // Blocked is the status the member will have, so
                                                                     // RemoveTargetIfLeft can drop it from a list
                                                                     // filtered by another status.
-                                                                    getMembers(react2, ex2, member, MemberStatus.BLOCK_LEFT);
+                                                                    getMembers(react2, ex2, member, MemberStatus.Blocked);
                                                                 }
                                                                 // Runs on success and failure alike, balancing the
                                                                 // EnterBusy call above.
@@ -193,7 +193,7 @@ public class GroupMembers : SceneScript
                 }
             };
         }
-        if (member.MemberStatus == MemberStatus.BLOCK_LEFT && Core.Group.IsOwner)
+        if (member.MemberStatus == MemberStatus.Blocked && Core.Group.IsOwner)
         {
             yield return new ItemFolder(ItemType.Button){Name=TextResource.button_unblock, Width = 0F, Click=()=>
                 {
@@ -215,7 +215,7 @@ public class GroupMembers : SceneScript
                                                                 {
                                                                     Core.Group.JoinedMemberCount++;
                                                                     Core.ShowOkDialog(string.Format(TextResource.group_member_unblocked, member.Name), null);
-                                                                    getMembers(react2, ex2, member, MemberStatus.PERMIT);
+                                                                    getMembers(react2, ex2, member, MemberStatus.Joined);
                                                                 }
                                                                 Core.LeaveBusy();
                                                             });
@@ -227,7 +227,7 @@ public class GroupMembers : SceneScript
             };
         }
         // CanDecline is a static false, so this button appears only if that flag is set to true.
-        if (CanDecline && member.MemberStatus == MemberStatus.REQUEST && Core.Group.IsOwner)
+        if (CanDecline && member.MemberStatus == MemberStatus.Waiting && Core.Group.IsOwner)
         {
             yield return new ItemFolder(ItemType.Button){Name=TextResource.button_decline, Width = 0F, Click=()=>
                 {
@@ -248,7 +248,7 @@ public class GroupMembers : SceneScript
                                                                 if(Core.GroupTalkTest(react2, ex2))
                                                                 {
                                                                     Core.ShowOkDialog(string.Format(TextResource.group_member_declined, member.Name, Core.Group.Name), null);
-                                                                    getMembers(react2, ex2, member, MemberStatus.NONE);
+                                                                    getMembers(react2, ex2, member, MemberStatus.NotJoined);
                                                                 }
                                                                 Core.LeaveBusy();
                                                             });
@@ -259,7 +259,7 @@ public class GroupMembers : SceneScript
                 }
             };
         }
-        if (member.MemberStatus == MemberStatus.REQUEST && Core.Group.IsOwner)
+        if (member.MemberStatus == MemberStatus.Waiting && Core.Group.IsOwner)
         {
             yield return new ItemFolder(ItemType.Button){Name=TextResource.button_accept, Width = 0F, Click=()=>
                 {
@@ -281,7 +281,7 @@ public class GroupMembers : SceneScript
                                                                 {
                                                                     Core.Group.JoinedMemberCount++;
                                                                     Core.ShowOkDialog(string.Format(TextResource.group_member_accepted, member.Name, Core.Group.Name), null);
-                                                                    getMembers(react2, ex2, member, MemberStatus.PERMIT);
+                                                                    getMembers(react2, ex2, member, MemberStatus.Joined);
                                                                 }
                                                                 Core.LeaveBusy();
                                                             });
@@ -294,7 +294,7 @@ public class GroupMembers : SceneScript
         }
         // Ownership cannot be handed to the user themselves, only to a permitted member, and not
         // in a read-only group.
-        if (Core.Group.IsOwner && Core.AccountName != member.AccountName && member.MemberStatus==MemberStatus.PERMIT && Core.Group.Permission!=GroupPermission.READ)
+        if (Core.Group.IsOwner && Core.AccountName != member.AccountName && member.MemberStatus==MemberStatus.Joined && Core.Group.Permission!=GroupPermission.Forum)
         {
             yield return new ItemFolder(ItemType.Button){Name=TextResource.button_transfer, Width = 0F, Click=()=>
                 {
@@ -338,8 +338,8 @@ public class GroupMembers : SceneScript
                 }
             };
         }
-        // A friend request is offered only to permitted members whose friend status is NONWORKING.
-        if (member.MemberStatus == MemberStatus.PERMIT && member.FriendStatus == FriendStatus.NONWORKING)
+        // A friend request is offered only to permitted members whose friend status is None.
+        if (member.MemberStatus == MemberStatus.Joined && member.FriendStatus == FriendStatus.None)
         {
             yield return new ItemFolder(ItemType.Button){Name=TextResource.button_add_friend, Width = 0F, Click=()=>
                 {

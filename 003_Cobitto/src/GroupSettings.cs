@@ -21,7 +21,7 @@ public class GroupSettings : SceneScript {
 							// screen reads all of them from Core and would otherwise keep the last
 							// entry's values.
 							Core.MembersHeader = TextResource.scene_group_members;
-							Core.TargetMemberStatus = MemberStatus.Accepted; 
+							Core.TargetMemberStatus = MemberStatus.Joined; 
 							Core.AddGroupMembersEnabled = false;
 							Core.ActionToMember = ShowProfile; 
 							Core.PushLevel("GroupMembers");} },
@@ -37,9 +37,9 @@ public class GroupSettings : SceneScript {
 				new ItemFolder (2) { Name = TextResource.scene_change_wallpaper, IsCollapsed = ()=>true, Click = ()=>{Core.PushLevel("BackgroundSelector");} },
 				new ItemFolder (2) { 
 							GetName = new GetHandler<string>(
-								()=> Core.Group.Permission == GroupPermission.OpenToPublic ? TextResource.button_make_public : TextResource.button_make_private),
+								()=> Core.Group.Permission == GroupPermission.Public ? TextResource.button_make_public : TextResource.button_make_private),
 									IsCollapsed = ()=>true,
-						Click = ()=>{Core.ShowDialog(Core.Group.Permission == GroupPermission.OpenToPublic ? TextResource.group_to_make_public : TextResource.group_to_make_private, (react, ex)=>{
+						Click = ()=>{Core.ShowDialog(Core.Group.Permission == GroupPermission.Public ? TextResource.group_to_make_public : TextResource.group_to_make_private, (react, ex)=>{
 									if(Core.TestResult(react, ex))
 									{
 										// Copies every current field so the edit changes only the
@@ -50,7 +50,7 @@ public class GroupSettings : SceneScript {
 														About = Core.Group.About, 
 														Name = Core.Group.Name, 
 														Owner = Core.Group.Owner, 
-														Permission = Core.Group.Permission == GroupPermission.OpenToPublic ? GroupPermission.Private : GroupPermission.OpenToPublic,
+														Permission = Core.Group.Permission == GroupPermission.Public ? GroupPermission.Private : GroupPermission.Public,
 														Tags = Core.Group.Tags,
 														IsOwner = Core.Group.IsOwner};
 										
@@ -78,12 +78,12 @@ public class GroupSettings : SceneScript {
 				new ItemFolder (2) { Name = TextResource.scene_transfer_ownership, IsCollapsed = ()=>true, Click = ()=>{
 							Core.MembersHeader = TextResource.scene_transfer_ownership;
 							Core.AddGroupMembersEnabled = false;
-							Core.TargetMemberStatus = MemberStatus.Accepted; 
+							Core.TargetMemberStatus = MemberStatus.Joined; 
 							Core.ActionToMember = Handover; 
 							Core.PushLevel("GroupMembers");} },
 				new ItemFolder (2) { Name = TextResource.scene_group_block_users, IsCollapsed = ()=>true, Click = ()=>{
 							Core.MembersHeader = TextResource.scene_group_block_users;
-							Core.TargetMemberStatus = MemberStatus.Accepted; 
+							Core.TargetMemberStatus = MemberStatus.Joined; 
 							Core.AddGroupMembersEnabled = false;
 							Core.ActionToMember = Block; 
 							Core.PushLevel("GroupMembers");} },
@@ -211,7 +211,7 @@ public class GroupSettings : SceneScript {
 					// getMembers is handed the status the member should now have; a true result
 					// counts as success and shows the confirmation, otherwise the server error is
 					// shown.
-					if(getMembers(react2, ex2, member, MemberStatus.Accepted))
+					if(getMembers(react2, ex2, member, MemberStatus.Joined))
 					{
 						Core.ShowOkDialog(string.Format(TextResource.group_member_accepted, member.Name, Core.Group.Name), null);
 					}
@@ -264,7 +264,7 @@ public class GroupSettings : SceneScript {
 	}
 	
 	/// <summary>
-	/// Member action for the blocked list; on success the member is reported with Accepted status.
+	/// Member action for the blocked list; on success the member is reported with Joined status.
 	/// </summary>
 	private void Unblock(Member member, Core.GetListHandler<bool, Member, MemberStatus> getMembers) {
 		if(Core.Group.IsOwner == false)
@@ -281,7 +281,7 @@ public class GroupSettings : SceneScript {
 					Tags = Core.Group.Tags, 
 				};
 				Core.Client.UnblockGroupMember(group.Id, member.AccountName, (react2, ex2)=>{
-					if(getMembers(react2, ex2, member, MemberStatus.Accepted))
+					if(getMembers(react2, ex2, member, MemberStatus.Joined))
 					{
 						Core.ShowOkDialog(string.Format(TextResource.group_member_unblocked, member.Name), null);
 					}

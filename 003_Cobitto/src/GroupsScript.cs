@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Cyvanix.Cobitto;
 using System.Linq;
 using Cyvanix.Cobitto.Net;
-using Resources = Cyvanix.Cobitto.Resources;
 
 public class GroupsScript : SceneScript {
 	public GUIStyle Style;
@@ -47,7 +46,7 @@ public class GroupsScript : SceneScript {
 
 		Core.SignIn((react, ex)=>{
 			if(Core.GroupTalkTest(react, ex))
-				GetGroups(Direction.Newer);
+				GetGroups(Direction.Current);
 			else
 			{
 				Core.ShowOkDialog(react, ex);
@@ -56,15 +55,15 @@ public class GroupsScript : SceneScript {
 	}
 
 	/// <summary>
-	/// Loads a page of groups. Newer restarts from an empty list with a default range; any other
+	/// Loads a page of groups. Current restarts from an empty list with a default range; any other
 	/// direction builds its range from the groups already held.
 	/// </summary>
 	private void GetGroups(Direction direction) {
-		if(direction == Direction.Invalid) return;
+		if(direction == Direction.None) return;
 
-		if(direction == Direction.Newer) Groups = new List<Group>(0);
+		if(direction == Direction.Current) Groups = new List<Group>(0);
 
-		var range = direction == Direction.Newer ? Range.CreateDefault(ItemsPerPage) : Range.Create(Groups, ItemsPerPage, direction);
+		var range = direction == Direction.Current ? Range.CreateDefault(ItemsPerPage) : Range.Create(Groups, ItemsPerPage, direction);
 		
 		Core.EnterBusy();
 		Core.Client.GetGroups(range, (react, ex)=>{
@@ -96,7 +95,7 @@ public class GroupsScript : SceneScript {
 				// This only reassigns the local parameter; the reload happens through GetGroups,
 				// which resets the Groups field.
 				groups = new List<Group>(0);
-				GetGroups(Direction.Newer);
+				GetGroups(Direction.Current);
 			}),
 
 			new ItemFolder(2) { Name = TextResource.scene_discover_group, Click = ()=>{Core.PushLevel("FindGroups");} },

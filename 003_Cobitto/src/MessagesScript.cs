@@ -104,9 +104,9 @@ public class MessagesScript : SceneScript
         reloading = true;
         this.direction = direction;
 
-        // Prev asks for one extra message. With 5 per page, 6 are requested.
+        // Previous asks for one extra message. With 5 per page, 6 are requested.
         int loadMessagesPerPage = MessagesPerPage;
-        if (direction == Direction.Prev)
+        if (direction == Direction.Previous)
         {
             loadMessagesPerPage++;
         }
@@ -219,10 +219,10 @@ public class MessagesScript : SceneScript
 
         if (items != null)
         {
-            // With 5 per page, a Prev reply of 6 keeps only the last 5. A reply of 5 or fewer sets
-            // init, which forces the top message to be pinned again to the new first message.
-            var init = direction == Direction.Prev && items.Count <= MessagesPerPage;
-            if (direction == Direction.Prev && items.Count > MessagesPerPage)
+            // With 5 per page, a Previous reply of 6 keeps only the last 5. A reply of 5 or fewer
+            // sets init, which forces the top message to be pinned again to the new first message.
+            var init = direction == Direction.Previous && items.Count <= MessagesPerPage;
+            if (direction == Direction.Previous && items.Count > MessagesPerPage)
             {
                 items = items.Last(MessagesPerPage).ToList();
             }
@@ -394,7 +394,7 @@ public class MessagesScript : SceneScript
                 {
                     GUILayout.BeginHorizontal();
                     GUILayout.FlexibleSpace();
-                    if (Core.Button(TextResource.button_action_to_message, showButton, Buttons.O, KeyCode.Return, GUILayout.MinWidth(300)) != ButtonState.None)
+                    if (Core.Button(TextResource.button_action_to_message, showButton, Buttons.O, KeyCode.Return, GUILayout.MinWidth(300)) != InputDeviceType.None)
                     {
                         Core.ShowDialog(string.Format(TextResource.action_to_message, message.UserName), new Cyvanix.Cobitto.ItemList(0) { Items = CreateActionItems(message, GetMessages).ToList() });
                     }
@@ -561,7 +561,7 @@ public class MessagesScript : SceneScript
                                                 Core.ShowOkDialog(TextResource.message_removed);
                                                 // The reload is queued through Core.EnqueueTask
                                                 // instead of being run inside the callback.
-                                                Core.EnqueueTask(() => getMessages(react3, ex3, message, MemberStatus.Left));
+                                                Core.EnqueueTask(() => getMessages(react3, ex3, message, MemberStatus.Blocked));
                                             }
                                         });
                                 }

@@ -112,7 +112,7 @@ public class MilerelImageViewScript : MonoBehaviour
                 {
                     Width = texture.width,
                     Height = texture.height,
-                    Format = Format.RGBA32,
+                    Format = Format.Rgba32,
                     Name = "{images}/thumbnail",
                     GammaValue = 2.2f,
                     LevelCount = 0,

@@ -150,7 +150,7 @@ public class ProfileScript : SceneScript
 					// Only the owner can take a new snapshot, and only when avatars are on.
 					if (Core.UserIsMine && Core.AvatarEnabled)
 					{
-						if (Core.Button(new Rect(1092, 398, 168, 168), CameraStyle, selected) != InputDeviceType.None)
+						if (Core.Button(new Rect(1092, 398, 168, 168), CameraStyle, selected, Buttons.O, KeyCode.Return) != InputDeviceType.None)
 						{
 							if (Core.UserIsMine)
 							{
@@ -184,7 +184,7 @@ public class ProfileScript : SceneScript
 						Core.AvatarEnabled ? new Rect(888, 266, 576, 96) : new Rect(848, 318, 584, 96),
 						edit.Profile.Name ?? string.Empty,
 						ref selected,
-						enable: Core.UserIsMine,
+						editable: Core.UserIsMine,
 						maxLength: 16, multiline: false, secure: false,
 						style: selected ? script.EditableTextAreaStyle : TextFieldStyle);
 
@@ -236,7 +236,7 @@ public class ProfileScript : SceneScript
 			},
 			new ItemFolder
 			{
-				IsCollapsed		= () => Core.Friend == null || Core.Friend.Status != FriendStatus.Confirmed,
+				IsCollapsed		= () => Core.Friend == null || Core.Friend.Status != FriendStatus.None,
 				Rect			= Core.AvatarEnabled ? new Rect(1296, 398, 168, 168) : new Rect(990, 450, 300, 96),
 				Name			= TextResource.button_add_friend,
 				Click			= () => Core.EnqueueTask(() =>

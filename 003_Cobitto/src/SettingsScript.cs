@@ -59,7 +59,7 @@ public class SettingsScript : SceneScript
 					IsCollapsed = () => !Core.AvatarEnabled,
 					Click = () =>
 					{
-						Core.Gender = Gender.Undefined;
+						Core.Gender = Gender.None;
 						Core.PushLevel("GenderSelector");
 					}
 				},
@@ -101,7 +101,7 @@ public class SettingsScript : SceneScript
 								Core.EnterBusy();
 								// Pings with a 30 timeout to show the result of a slow request in
 								// a dialog.
-								Core.Client.Ping(timeout: 30, react: (ok2, ex2) =>
+								Core.Client.Ping(null, null, null, sleep: 30, react: (ok2, ex2) =>
 								{
 									Core.LeaveBusy();
 									

@@ -19,7 +19,7 @@ public class SplashScript : MonoBehaviour
 		yield return new WaitForSeconds(3);
 
 		// Gender selection comes first only when avatars are on and no gender has been chosen.
-		if (Core.AvatarEnabled && Core.Gender == Gender.Undefined)
+		if (Core.AvatarEnabled && Core.Gender == Gender.None)
 		{
 			Core.PushLevel("GenderSelector");
 		}

@@ -144,7 +144,7 @@ public class TopScript : SceneScript
                     dy = ty;
                 }
 				// Falls back to the shared Style when the per-item style is not assigned.
-				if (Core.Button(new Rect(x, y + dy, w, h), (selected ? focusedStyle : style) ?? Style, selected, Buttons.O, KeyCode.Return))
+				if (Core.Button(new Rect(x, y + dy, w, h), (selected ? focusedStyle : style) ?? Style, selected, Buttons.O, KeyCode.Return) != InputDeviceType.None)
 				{
                     // Only changes the local parameter; the returned value is always false.
                     selected = true;

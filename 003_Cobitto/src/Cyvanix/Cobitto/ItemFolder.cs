@@ -37,6 +37,10 @@ namespace Cyvanix.Cobitto {
     public ItemFolder(int stop = 2) {
       Stop = stop;
     }
+    public ItemFolder(ItemType type) : this((int)type) {
+    }
+    public ItemFolder(Net.FolderType type) : this((int)type) {
+    }
     #region property
     public string Name {
       set {

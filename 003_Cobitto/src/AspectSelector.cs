@@ -56,6 +56,8 @@ class AspectSelector : MonoBehaviour
         
         {
             gameObject.name = "Cobbito";
+            // The loader that FrenbeeState.Background loads into.
+            gameObject.AddComponent<CobittoLoaderScript>();
         }
         
         return gameObject;

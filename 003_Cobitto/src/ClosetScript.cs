@@ -216,11 +216,13 @@ public class ClosetScript : SceneScript
         if (clicked || (selected && Core.GetKey(KeyCode.Return)))
         {
             // An item link equips the item; a folder without Click opens it, and a null result
-            // keeps the current list.
+            // keeps the current list; a tile with Click (Remove) runs it.
             if (folder.Link != null)
                 this.frenbee.ChangeAspect(folder.Link);
             else if (folder.Click == null)
                 this.list.Items = this.GetFolders(folder, this.rootFolder) ?? this.list.Items;
+            else
+                folder.PerformClick();
         }
         return clicked;
     }

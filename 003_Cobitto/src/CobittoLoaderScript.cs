@@ -409,6 +409,9 @@ public partial class CobittoLoaderScript : MonoBehaviour
 		
 		var textures = new Dictionary<Image, Texture>();
 		
+		// Readies each model's bone order and morph positions, which playing and morphing use.
+		document.Models.ForEach(model => { model.ValidateBones(); model.ValidateMorph(); });
+		
 		foreach(var model in document.Models)
 		{
 			var meshFilters = this.GetComponent<MeshFilter>();
@@ -592,6 +595,9 @@ public partial class CobittoLoaderScript : MonoBehaviour
 			}
 			
 			renderer.bones = bones;
+			// From here the animation plays on this model and its bones drive the new transforms.
+			this.avatarDocument = document;
+			this.player.Model = model;
 			// Waits one frame so the new transform hierarchy has settled before its world matrices
 			// are read.
 			yield return null;

@@ -2442,7 +2442,7 @@ public static class Core
 		GUILayout.BeginHorizontal();
 		GUILayout.FlexibleSpace();
 		Texture2D t = script.EmptyContentIcon;
-		GUILayout.Label(t, GUILayout.Width(t.width), GUILayout.Height(t.height));
+		if(t != null) GUILayout.Label(t, GUILayout.Width(t.width), GUILayout.Height(t.height));
 		GUILayout.FlexibleSpace();
 		GUILayout.EndHorizontal();
 		GUILayout.FlexibleSpace();
@@ -2465,7 +2465,7 @@ public static class Core
 			
 			GUI.BeginGroup(rect, script.EmptyContentStyle);
 			Texture2D t = script.EmptyContentIcon;
-			GUI.Label(new Rect((rect.width - t.width) * 0.5f, (rect.height - t.height) * 0.5f, t.width, t.height), t);
+			if(t != null) GUI.Label(new Rect((rect.width - t.width) * 0.5f, (rect.height - t.height) * 0.5f, t.width, t.height), t);
 			GUI.EndGroup();
 
 			return false; } };
@@ -2734,7 +2734,7 @@ public static class Core
 			Debug.Log("ShowOkDialog ex = " + ex);
 			if(subEx != null && subEx.Message != null) {
 				Debug.Log("ShowOkDialog Exception: " + subEx.Message);
-				if(subEx.Message.StartsWith("Aborted.") || subEx.Message.StartsWith("The operation has timed out"))
+				if(subEx.Message.StartsWith("Aborted.") || subEx.Message.StartsWith("The request was aborted") || subEx.Message.StartsWith("The operation has timed out"))
 				{
 					ShowOkDialog(TextResource.network_timeout);
 				}

@@ -236,7 +236,8 @@ public class CreateGroupScript : SceneScript
 					Width = 0f,
 					Name = NewGroup ? TextResource.button_create : TextResource.button_save,
 					IsCollapsed = () => !Editable,
-					IsEnabled = () => !string.IsNullOrEmpty(edit.Name) && (NewGroup || !Equals()),
+					// The default name is blank lines, so a name of blanks only counts as empty.
+					IsEnabled = () => !string.IsNullOrEmpty(edit.Name.Trim()) && (NewGroup || !Equals()),
 					Click = NewGroup ? new Action(AddGroup) : new Action(EditGroup),
 				},
 				new ItemFolder((int)FolderType.Default)

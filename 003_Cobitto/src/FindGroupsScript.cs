@@ -54,6 +54,8 @@ public class FindGroupsScript : SceneScript
 
 	void GetGroups(Mode mode)
 	{
+		// A search or a ranking tab starts at its list's first page, not at the groups shown.
+		Groups = new List<Group>(0);
 		this.mode = mode;
 		GetGroups(Direction.Current);
 	}
@@ -64,9 +66,9 @@ public class FindGroupsScript : SceneScript
 		if (direction == Direction.None)
 			return;
 		this.direction = direction;
-		// An empty tag skips the fetch in every mode, including Hot and Latest, and leaves the
-		// direction stored.
-		if (String.IsNullOrEmpty(groupTag)) {
+		// An empty tag skips the tag search and leaves the direction stored; Hot and Latest need
+		// no tag.
+		if (mode == Mode.Tag && String.IsNullOrEmpty(groupTag)) {
 			Debug.Log("Skipped to GetGroups due to search tag is empty or null.");
 			return;
 		}

@@ -204,10 +204,11 @@ public class ProfileScript : SceneScript
 				Name			= TextResource.button_save,
 				Click			= () =>
 				{
-					// Saving is skipped while no thumbnail exists, even if only the text changed.
+					// With avatars on, saving is skipped while no thumbnail exists (its PNG is sent);
+					// with them off the thumbnail is not sent, so a missing image does not matter.
 					var userTag = edit.Tag as UserTag;
 
-					if (userTag != null && userTag.Thumbnail != null)
+					if (userTag != null && (userTag.Thumbnail != null || !Core.AvatarEnabled))
 					{
 						Core.EnterBusy();
 						// The PNG is sent only when avatars are on.

@@ -16,7 +16,7 @@ using Object = UnityEngine.Object;
 
 public sealed class Host
 {
-	public const string FirstScene = "Splash";
+	const string FirstScene = "Splash";
 
 	// The scripts of the first scene that stay for the whole run (each calls DontDestroyOnLoad).
 	static readonly string[] Persistent = { "ResourcesScript", "HeaderScript", "Guide", "Status", "StatisticsLogger" };
@@ -104,8 +104,8 @@ public sealed class Host
 
 	// Unity fills a script's serialized fields when it loads a scene: a GUIStyle, GUIContent,
 	// AnimationCurve or string left empty in the inspector is an empty one, not null. Object
-	// references (textures) stay null; a GUISkin gets a plain skin, as the screens that draw only
-	// with one are given in their scenes.
+	// references (textures) stay null, except a GUISkin, which gets a plain skin: their scenes give
+	// one to the screens that draw nothing without it (Settings) or read its styles (Messages).
 	static void Add(GameObject go, Type type)
 	{
 		Component script = go.AddComponent(type);
@@ -223,7 +223,8 @@ public sealed class Host
 
 	static readonly string[] PadNames = { "O", "U", "Y", "A", "L1", "L2", "R1", "R2", "L3", "R3", "DPU", "DPD", "DPL", "DPR", "DPC" };
 
-	// A controller button, named as the screens' guides name it (O, A, L1, DPD, ...), held for one frame.
+	// A controller button, named as the screens' guides name it (O, A, L1, DPD, ...), held for one
+	// frame; the names are in the order of OuyaSDK.KeyEnum from BUTTON_O.
 	void Pad(string name)
 	{
 		int i = Array.IndexOf(PadNames, name.ToUpperInvariant());
@@ -238,7 +239,7 @@ public sealed class Host
 	}
 
 	/// <summary>The scene and what the last frame drew, one control a line: [index] kind "text" @x,y wxh.</summary>
-	public static string Screen()
+	static string Screen()
 	{
 		StringBuilder text = new StringBuilder("scene " + Application.loadedLevelName);
 		foreach (DrawnControl c in StandIn.Drawn)
@@ -266,7 +267,7 @@ public sealed class Host
 	}
 
 	/// <summary>The game objects, their components and mesh sizes.</summary>
-	public static string Objects()
+	static string Objects()
 	{
 		StringBuilder text = new StringBuilder();
 		foreach (GameObject go in StandIn.GameObjects)
@@ -290,7 +291,8 @@ public sealed class Host
 
 	public static void Main(string[] args)
 	{
-		string server = null, scene = null;
+		// The server stand-in on this machine, unless --server names another.
+		string server = "http://127.0.0.1:8080/", scene = null;
 		for (int i = 0; i + 1 < args.Length; i++)
 		{
 			if (args[i] == "--server")

@@ -226,7 +226,7 @@ public class FriendsScript : SceneScript
                 {
                     Core.ShowDialog
                         (
-                            string.Format(TextResource.friend_to_remove, friend.User.DisplayName, Core.Group.Name),
+                            string.Format(TextResource.friend_to_remove, friend.User.DisplayName),
                             (react, ex) =>
                             {
                                 if (Core.TestResult(react, ex))
@@ -262,7 +262,7 @@ public class FriendsScript : SceneScript
                 {
                     Core.ShowDialog
                         (
-                            string.Format(TextResource.friend_to_decline, friend.User.DisplayName, Core.Group.Name),
+                            string.Format(TextResource.friend_to_decline, friend.User.DisplayName),
                             (react, ex) =>
                             {
                                 if (Core.TestResult(react, ex))
@@ -329,7 +329,7 @@ public class FriendsScript : SceneScript
                 {
                     Core.ShowDialog
                         (
-                            string.Format(TextResource.friend_to_block, friend.User.DisplayName, Core.Group.Name),
+                            string.Format(TextResource.friend_to_block, friend.User.DisplayName),
                             (react, ex) =>
                             {
                                 if (Core.TestResult(react, ex))
@@ -368,7 +368,7 @@ public class FriendsScript : SceneScript
                 {
                     Core.ShowDialog
                         (
-                            string.Format(TextResource.friend_to_unblock, friend.User.DisplayName, Core.Group.Name),
+                            string.Format(TextResource.friend_to_unblock, friend.User.DisplayName),
                             (react, ex) =>
                             {
                                 if (Core.TestResult(react, ex))

@@ -37,7 +37,7 @@ namespace Tests.Screens
             {
                 app.Do("wait 2.5");
                 Assert.Equal("Splash", app.Scene);
-                app.WaitForScene("Top", 2);
+                app.WaitForScene("Top");
                 Assert.Equal(3, app.Screen.Split('\n').Count(l => l.EndsWith(" 360x160")));
 
                 app.Do("pad A");

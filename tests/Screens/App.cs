@@ -100,7 +100,8 @@ namespace Tests.Screens
         /// <summary>Clicks the control with that label; fails when none is drawn and enabled.</summary>
         public void Click(string label)
         {
-            Do("click " + label);
+            string output = Do("click " + label);
+            Assert.True(output.Length == 0, output + "\n" + Screen);
         }
 
         /// <summary>Whether a control with that label is drawn and enabled.</summary>
@@ -109,14 +110,23 @@ namespace Tests.Screens
             return Screen.Split('\n').Any(l => l.Contains("] Button \"" + label + "\"") && !l.EndsWith("(disabled)"));
         }
 
-        /// <summary>Opens the text field under the label (the first control drawn after it) and types the text.</summary>
+        /// <summary>
+        /// Opens the text field under the label (the first control drawn after it), once it is
+        /// enabled (a screen that signs in on entry disables it meanwhile), and types the text.
+        /// </summary>
         public void Fill(string label, string text)
         {
-            string[] lines = Screen.Split('\n');
-            int at = Array.FindIndex(lines, l => l.Contains(" \"" + label + "\""));
-            Assert.True(at > 0, "no field " + label + "\n" + string.Join("\n", lines));
-            string index = lines[at + 1].Substring(1, lines[at + 1].IndexOf(']') - 1);
-            Do("click " + index, "type " + text);
+            for (DateTime end = DateTime.Now.AddSeconds(10); ; Do("wait 0.1"))
+            {
+                string[] lines = Screen.Split('\n');
+                int at = Array.FindIndex(lines, l => l.Contains(" \"" + label + "\""));
+                if (at > 0 && at + 1 < lines.Length && !lines[at + 1].EndsWith("(disabled)"))
+                {
+                    Do("click " + lines[at + 1].Substring(1, lines[at + 1].IndexOf(']') - 1), "type " + text);
+                    return;
+                }
+                Assert.True(DateTime.Now < end, "no field " + label + "\n" + string.Join("\n", lines));
+            }
         }
 
         /// <summary>A PlayerPrefs string of the program.</summary>
@@ -166,6 +176,7 @@ namespace Tests.Screens
             {
                 Do("quit");
             }
+            context.Unload();
             try
             {
                 Directory.Delete(folder, true);
@@ -204,6 +215,10 @@ namespace Tests.Screens
         sealed class Context : AssemblyLoadContext
         {
             static readonly string[] Shared = { "xunit", "Microsoft.", "testhost" };
+
+            public Context() : base(isCollectible: true)
+            {
+            }
 
             protected override Assembly Load(AssemblyName name)
             {

@@ -1,0 +1,412 @@
+// The avatar world, the screens that change it and the dev scenes, run through the host on the
+// placeholder StreamingAssets and on documents the tests write (issue 8).
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using Cyvanix.Cobitto;
+using UnityEngine;
+using Xunit;
+using Camera = UnityEngine.Camera;
+using Image = Cyvanix.Cobitto.Image;
+
+namespace Tests.World
+{
+    using App = Tests.Screens.App;
+
+    public class WorldTests
+    {
+        // Items of the placeholder registries.
+        const string MaleBody = "b0a9d76c-cb8c-4078-b2eb-568bc8a85288";
+        const string Tops1 = "5fc8356e-4e76-4c9b-80b5-e72d3dacab28";
+        const string Tops2 = "5b55e894-faaf-42ac-aeac-0482ed2b9a44";
+        const string Glasses = "76b94784-4ccf-4744-acb8-726a548b683c";
+        const string Stage = "c4e69354-5414-4c4a-8543-c9d7489eeb8d";
+
+        static string Objects(App app, string name)
+        {
+            return app.Do("objects").Split('\n').FirstOrDefault(l => l.StartsWith(name + ":")) ?? string.Empty;
+        }
+
+        static void Until(App app, Func<bool> condition, string what)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(10); !condition(); app.Do("wait 0.1"))
+            {
+                Assert.True(DateTime.Now < end, what);
+            }
+        }
+
+        // The indices of the buttons of that size ("150x150"), as the screen lists them.
+        static string[] Buttons(App app, string size)
+        {
+            return app.Screen.Split('\n').Where(l => l.Contains("] Button ") && l.EndsWith(" " + size)).Select(l => l.Substring(1, l.IndexOf(']') - 1)).ToArray();
+        }
+
+        // GenderSelector: the male button (left), then the world is reset and Top shows it.
+        static void ChooseMale(App app)
+        {
+            app.Do("scene GenderSelector");
+            app.WaitForScene("GenderSelector");
+            app.Do("click " + Buttons(app, "400x380")[0]);
+            app.WaitForScene("Top");
+        }
+
+        // Room → Closet → the category folder at that position.
+        static void OpenCloset(App app, int folder)
+        {
+            app.Do("scene Room");
+            app.WaitForScene("Room");
+            app.Do("click " + Buttons(app, "360x160")[0]);
+            app.WaitForScene("Closet");
+            // The 20 category folders.
+            Until(app, () => Buttons(app, "150x150").Length == 20, app.Screen);
+            app.Do("click " + Buttons(app, "150x150")[folder]);
+        }
+
+        [Fact]
+        public void World_WithGender_BuildsAvatarAndRoomAndPlaysTheAnimation()
+        {
+            using (App app = new App())
+            {
+                app.Inside(typeof(WorldTests), nameof(SetPref), "Gender", "Female");
+                app.WaitForScene("Top");
+                Until(app, () => Objects(app, "MyAvatar").Contains("SkinnedMeshRenderer(10 vertices, 6 triangles)"), Objects(app, "MyAvatar"));
+                Assert.Contains("SkinnedMeshRenderer(4 vertices, 2 triangles)", Objects(app, "MyRoom"));
+                Assert.Equal(3, app.Inside(typeof(WorldTests), nameof(AvatarBones)));
+
+                float[] angles = new float[3];
+                for (int i = 0; i < angles.Length; i++)
+                {
+                    app.Do("wait 0.15");
+                    angles[i] = (float)app.Inside(typeof(WorldTests), nameof(SpineAngle));
+                }
+                Assert.True(angles.Distinct().Count() > 1, string.Join(", ", angles));
+            }
+        }
+
+        static void SetPref(string key, string value)
+        {
+            PlayerPrefs.SetString(key, value);
+        }
+
+        static int AvatarBones()
+        {
+            return GameObject.Find("MyAvatar").GetComponent<SkinnedMeshRenderer>().bones.Length;
+        }
+
+        static float SpineAngle()
+        {
+            return GameObject.Find("Spine").transform.localRotation.z;
+        }
+
+        [Fact]
+        public void GenderSelector_Male_StoresDefaultsAndTopShowsTheWorld()
+        {
+            using (App app = new App("GenderSelector"))
+            {
+                app.Do("wait 0.2");
+                app.Do("click " + Buttons(app, "400x380")[0]);
+                app.WaitForScene("Top");
+                Assert.Equal("Male", app.Pref("Gender"));
+                Assert.Contains(MaleBody, app.Pref("Aspects"));
+                Assert.Contains(Tops1, app.Pref("Aspects"));
+                Assert.Contains("Wallpaper(Clone) (inactive)", app.Do("objects"));
+                Until(app, () => Objects(app, "MyAvatar").Contains("(10 vertices, 6 triangles)"), Objects(app, "MyAvatar"));
+            }
+        }
+
+        [Fact]
+        public void Closet_ChoosingTopsReplacesTheTopsAndTheServerKeepsThem()
+        {
+            string name = App.NewName();
+            using (App app = new App("Top"))
+            {
+                app.SignUp(name, "password1");
+                ChooseMale(app);
+                OpenCloset(app, 0);
+                // Tops: the way back, then both tops of the registry.
+                string[] tiles = Buttons(app, "150x150");
+                Assert.Equal(3, tiles.Length);
+                app.Do("click " + tiles[2]);
+                Until(app, () => app.Pref("Aspects").Contains(Tops2), app.Pref("Aspects"));
+                Assert.DoesNotContain(Tops1, app.Pref("Aspects"));
+                app.Do("wait 1");
+            }
+            using (App app = new App("Top"))
+            {
+                app.Do("scene ChangeAccount");
+                app.WaitForScene("ChangeAccount");
+                app.Fill("Username or Email Address", name);
+                app.Fill("Password (8-16 characters)", "password1");
+                app.Click("Login");
+                app.WaitForScene("Top");
+                Until(app, () => app.Pref("Aspects").Contains(Tops2), app.Pref("Aspects"));
+                Assert.Equal("Male", app.Pref("Gender"));
+            }
+        }
+
+        [Fact]
+        public void Closet_RemoveTakesTheGlassesOff()
+        {
+            using (App app = new App("Top"))
+            {
+                ChooseMale(app);
+                OpenCloset(app, 4);
+                // Glasses: the way back, Remove, then the glasses of the registry.
+                string[] tiles = Buttons(app, "150x150");
+                Assert.Equal(3, tiles.Length);
+                app.Do("click " + tiles[2]);
+                Until(app, () => Objects(app, "MyAvatar").Contains("(14 vertices"), Objects(app, "MyAvatar"));
+                Assert.Contains(Glasses, app.Pref("Aspects"));
+
+                app.Do("click " + tiles[1]);
+                Until(app, () => Objects(app, "MyAvatar").Contains("(10 vertices"), Objects(app, "MyAvatar"));
+                Assert.DoesNotContain(Glasses, app.Pref("Aspects"));
+            }
+        }
+
+        [Fact]
+        public void BackgroundSelector_ListsTheStageAndLoadsItIntoMyRoom()
+        {
+            using (App app = new App("Top"))
+            {
+                ChooseMale(app);
+                Until(app, () => Objects(app, "MyRoom").Contains("(4 vertices"), Objects(app, "MyRoom"));
+                app.Do("scene BackgroundSelector");
+                app.WaitForScene("BackgroundSelector");
+                app.Do("wait 0.2");
+                // One tile, the size of its 150x150 thumbnail.
+                string[] tiles = Buttons(app, "150x150");
+                Assert.Single(tiles);
+                app.Do("click " + tiles[0]);
+                Until(app, () => Objects(app, "MyRoom").Contains("(8 vertices"), Objects(app, "MyRoom"));
+            }
+        }
+
+        [Fact]
+        public void ItemCacheViewer_TabsListTheItemsAndLoadTheChosenOne()
+        {
+            using (App app = new App("ItemCacheViewer"))
+            {
+                Assert.True(app.WaitFor("\"5 item(s)\""), app.Screen);
+                app.Click("Tops 2");
+                Until(app, () => Objects(app, "Frenbee").Contains("(4 vertices"), Objects(app, "Frenbee"));
+
+                app.Click("background");
+                Assert.True(app.WaitFor("\"2 item(s)\""), app.Screen);
+                app.Click("Plain Stage");
+                Until(app, () => Objects(app, "Frenbee").Contains("(8 vertices"), Objects(app, "Frenbee"));
+
+                app.Click("animation");
+                Assert.True(app.WaitFor("Button \"Dress\""), app.Screen);
+            }
+        }
+
+        [Fact]
+        public void CobittoTestScript_ReadsTheCbtxIntoMeshesAndWritesOneBack()
+        {
+            string written = null;
+            try
+            {
+                using (App app = new App("Top"))
+                {
+                    written = (string)app.Inside(typeof(WorldTests), nameof(StartCobittoTest));
+                    app.Do("wait 0.2");
+                    Assert.Contains("models = 1", (string)app.Inside(typeof(WorldTests), nameof(RunCobittoTest), false));
+                    Assert.Equal(1, app.Inside(typeof(WorldTests), nameof(CameraMaterials)));
+
+                    Assert.Contains("created CBTX file", (string)app.Inside(typeof(WorldTests), nameof(RunCobittoTest), true));
+                    Assert.Equal(6, CbtxZip.Load("cobitto.unity.cbtx", string.Empty).Models[0].Vertices.Count);
+                }
+            }
+            finally
+            {
+                File.Delete(written ?? "cobitto.unity.cbtx");
+                File.Delete("cobitto.unity.cbtx");
+            }
+        }
+
+        static CobittoTestScript cobittoTest;
+
+        // The scene of the test script: a main camera and the clicked object with its text; the
+        // .cbtx it reads is written from a placeholder part.
+        static string StartCobittoTest()
+        {
+            string path = Path.Combine(UnityEngine.Application.streamingAssetsPath, "cbt_female_3.cbtx");
+            CbtxZip.Save(path, ReadPlaceholder("aspect", MaleBody));
+            new GameObject("Main Camera").AddComponent<Camera>();
+            GameObject target = new GameObject("Target");
+            cobittoTest = target.AddComponent<CobittoTestScript>();
+            cobittoTest.text = target.AddComponent<GUIText>();
+            return path;
+        }
+
+        // The click on the object's collider, which the stand-in cannot make (it has no colliders).
+        static string RunCobittoTest(bool writing)
+        {
+            cobittoTest.IsWritingTest = writing;
+            typeof(CobittoTestScript).GetMethod("Test", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(cobittoTest, null);
+            return cobittoTest.text.text;
+        }
+
+        static int CameraMaterials()
+        {
+            return Camera.main.GetComponent<MeshRenderer>().materials.Length;
+        }
+
+        static Cbtx ReadPlaceholder(string type, string id)
+        {
+            using (Stream xml = File.OpenRead(Path.Combine(UnityEngine.Application.streamingAssetsPath, "cache", type, id + ".cosv", "index.xml")))
+            {
+                return new CbtxReader().Read(xml, null, string.Empty);
+            }
+        }
+
+        [Fact]
+        public void PagedDocument_WithIndexBin_IsReadThroughWww()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "cobitto-world", Guid.NewGuid().ToString("N"));
+            using (App app = new App("Top"))
+            {
+                app.Inside(typeof(WorldTests), nameof(ReadPaged), folder);
+                app.Do("wait 0.1");
+                Assert.Equal(6, app.Inside(typeof(WorldTests), nameof(PagedVertices)));
+            }
+            Directory.Delete(folder, true);
+        }
+
+        static Cbtx paged;
+
+        // A part written with its buffers in index.bin, read as the loaders read cache documents.
+        static void ReadPaged(string folder)
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "part.cosv"));
+            using (Stream xml = File.Create(Path.Combine(folder, "part.cosv", "index.xml")))
+            {
+                byte[] bin = CbtxZip.WriteCbtx(xml, ReadPlaceholder("aspect", MaleBody)).ToArray();
+                Assert.NotEmpty(bin);
+                File.WriteAllBytes(Path.Combine(folder, "part.cosv", "index.bin"), bin);
+            }
+            PagedAssetsHelper.ReadPagedCbtx(GameObject.Find("Top").GetComponent<TopScript>(), new Uri(folder + "/").AbsoluteUri, "part.cosv", document => paged = document);
+        }
+
+        static int PagedVertices()
+        {
+            return paged.Models[0].Vertices.Count;
+        }
+
+        [Fact]
+        public void MilerelImageView_ShowsTheImageReplacesTheThumbnailAndUploads()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "cobitto-world", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            string upload = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/upload/";
+            free.Stop();
+            using (HttpListener listener = new HttpListener())
+            using (App app = new App("Top"))
+            {
+                listener.Prefixes.Add(upload);
+                listener.Start();
+                app.Inside(typeof(WorldTests), nameof(ShowDocumentImage), folder);
+                app.Do("wait 0.1");
+                Assert.Equal("3x2", app.Inside(typeof(WorldTests), nameof(ShownTexture), "face"));
+
+                app.Inside(typeof(WorldTests), nameof(ReplaceThumbnail), folder);
+                app.Do("wait 0.1");
+                Assert.Equal("4x5", app.Inside(typeof(WorldTests), nameof(ShownTexture), "{images}/thumbnail"));
+
+                app.Inside(typeof(WorldTests), nameof(UploadDocument), upload);
+                HttpListenerContext received = listener.GetContext();
+                string form = new StreamReader(received.Request.InputStream).ReadToEnd();
+                received.Response.Close();
+                Assert.Contains("name=Id", form);
+                Assert.Contains("name=Xml; filename=index.xml", form);
+                Assert.Contains("name=Bin; filename=index.bin", form);
+                Assert.Contains("{images}/thumbnail", form);
+            }
+            Directory.Delete(folder, true);
+        }
+
+        static MilerelImageViewScript viewer;
+
+        // A document with a 3x2 image "face" in index.xml and index.bin, shown by the page's call.
+        static void ShowDocumentImage(string folder)
+        {
+            Cbtx document = ReadPlaceholder("aspect", MaleBody);
+            document.Images.Add(new Image { Name = "face", Width = 3, Height = 2, Format = Format.Rgba32, Data = new byte[24] });
+            using (Stream xml = File.Create(Path.Combine(folder, "index.xml")))
+            {
+                File.WriteAllBytes(Path.Combine(folder, "index.bin"), CbtxZip.WriteCbtx(xml, document).ToArray());
+            }
+            GameObject page = new GameObject("Page");
+            page.AddComponent<GUIText>();
+            page.AddComponent<GUITexture>();
+            viewer = page.AddComponent<MilerelImageViewScript>();
+            viewer.ShowDocumentImage(new Uri(folder).AbsoluteUri + "?face");
+        }
+
+        // A 4x5 PNG becomes the document's thumbnail, which is then shown.
+        static void ReplaceThumbnail(string folder)
+        {
+            Texture2D png = new Texture2D(4, 5);
+            png.SetPixels32(new Color32[20]);
+            File.WriteAllBytes(Path.Combine(folder, "new.png"), png.EncodeToPNG());
+            viewer.ReplaceThumbnail(new Uri(Path.Combine(folder, "new.png")).AbsoluteUri);
+        }
+
+        // The named image of the document, as ShowImage shows it (or the error text).
+        static string ShownTexture(string name)
+        {
+            viewer.ShowImage(name);
+            Texture texture = viewer.guiTexture.texture;
+            return texture == null ? viewer.guiText.text : texture.width + "x" + texture.height;
+        }
+
+        static void UploadDocument(string uri)
+        {
+            typeof(MilerelImageViewScript).GetMethod("UploadDocument", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(viewer, new object[] { uri });
+        }
+
+        [Fact]
+        public void Thumbnails_AndAspectSelectorBackground()
+        {
+            using (App app = new App("Top"))
+            {
+                app.Inside(typeof(WorldTests), nameof(StartThumbnailsAndAspectSelector));
+                app.Do("wait 0.2");
+                Assert.Equal("150x150 2x2", app.Inside(typeof(WorldTests), nameof(Thumbnails)));
+                app.Inside(typeof(WorldTests), nameof(SetAspectSelectorBackground));
+                Until(app, () => Objects(app, "Cobbito").Contains("(8 vertices"), app.Do("objects"));
+            }
+        }
+
+        static Texture2D thumbnail;
+        static MonoBehaviour selector;
+
+        static void StartThumbnailsAndAspectSelector()
+        {
+            GameObject page = new GameObject("Page");
+            selector = (MonoBehaviour)page.AddComponent(typeof(Core).Assembly.GetType("AspectSelector"));
+            selector.StartCoroutine(Core.LoadThumbnailCoroutine("background", new DocumentLink { Id = new Guid(Stage) }, texture => thumbnail = texture));
+        }
+
+        static string Thumbnails()
+        {
+            using (Stream stream = File.OpenRead(Path.Combine(UnityEngine.Application.streamingAssetsPath, "cache", "aspect", Tops2 + ".cosv", "thumbnail")))
+            {
+                Texture2D cached = Core.LoadCachedThumbnailImage(stream).ToTexture2D();
+                return thumbnail.width + "x" + thumbnail.height + " " + cached.width + "x" + cached.height;
+            }
+        }
+
+        // The page's SendMessage("SetBackground", id).
+        static void SetAspectSelectorBackground()
+        {
+            selector.GetType().GetMethod("SetBackground", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(selector, new object[] { Stage });
+        }
+    }
+}

@@ -31,7 +31,6 @@ public sealed class Host
 	{
 		Directory.CreateDirectory(folder);
 		StandIn.DebugBuild = debugBuild;
-		StandIn.PersistentDataPath = folder;
 		StandIn.PlayerPrefsPath = Path.Combine(folder, "PlayerPrefs.txt");
 		StandIn.StreamingAssetsPath = FindStreamingAssets();
 		StandIn.LogWriter = TextWriter.Synchronized(new StreamWriter(Path.Combine(folder, "log.txt"), true) { AutoFlush = true });

@@ -32,9 +32,6 @@ public static class OuyaSDK
 
     public enum InputAction
     {
-        None,
-        KeyDown,
-        KeyUp,
     }
 
     public interface IMenuAppearingListener

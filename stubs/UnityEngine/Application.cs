@@ -14,7 +14,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error = 0,
-        Assert = 1,
         Warning = 2,
         Log = 3,
         Exception = 4,
@@ -56,11 +55,6 @@ namespace UnityEngine
             get { return Path.GetDirectoryName(StandIn.StreamingAssetsPath.TrimEnd('/', '\\')) ?? string.Empty; }
         }
 
-        public static string persistentDataPath
-        {
-            get { return StandIn.PersistentDataPath; }
-        }
-
         public static string loadedLevelName
         {
             get { return Engine.loadedLevelName; }
@@ -85,7 +79,6 @@ namespace UnityEngine
 
         public static void OpenURL(string url)
         {
-            StandIn.OpenedUrl = url;
         }
 
         // Calls into a hosting web page: there is none.
@@ -101,11 +94,6 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float time
-        {
-            get { return Engine.time; }
-        }
-
         public static float deltaTime
         {
             get { return Engine.deltaTime; }
@@ -114,12 +102,6 @@ namespace UnityEngine
         public static float fixedDeltaTime
         {
             get { return Engine.fixedDeltaTime; }
-        }
-
-        /// <summary>Advances with the frames, like time.</summary>
-        public static float realtimeSinceStartup
-        {
-            get { return Engine.time; }
         }
     }
 

@@ -126,7 +126,7 @@ namespace UnityEngine
         }
 
         /// <summary>Records the control in a Repaint pass; true if it is the clicked one in the click pass.</summary>
-        internal static bool Control(string kind, string text, Texture image, GUIStyle style, Rect rect, bool selected)
+        internal static bool Control(string kind, string text, Texture image, Rect rect)
         {
             int index = local++;
             string name = nextControlName;
@@ -139,10 +139,8 @@ namespace UnityEngine
                     Kind = kind,
                     Text = text,
                     Image = image,
-                    Style = style == null ? null : style.name,
                     Rect = new Rect(rect.x + ox, rect.y + oy, rect.width, rect.height),
                     Enabled = enabled,
-                    Selected = selected,
                     Name = name,
                     Owner = owner,
                     LocalIndex = index,
@@ -346,37 +344,37 @@ namespace UnityEngine
 
         public static void Label(Rect position, string text, GUIStyle style)
         {
-            GUIState.Control("Label", text, null, style, position, false);
+            GUIState.Control("Label", text, null, position);
         }
 
         public static void Label(Rect position, Texture image)
         {
-            GUIState.Control("Label", null, image, null, position, false);
+            GUIState.Control("Label", null, image, position);
         }
 
         public static void Label(Rect position, Texture image, GUIStyle style)
         {
-            GUIState.Control("Label", null, image, style, position, false);
+            GUIState.Control("Label", null, image, position);
         }
 
         public static void Box(Rect position, string text, GUIStyle style)
         {
-            GUIState.Control("Box", text, null, style, position, false);
+            GUIState.Control("Box", text, null, position);
         }
 
         public static bool Button(Rect position, string text, GUIStyle style)
         {
-            return GUIState.Control("Button", text, null, style, position, false);
+            return GUIState.Control("Button", text, null, position);
         }
 
         public static void DrawTexture(Rect position, Texture image)
         {
-            GUIState.Control("Texture", null, image, null, position, false);
+            GUIState.Control("Texture", null, image, position);
         }
 
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords)
         {
-            GUIState.Control("Texture", null, image, null, position, false);
+            GUIState.Control("Texture", null, image, position);
         }
 
         public static void BeginGroup(Rect position)
@@ -433,7 +431,7 @@ namespace UnityEngine
 
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style)
         {
-            GUIState.Control("Window", text, null, style, clientRect, false);
+            GUIState.Control("Window", text, null, clientRect);
             GUIState.RunWindow(clientRect, func, id);
             return clientRect;
         }
@@ -565,7 +563,7 @@ namespace UnityEngine
 
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
         {
-            GUIState.Control("Label", text, null, style, GUIState.Place(style, text, null, options), false);
+            GUIState.Control("Label", text, null, GUIState.Place(style, text, null, options));
         }
 
         public static void Label(Texture image, params GUILayoutOption[] options)
@@ -575,7 +573,7 @@ namespace UnityEngine
 
         public static void Label(Texture image, GUIStyle style, params GUILayoutOption[] options)
         {
-            GUIState.Control("Label", null, image, style, GUIState.Place(style, null, image, options), false);
+            GUIState.Control("Label", null, image, GUIState.Place(style, null, image, options));
         }
 
         public static void Box(string text, params GUILayoutOption[] options)
@@ -585,12 +583,12 @@ namespace UnityEngine
 
         public static void Box(string text, GUIStyle style, params GUILayoutOption[] options)
         {
-            GUIState.Control("Box", text, null, style, GUIState.Place(style, text, null, options), false);
+            GUIState.Control("Box", text, null, GUIState.Place(style, text, null, options));
         }
 
         public static void Box(Texture image, GUIStyle style, params GUILayoutOption[] options)
         {
-            GUIState.Control("Box", null, image, style, GUIState.Place(style, null, image, options), false);
+            GUIState.Control("Box", null, image, GUIState.Place(style, null, image, options));
         }
 
         public static bool Button(string text, params GUILayoutOption[] options)
@@ -600,17 +598,17 @@ namespace UnityEngine
 
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options)
         {
-            return GUIState.Control("Button", text, null, style, GUIState.Place(style, text, null, options), false);
+            return GUIState.Control("Button", text, null, GUIState.Place(style, text, null, options));
         }
 
         public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options)
         {
-            return GUIState.Control("Button", null, image, style, GUIState.Place(style, null, image, options), false);
+            return GUIState.Control("Button", null, image, GUIState.Place(style, null, image, options));
         }
 
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options)
         {
-            bool clicked = GUIState.Control("Toggle", text, null, null, GUIState.Place(null, text, null, options), value);
+            bool clicked = GUIState.Control("Toggle", text, null, GUIState.Place(null, text, null, options));
             return clicked ? !value : value;
         }
 
@@ -622,7 +620,7 @@ namespace UnityEngine
 
         public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options)
         {
-            bool clicked = GUIState.Control("TextArea", text, null, style, GUIState.Place(style, text, null, options), false);
+            bool clicked = GUIState.Control("TextArea", text, null, GUIState.Place(style, text, null, options));
             return clicked && GUIState.clickText != null ? GUIState.clickText : text;
         }
 
@@ -638,7 +636,7 @@ namespace UnityEngine
             for (int i = 0; i < texts.Length; i++)
             {
                 Rect cell = new Rect(grid.x + (i % columns) * width / columns, grid.y + (i / columns) * cellHeight, width / columns, cellHeight);
-                if (GUIState.Control("SelectionGrid", texts[i], null, null, cell, i == selected))
+                if (GUIState.Control("SelectionGrid", texts[i], null, cell))
                 {
                     result = i;
                 }

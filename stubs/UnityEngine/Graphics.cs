@@ -94,7 +94,6 @@ namespace UnityEngine
         public float weight0 { get; set; }
         public float weight1 { get; set; }
         public float weight2 { get; set; }
-        public float weight3 { get; set; }
     }
 
     public sealed class Mesh : Object
@@ -331,16 +330,12 @@ namespace UnityEngine
         public static Color ambientLight { get; set; }
     }
 
-    public class GUIElement : Behaviour
-    {
-    }
-
-    public class GUIText : GUIElement
+    public class GUIText : Behaviour
     {
         public string text { get; set; }
     }
 
-    public class GUITexture : GUIElement
+    public class GUITexture : Behaviour
     {
         public Color color { get; set; }
 
@@ -352,7 +347,6 @@ namespace UnityEngine.Rendering
 {
     public enum IndexFormat
     {
-        UInt16 = 0,
         UInt32 = 1,
     }
 }

@@ -80,17 +80,5 @@ namespace UnityEngine
                 a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
                 a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
         }
-
-        public static Vector3 operator *(Quaternion q, Vector3 p)
-        {
-            float x2 = q.x * 2f, y2 = q.y * 2f, z2 = q.z * 2f;
-            float xx = q.x * x2, yy = q.y * y2, zz = q.z * z2;
-            float xy = q.x * y2, xz = q.x * z2, yz = q.y * z2;
-            float wx = q.w * x2, wy = q.w * y2, wz = q.w * z2;
-            return new Vector3(
-                (1f - (yy + zz)) * p.x + (xy - wz) * p.y + (xz + wy) * p.z,
-                (xy + wz) * p.x + (1f - (xx + zz)) * p.y + (yz - wx) * p.z,
-                (xz - wy) * p.x + (yz + wx) * p.y + (1f - (xx + yy)) * p.z);
-        }
     }
 }

@@ -28,8 +28,6 @@ namespace UnityEngine
         /// </summary>
         public static Func<string, Object> ResourceLoader { get; set; }
 
-        public static string PersistentDataPath { get; set; }
-
         /// <summary>Application.streamingAssetsPath; Application.dataPath is its parent folder.</summary>
         public static string StreamingAssetsPath { get; set; }
 
@@ -52,7 +50,6 @@ namespace UnityEngine
 
         static StandIn()
         {
-            PersistentDataPath = string.Empty;
             StreamingAssetsPath = string.Empty;
             LogWriter = Console.Out;
         }
@@ -127,25 +124,11 @@ namespace UnityEngine
             return gameObject.components.Where(c => !c.destroyed).ToArray();
         }
 
-        public static int FrameCount
-        {
-            get { return Engine.frame; }
-        }
-
-        /// <summary>Application.Quit was called.</summary>
-        public static bool QuitCalled
-        {
-            get { return Engine.quitCalled; }
-        }
-
         /// <summary>The quit has run (OnApplicationQuit, PlayerPrefs saved, all destroyed); RunFrame does nothing more.</summary>
         public static bool HasQuit
         {
             get { return Engine.hasQuit; }
         }
-
-        /// <summary>The last URL given to Application.OpenURL.</summary>
-        public static string OpenedUrl { get; internal set; }
     }
 
     /// <summary>One control drawn in a Repaint pass.</summary>
@@ -161,17 +144,11 @@ namespace UnityEngine
 
         public Texture Image { get; internal set; }
 
-        /// <summary>The name of the style it was drawn with, if any.</summary>
-        public string Style { get; internal set; }
-
         /// <summary>In GUI coordinates (groups and areas applied, GUI.matrix not).</summary>
         public Rect Rect { get; internal set; }
 
         /// <summary>GUI.enabled when it was drawn.</summary>
         public bool Enabled { get; internal set; }
-
-        /// <summary>A Toggle's value, or the chosen SelectionGrid cell.</summary>
-        public bool Selected { get; internal set; }
 
         /// <summary>The name given by GUI.SetNextControlName, if any.</summary>
         public string Name { get; internal set; }

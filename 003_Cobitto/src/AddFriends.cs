@@ -68,6 +68,7 @@ public class AddFriends : SceneScript {
 
 	private void GetFriends(FriendStatus status) {
 		this.status = status;
+		friends.Items = new List<Friend>(0);
 		GetFriends(Direction.Current);
 	}
 
@@ -78,6 +79,7 @@ public class AddFriends : SceneScript {
 	private bool GetFriends<T>(Result<T> react, Exception ex, Friend target, FriendStatus willBe) {
 		var done = Core.Test(react, ex);
 		Core.RemoveTargetIfLeft(friends.Items, status, done, target, willBe);
+		friends.Items = new List<Friend>(0);
 		GetFriends(Direction.Current);
 		return done;
 	}

@@ -2231,6 +2231,7 @@ public static class Core
 			if(keyboard.active)
 			{
 				newText = keyboard.text;
+				if(newText.Length > maxLength) newText = newText.Substring(0, maxLength);
 			}
 			if(keyboard.done)
 			{

@@ -28,10 +28,12 @@ namespace Tests.Friends
                 Steps.Press(b, "Add Friend");
                 Steps.Shows(b, "add me as your friend!");
                 Steps.ClickLine(b, "add me as your friend!");
-                b.Do("type Let us be friends");
+                // The request text is cut to its limit of 150 characters.
+                string text = "Let us be friends " + new string('x', 182);
+                b.Do("type " + text);
                 Steps.Press(b, "Send Request");
                 Steps.Shows(b, "Your request has been sent to");
-                Assert.Equal("Received: Let us be friends", Steps.Relation(a, nameB));
+                Assert.Equal("Received: " + text.Substring(0, 150), Steps.Relation(a, nameB));
 
                 // The search name is kept: Add Friends opens on it and searches again.
                 Steps.Press(b, "OK");
@@ -179,20 +181,41 @@ namespace Tests.Friends
             using (App m = new App("Top"))
             {
                 Steps.SignUpToFriends(m);
-                string[] friends = Enumerable.Range(0, 6).Select(i => App.NewName()).ToArray();
+                string[] friends = Enumerable.Range(0, 7).Select(i => App.NewName()).ToArray();
                 Steps.MakeFriends(m, friends);
                 Steps.Press(m, "Friends");
                 Steps.AssertRows(m, friends.Take(5).ToArray());
 
                 m.Do("pad R1");
-                Steps.AssertRows(m, friends.Skip(1).ToArray());
+                Steps.AssertRows(m, friends.Skip(5).ToArray());
                 m.Do("key PageDown", "wait 1");
-                Steps.AssertRows(m, friends.Skip(1).ToArray());
+                Steps.AssertRows(m, friends.Skip(5).ToArray());
 
                 m.Do("key PageUp");
                 Steps.AssertRows(m, friends.Take(5).ToArray());
                 m.Do("pad L1", "wait 1");
                 Steps.AssertRows(m, friends.Take(5).ToArray());
+            }
+        }
+
+        [Fact]
+        public void AddFriends_SecondPageOfResults_RepeatedSearchStartsAtTheFirstPage()
+        {
+            using (App m = new App("Top"))
+            {
+                Steps.SignUpToFriends(m);
+                string stem = App.NewName() + "p";
+                string[] users = Enumerable.Range(1, 7).Select(i => stem + i).ToArray();
+                Steps.MakeFriends(m, users);
+                Steps.Press(m, "Add Friends");
+                m.WaitForScene("AddFriends");
+                Steps.Search(m, stem);
+                Steps.AssertRows(m, users.Take(5).ToArray());
+
+                m.Do("pad R1");
+                Steps.AssertRows(m, users.Skip(5).ToArray());
+                Steps.Search(m, stem);
+                Steps.AssertRows(m, users.Take(5).ToArray());
             }
         }
 

@@ -178,18 +178,24 @@ namespace Tests.Groups
                 b.SignUp(bob, Password);
                 ToGroups(a);
                 CreateGroup(a, name, "club");
+                Remote ra = new Remote(a);
+                ra.AddGroup(name + " taken", "club");
                 OpenSettings(a);
                 Press(a, "Edit Group");
                 a.WaitForScene("CreateGroup");
                 Assert.Contains("Box \"Edit Group\"", a.Screen);
                 Assert.False(a.Enabled("Save"));
+                // A name the owner already uses is refused with the server's text.
+                Type(a, "Group Name", name + " taken");
+                Press(a, "Save");
+                Assert.True(a.WaitFor("You have already same group name."), a.Screen);
+                Press(a, "OK");
                 Type(a, "Group Name", name + " two");
                 Type(a, "About this group", "Cats and kittens");
                 Type(a, "Search Tags", "kitten", 1);
                 Press(a, "Make Public");
                 Press(a, "Save");
                 Assert.True(a.WaitFor("\"Saved.\""), a.Screen);
-                Remote ra = new Remote(a);
                 GroupInfo group = ra.Group(name + " two");
                 Assert.Equal(new[] { "Cats and kittens", "club,kitten", "Public" }, new[] { group.About, group.Tags, group.Permission });
 
@@ -221,8 +227,10 @@ namespace Tests.Groups
                 a.SignUp(alice, Password);
                 b.SignUp(bob, Password);
                 Remote ra = new Remote(a);
-                GroupInfo group = ra.AddGroup(cats, tag);
+                GroupInfo group = ra.AddGroup(cats, tag, true);
                 ra.Post(group, "meow");
+                // Tag search finds public groups only.
+                ra.AddGroup(alice + " secret", tag);
                 ra.AddGroup(dogs, "dog");
 
                 ToGroups(b);
@@ -236,6 +244,7 @@ namespace Tests.Groups
                 PressAfter(b, "Search Groups", 1);
                 Assert.True(b.WaitFor("Button \"" + cats + "\""), b.Screen);
                 Assert.False(Shows(b, dogs));
+                Assert.False(Shows(b, alice + " secret"));
                 Assert.Equal(tag, Encoding.Unicode.GetString(Convert.FromBase64String(b.Pref("SearchGroupTag"))));
 
                 // Latest starts at its own first page (the newest group), not at the groups shown.

@@ -49,9 +49,9 @@ namespace Tests.Groups
             return (string[])Run(nameof(GetMembers), group.Id, status);
         }
 
-        public GroupInfo AddGroup(string name, string tag)
+        public GroupInfo AddGroup(string name, string tag, bool isPublic = false)
         {
-            Run(nameof(Call), "AddGroup", name, tag);
+            Run(nameof(Call), isPublic ? "AddPublicGroup" : "AddGroup", name, tag);
             return Group(name);
         }
 
@@ -115,7 +115,9 @@ namespace Tests.Groups
             switch (what)
             {
             case "AddGroup":
-                Wait<Group>(r => client.AddGroup(new Group { Name = a, About = string.Empty, Tags = new List<string> { b } }, r));
+            case "AddPublicGroup":
+                GroupPermission permission = what == "AddPublicGroup" ? GroupPermission.Public : GroupPermission.Private;
+                Wait<Group>(r => client.AddGroup(new Group { Name = a, About = string.Empty, Tags = new List<string> { b }, Permission = permission }, r));
                 return;
             case "Apply":
                 done = Wait<bool>(r => client.ApplyGroupMember(new Guid(a), r));

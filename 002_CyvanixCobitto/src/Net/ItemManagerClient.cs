@@ -1352,10 +1352,10 @@ namespace Cyvanix.Cobitto.Net
 				}
 				else{
 					XmlDocument document;
-					ToResult<Group>(stream,out document);
+					var result=ToResult<Group>(stream,out document);
 					var cobittoElement=document["Result"];
 					var groupsElement=cobittoElement["Group"];
-					var result=new Result<Group>{Content=ReadGroup(groupsElement)};
+					result.Content=ReadGroup(groupsElement);
 					react(result,ex);
 				}			
 			});

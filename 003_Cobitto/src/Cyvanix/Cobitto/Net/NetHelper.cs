@@ -6,23 +6,14 @@ namespace Cyvanix.Cobitto.Net
     public static class NetHelper
     {
         /// <summary>
-        /// Merges a page the server returned into the page on screen, by the direction it was
-        /// requested in (see Range.Create), and keeps at most perPage items. Previous puts the
-        /// reply before the shown items and keeps the first perPage; Next puts it after them and
-        /// keeps the last perPage; an empty reply to either keeps the shown page, so paging stops
-        /// at the ends. Any other direction replaces the page with the reply.
+        /// Range.Create asks for the rows after the last shown (Next) or before the first
+        /// (Previous), so a reply with rows is the page, cut to perPage. An empty reply to Next or
+        /// Previous keeps the shown page, so paging stops at the ends.
         /// </summary>
         public static List<T> Page<T>(List<T> current, List<T> page, Direction direction, int perPage)
         {
-            switch (direction)
-            {
-            case Direction.Previous:
-                return page.Count == 0 ? current : page.Concat(current).Take(perPage).ToList();
-            case Direction.Next:
-                return page.Count == 0 ? current : current.Concat(page).Skip(System.Math.Max(0, current.Count + page.Count - perPage)).ToList();
-            default:
-                return page.Take(perPage).ToList();
-            }
+            var paging = direction == Direction.Previous || direction == Direction.Next;
+            return paging && page.Count == 0 ? current : page.Take(perPage).ToList();
         }
 
         public static Friends Page(Friends current, Friends page, Direction direction, int perPage)

@@ -86,7 +86,21 @@ public sealed class Host
 		{
 			throw new ArgumentException("there is no scene " + name);
 		}
-		Add(new GameObject(name), screen);
+		GameObject go = new GameObject(name);
+		if (name == "CobittoTest")
+		{
+			// Its scene: a main camera, and the object that is clicked on its collider and reports in its text.
+			new GameObject("Main Camera").AddComponent<Camera>();
+			go.AddComponent<Collider>();
+			go.AddComponent<GUIText>();
+		}
+		else if (name == "MilerelImageView")
+		{
+			// Its scene: the object shows the page's text and image.
+			go.AddComponent<GUIText>();
+			go.AddComponent<GUITexture>();
+		}
+		Add(go, screen);
 	}
 
 	static Object LoadResource(string path)
@@ -102,9 +116,10 @@ public sealed class Host
 	}
 
 	// Unity fills a script's serialized fields when it loads a scene: a GUIStyle, GUIContent,
-	// AnimationCurve or string left empty in the inspector is an empty one, not null. Object
-	// references (textures) stay null, except a GUISkin, which gets a plain skin: their scenes give
-	// one to the screens that draw nothing without it (Settings) or read its styles (Messages).
+	// AnimationCurve or string left empty in the inspector is an empty one, not null. Of the object
+	// references, a Texture2D gets a small blank texture (missing art), a GUIText the object's own,
+	// and a GUISkin a plain skin: their scenes give one to the screens that draw nothing without it
+	// (Settings) or read its styles (Messages); the others stay null.
 	static void Add(GameObject go, Type type)
 	{
 		Component script = go.AddComponent(type);
@@ -116,6 +131,8 @@ public sealed class Host
 				: t == typeof(GUIContent) ? new GUIContent { text = string.Empty }
 				: t == typeof(AnimationCurve) ? new AnimationCurve()
 				: t == typeof(GUISkin) ? new GUISkin()
+				: t == typeof(Texture2D) ? new Texture2D(4, 4)
+				: t == typeof(GUIText) ? go.GetComponent<GUIText>()
 				: (object)null;
 			if (empty != null && field.GetValue(script) == null && !field.IsInitOnly)
 			{
@@ -183,11 +200,29 @@ public sealed class Host
 				StandIn.Click(index);
 				break;
 			case "type":
-				if (StandIn.Keyboard == null)
+				if (StandIn.Keyboard != null)
 				{
-					return "no keyboard is open";
+					StandIn.SetKeyboardText(arg, true);
 				}
-				StandIn.SetKeyboardText(arg, true);
+				else if (!StandIn.Type(arg))
+				{
+					return "no keyboard is open and no text field has the focus";
+				}
+				break;
+			case "mouse":
+				StandIn.PressButton("Fire1");
+				break;
+			case "stick":
+				Stick(arg);
+				break;
+			case "send":
+				string[] message = arg.Split(new[] { ' ' }, 3);
+				GameObject target = GameObject.Find(message[0]);
+				if (target == null || message.Length < 2)
+				{
+					return "send Object Method [argument]: there is no object " + message[0];
+				}
+				target.SendMessage(message[1], message.Length > 2 ? message[2] : null);
 				break;
 			case "wait":
 				Run(double.Parse(arg, CultureInfo.InvariantCulture));
@@ -204,7 +239,7 @@ public sealed class Host
 				Frame();
 				return string.Empty;
 			default:
-				return "unknown command " + words[0] + " (key, pad, click, type, wait, screen, objects, scene, quit)";
+				return "unknown command " + words[0] + " (key, pad, click, type, mouse, stick, send, wait, screen, objects, scene, quit)";
 			}
 		}
 		catch (Exception ex) when (ex is ArgumentException || ex is FormatException)
@@ -237,6 +272,19 @@ public sealed class Host
 		OuyaStandIn.SetButton(button, false);
 	}
 
+	// A stick ("left" or "right") held at x, y (each -1 to 1) until it is set again; 0 0 lets it go.
+	static void Stick(string arg)
+	{
+		string[] words = arg.Split(' ');
+		string side = words[0].ToLowerInvariant() == "left" ? "L" : words[0].ToLowerInvariant() == "right" ? "R" : null;
+		if (side == null || words.Length != 3)
+		{
+			throw new ArgumentException("stick left|right x y");
+		}
+		OuyaStandIn.SetAxis(side + "X", float.Parse(words[1], CultureInfo.InvariantCulture));
+		OuyaStandIn.SetAxis(side + "Y", float.Parse(words[2], CultureInfo.InvariantCulture));
+	}
+
 	/// <summary>The scene and what the last frame drew, one control a line: [index] kind "text" @x,y wxh.</summary>
 	static string Screen()
 	{
@@ -265,7 +313,7 @@ public sealed class Host
 		return text.ToString();
 	}
 
-	/// <summary>The game objects, their components and mesh sizes.</summary>
+	/// <summary>The game objects, their components, mesh sizes, GUIText texts and GUITexture sizes.</summary>
 	static string Objects()
 	{
 		StringBuilder text = new StringBuilder();
@@ -281,6 +329,16 @@ public sealed class Host
 				if (mesh != null)
 				{
 					text.AppendFormat("({0} vertices, {1} triangles)", mesh.vertices.Length, mesh.triangles.Length / 3);
+				}
+				GUIText label = c as GUIText;
+				GUITexture picture = c as GUITexture;
+				if (label != null && !string.IsNullOrEmpty(label.text))
+				{
+					text.Append("(\"" + label.text.Replace("\r", string.Empty).Replace("\n", "\\n") + "\")");
+				}
+				if (picture != null && picture.texture != null)
+				{
+					text.AppendFormat("({0}x{1})", picture.texture.width, picture.texture.height);
 				}
 			}
 			text.Append("\n");

@@ -2443,7 +2443,7 @@ public static class Core
 		GUILayout.BeginHorizontal();
 		GUILayout.FlexibleSpace();
 		Texture2D t = script.EmptyContentIcon;
-		if(t != null) GUILayout.Label(t, GUILayout.Width(t.width), GUILayout.Height(t.height));
+		GUILayout.Label(t, GUILayout.Width(t.width), GUILayout.Height(t.height));
 		GUILayout.FlexibleSpace();
 		GUILayout.EndHorizontal();
 		GUILayout.FlexibleSpace();
@@ -2466,7 +2466,7 @@ public static class Core
 			
 			GUI.BeginGroup(rect, script.EmptyContentStyle);
 			Texture2D t = script.EmptyContentIcon;
-			if(t != null) GUI.Label(new Rect((rect.width - t.width) * 0.5f, (rect.height - t.height) * 0.5f, t.width, t.height), t);
+			GUI.Label(new Rect((rect.width - t.width) * 0.5f, (rect.height - t.height) * 0.5f, t.width, t.height), t);
 			GUI.EndGroup();
 
 			return false; } };

@@ -261,6 +261,7 @@ public class FrenbeeScript : MonoBehaviour
 	public void OnDownloaded(AvatarAspect aspect)
 	{
 		Core.SetDownloadedAspects(aspect);
+		this.aspects = Core.Aspects;
 		this.LoadAvatar();
 		this.LoadBackground();
 	}

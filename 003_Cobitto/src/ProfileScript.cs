@@ -204,11 +204,10 @@ public class ProfileScript : SceneScript
 				Name			= TextResource.button_save,
 				Click			= () =>
 				{
-					// With avatars on, saving is skipped while no thumbnail exists (its PNG is sent);
-					// with them off the thumbnail is not sent, so a missing image does not matter.
+					// Saving is skipped while no thumbnail exists, even if only the text changed.
 					var userTag = edit.Tag as UserTag;
 
-					if (userTag != null && (userTag.Thumbnail != null || !Core.AvatarEnabled))
+					if (userTag != null && userTag.Thumbnail != null)
 					{
 						Core.EnterBusy();
 						// The PNG is sent only when avatars are on.

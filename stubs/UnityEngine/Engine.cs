@@ -94,6 +94,27 @@ namespace UnityEngine
             return null;
         }
 
+        internal static void SendMessage(MonoBehaviour behaviour, string name, object value)
+        {
+            for (Type type = behaviour.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                MethodInfo method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == (value == null ? 0 : 1) && (value == null || m.GetParameters()[0].ParameterType.IsInstanceOfType(value)));
+                if (method != null)
+                {
+                    try
+                    {
+                        method.Invoke(behaviour, value == null ? null : new[] { value });
+                    }
+                    catch (TargetInvocationException ex)
+                    {
+                        Debug.LogException(ex.InnerException);
+                    }
+                    return;
+                }
+            }
+        }
+
         static bool Alive(MonoBehaviour b)
         {
             return !b.destroyed && !b.gameObject.destroyed;

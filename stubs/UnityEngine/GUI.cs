@@ -42,10 +42,12 @@ namespace UnityEngine
     internal static class GUIState
     {
         internal static int pendingClick = -1;
-        internal static string pendingText;
         static MonoBehaviour clickOwner;
         static int clickLocal = -1;
-        internal static string clickText;
+        // The text control a click gave the keyboard focus, and the text the host typed into it.
+        static MonoBehaviour focusOwner;
+        static int focusLocal = -1;
+        internal static string typedText;
 
         internal static List<DrawnControl> recording;
         internal static MonoBehaviour owner;
@@ -89,21 +91,42 @@ namespace UnityEngine
         {
             clickOwner = null;
             clickLocal = -1;
-            clickText = null;
             if (pendingClick >= 0 && pendingClick < last.Count)
             {
                 clickOwner = last[pendingClick].Owner;
                 clickLocal = last[pendingClick].LocalIndex;
-                clickText = pendingText;
             }
             pendingClick = -1;
-            pendingText = null;
         }
 
         internal static void EndFrame()
         {
             clickOwner = null;
-            clickText = null;
+        }
+
+        internal static bool HasFocus
+        {
+            get { return (object)focusOwner != null && !focusOwner.destroyed && !focusOwner.gameObject.destroyed; }
+        }
+
+        /// <summary>
+        /// For the text control just recorded: a click gives it the focus; while it has the focus,
+        /// the text the host typed is returned once (null when there is none).
+        /// </summary>
+        internal static string Typed(bool clicked)
+        {
+            if (clicked)
+            {
+                focusOwner = owner;
+                focusLocal = local - 1;
+            }
+            string typed = typedText;
+            if (typed == null || !ReferenceEquals(owner, focusOwner) || local - 1 != focusLocal)
+            {
+                return null;
+            }
+            typedText = null;
+            return typed;
         }
 
         // Unity resets the GUI state for each behaviour's OnGUI.
@@ -612,7 +635,7 @@ namespace UnityEngine
             return clicked ? !value : value;
         }
 
-        /// <summary>Returns the host's text when the host clicked this field with text, else its input.</summary>
+        /// <summary>A click gives it the focus; it returns the text the host then types (StandIn.Type), else its input.</summary>
         public static string TextArea(string text, params GUILayoutOption[] options)
         {
             return TextArea(text, null, options);
@@ -621,7 +644,7 @@ namespace UnityEngine
         public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options)
         {
             bool clicked = GUIState.Control("TextArea", text, null, GUIState.Place(style, text, null, options));
-            return clicked && GUIState.clickText != null ? GUIState.clickText : text;
+            return GUIState.Typed(clicked) ?? text;
         }
 
         /// <summary>Each cell is recorded as a control; a clicked cell becomes the selection.</summary>

@@ -82,6 +82,18 @@ namespace UnityEngine
         }
 
         /// <summary>
+        /// Calls the method of that name, with the value when it takes one, on each behaviour of
+        /// the object that has it; an exception in it is logged, as in Unity.
+        /// </summary>
+        public void SendMessage(string methodName, object value = null)
+        {
+            foreach (MonoBehaviour behaviour in components.OfType<MonoBehaviour>().ToList())
+            {
+                Engine.SendMessage(behaviour, methodName, value);
+            }
+        }
+
+        /// <summary>
         /// "/a/b" walks from a root named a; "a/b" from any object named a; a plain name matches
         /// any active object of that name.
         /// </summary>

@@ -1,5 +1,5 @@
 // A stand-in for the Unity engine: textures, meshes, materials, shaders, renderers, cameras, GUI
-// elements and physics as data holders. Nothing is rendered; Texture2D reads and writes 8-bit RGB(A)
+// elements as data holders, and physics whose rays hit the scene's active collider. Nothing is rendered; Texture2D reads and writes 8-bit RGB(A)
 // PNG (Png.cs), ReadPixels has no screen to read and leaves the pixels as they are.
 using System;
 using System.Collections.Generic;
@@ -283,9 +283,11 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
+        internal Collider hit;
+
         public Collider collider
         {
-            get { return null; }
+            get { return hit; }
         }
 
         public Vector3 point
@@ -296,11 +298,11 @@ namespace UnityEngine
 
     public static class Physics
     {
-        /// <summary>There are no colliders: nothing is hit.</summary>
+        /// <summary>No physics: every ray hits the first active collider of the scene, if there is one.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo)
         {
-            hitInfo = new RaycastHit();
-            return false;
+            hitInfo = new RaycastHit { hit = Engine.FindObjects(typeof(Collider)).Cast<Collider>().FirstOrDefault() };
+            return hitInfo.hit != null;
         }
     }
 

@@ -1,5 +1,6 @@
-// A stand-in for the Unity engine: Input with keys the host presses (StandIn.PressKey), no mouse or
-// touches, and the on-screen TouchScreenKeyboard with text the host supplies (StandIn.SetKeyboardText).
+// A stand-in for the Unity engine: Input with keys and buttons the host presses (StandIn.PressKey,
+// PressButton), no mouse position or touches, and the on-screen TouchScreenKeyboard with text the
+// host supplies (StandIn.SetKeyboardText).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -46,12 +47,18 @@ namespace UnityEngine
         internal static readonly List<KeyCode> pendingKeys = new List<KeyCode>();
         internal static readonly List<KeyCode> keysDown = new List<KeyCode>();
 
-        // Keys the host pressed since the last frame go down now, and up in the next frame.
+        internal static readonly List<string> pendingButtons = new List<string>();
+        internal static readonly List<string> buttonsDown = new List<string>();
+
+        // Keys and buttons the host pressed since the last frame go down now, and up in the next frame.
         internal static void BeginFrame()
         {
             keysDown.Clear();
             keysDown.AddRange(pendingKeys);
             pendingKeys.Clear();
+            buttonsDown.Clear();
+            buttonsDown.AddRange(pendingButtons);
+            pendingButtons.Clear();
         }
 
         public static bool GetKey(KeyCode key)
@@ -66,7 +73,7 @@ namespace UnityEngine
 
         public static bool GetButtonDown(string buttonName)
         {
-            return false;
+            return buttonsDown.Contains(buttonName);
         }
 
         public static Vector3 mousePosition

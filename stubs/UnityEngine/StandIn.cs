@@ -74,15 +74,34 @@ namespace UnityEngine
             Input.pendingKeys.Add(key);
         }
 
+        /// <summary>The virtual button ("Fire1") is down in the next frame (Input.GetButtonDown).</summary>
+        public static void PressButton(string name)
+        {
+            Input.pendingButtons.Add(name);
+        }
+
         /// <summary>
         /// In the next frame the control Drawn[index] is clicked: a Button returns true, a Toggle
-        /// flips, a SelectionGrid cell is chosen, a TextArea returns text (when not null).
+        /// flips, a SelectionGrid cell is chosen, a TextArea takes the keyboard focus.
         /// Disabled controls ignore the click.
         /// </summary>
-        public static void Click(int index, string text = null)
+        public static void Click(int index)
         {
             GUIState.pendingClick = index;
-            GUIState.pendingText = text;
+        }
+
+        /// <summary>
+        /// The text control with the keyboard focus returns the text in the next frame; false when
+        /// no text control has the focus.
+        /// </summary>
+        public static bool Type(string text)
+        {
+            if (!GUIState.HasFocus)
+            {
+                return false;
+            }
+            GUIState.typedText = text;
+            return true;
         }
 
         /// <summary>The on-screen keyboard last opened by TouchScreenKeyboard.Open, while it is open.</summary>

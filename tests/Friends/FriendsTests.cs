@@ -54,7 +54,6 @@ namespace Tests.Friends
                 string nameB = Steps.SignUpToFriends(b);
                 Steps.Press(b, "Add Friends");
                 b.WaitForScene("AddFriends");
-                b.Inside(typeof(FriendsTests), nameof(GiveEmptyContentIcon));
                 Steps.Search(b, nameB);
                 Steps.Row(b, nameB);
                 Assert.False((bool)b.Inside(typeof(FriendsTests), nameof(EmptyContentIconDrawn)));
@@ -63,12 +62,6 @@ namespace Tests.Friends
                 Steps.AssertRows(b);
                 Assert.True((bool)b.Inside(typeof(FriendsTests), nameof(EmptyContentIconDrawn)));
             }
-        }
-
-        // The scene's inspector gives the icon; the host leaves textures unset.
-        static void GiveEmptyContentIcon()
-        {
-            Core.ResourcesScript.EmptyContentIcon = new Texture2D(64, 64);
         }
 
         static bool EmptyContentIconDrawn()

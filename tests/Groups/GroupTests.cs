@@ -84,12 +84,6 @@ namespace Tests.Groups
             }
         }
 
-        // A GUILayout.TextArea takes the text with its click (inside the program's load context).
-        static void ClickWithText(int index, string text)
-        {
-            UnityEngine.StandIn.Click(index, text);
-        }
-
         static void ToGroups(App app)
         {
             app.Do("key RightArrow", "key Return");
@@ -228,7 +222,11 @@ namespace Tests.Groups
                 b.SignUp(bob, Password);
                 Remote ra = new Remote(a);
                 GroupInfo group = ra.AddGroup(cats, tag, true);
-                ra.Post(group, "meow");
+                // Hot ranks every group of the server by its posts: ten put this one on the first page.
+                for (int i = 0; i < 10; i++)
+                {
+                    ra.Post(group, "meow");
+                }
                 // Tag search finds public groups only.
                 ra.AddGroup(alice + " secret", tag);
                 ra.AddGroup(dogs, "dog");
@@ -493,7 +491,7 @@ namespace Tests.Groups
                 app.WaitForScene("SetGroup");
                 Assert.True(app.WaitFor("] TextArea \"" + name + "\""), app.Screen);
                 string field = IndexOf(Lines(app).First(l => l.Contains("] TextArea \"" + name + "\"")));
-                app.Inside(typeof(GroupTests), nameof(ClickWithText), int.Parse(field), alice + " new");
+                app.Do("click " + field, "type " + alice + " new");
                 Assert.True(app.WaitFor("] TextArea \"" + alice + " new\""), app.Screen);
                 Press(app, "Rename");
                 app.WaitForScene("Messages");

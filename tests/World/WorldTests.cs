@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using Cyvanix.Cobitto;
 using UnityEngine;
 using Xunit;
@@ -144,6 +143,8 @@ namespace Tests.World
                 app.WaitForScene("Top");
                 Until(app, () => app.Pref("Aspects").Contains(Tops2), app.Pref("Aspects"));
                 Assert.Equal("Male", app.Pref("Gender"));
+                // The avatar of the new install is built from the look the server keeps.
+                Until(app, () => Objects(app, "MyAvatar").Contains("(10 vertices, 6 triangles)"), Objects(app, "MyAvatar"));
             }
         }
 
@@ -164,6 +165,22 @@ namespace Tests.World
                 app.Do("click " + tiles[1]);
                 Until(app, () => Objects(app, "MyAvatar").Contains("(10 vertices"), Objects(app, "MyAvatar"));
                 Assert.DoesNotContain(Glasses, app.Pref("Aspects"));
+            }
+        }
+
+        [Fact]
+        public void Closet_LeftStickScrollsTheFolders()
+        {
+            using (App app = new App("Top"))
+            {
+                ChooseMale(app);
+                OpenCloset(app, 0);
+                Until(app, () => Buttons(app, "150x150").Length == 3, app.Screen);
+                string first = app.Screen.Split('\n').First(l => l.EndsWith("150x150"));
+                Assert.Contains("@840,220 ", first);
+                app.Do("stick left 0 1", "wait 0.2", "stick left 0 0");
+                first = app.Screen.Split('\n').First(l => l.EndsWith("150x150"));
+                Assert.True(float.Parse(first.Split(',')[1].Split(' ')[0]) < 220f, first);
             }
         }
 
@@ -205,50 +222,32 @@ namespace Tests.World
         }
 
         [Fact]
-        public void CobittoTestScript_ReadsTheCbtxIntoMeshesAndWritesOneBack()
+        public void CobittoTestScript_ClickReadsTheCbtxIntoMeshesAndWritesOneBack()
         {
-            string written = null;
             try
             {
-                using (App app = new App("Top"))
+                using (App app = new App("CobittoTest"))
                 {
-                    written = (string)app.Inside(typeof(WorldTests), nameof(StartCobittoTest));
-                    app.Do("wait 0.2");
-                    Assert.Contains("models = 1", (string)app.Inside(typeof(WorldTests), nameof(RunCobittoTest), false));
+                    app.Do("mouse");
+                    Until(app, () => Objects(app, "CobittoTest").Contains("models = 1"), app.Do("objects"));
                     Assert.Equal(1, app.Inside(typeof(WorldTests), nameof(CameraMaterials)));
 
-                    Assert.Contains("created CBTX file", (string)app.Inside(typeof(WorldTests), nameof(RunCobittoTest), true));
+                    // The writing test is the scene's inspector setting.
+                    app.Inside(typeof(WorldTests), nameof(SetWritingTest));
+                    app.Do("mouse");
+                    Until(app, () => Objects(app, "CobittoTest").Contains("created CBTX file"), app.Do("objects"));
                     Assert.Equal(6, CbtxZip.Load("cobitto.unity.cbtx", string.Empty).Models[0].Vertices.Count);
                 }
             }
             finally
             {
-                File.Delete(written ?? "cobitto.unity.cbtx");
                 File.Delete("cobitto.unity.cbtx");
             }
         }
 
-        static CobittoTestScript cobittoTest;
-
-        // The scene of the test script: a main camera and the clicked object with its text; the
-        // .cbtx it reads is written from a placeholder part.
-        static string StartCobittoTest()
+        static void SetWritingTest()
         {
-            string path = Path.Combine(UnityEngine.Application.streamingAssetsPath, "cbt_female_3.cbtx");
-            CbtxZip.Save(path, ReadPlaceholder("aspect", MaleBody));
-            new GameObject("Main Camera").AddComponent<Camera>();
-            GameObject target = new GameObject("Target");
-            cobittoTest = target.AddComponent<CobittoTestScript>();
-            cobittoTest.text = target.AddComponent<GUIText>();
-            return path;
-        }
-
-        // The click on the object's collider, which the stand-in cannot make (it has no colliders).
-        static string RunCobittoTest(bool writing)
-        {
-            cobittoTest.IsWritingTest = writing;
-            typeof(CobittoTestScript).GetMethod("Test", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(cobittoTest, null);
-            return cobittoTest.text.text;
+            GameObject.Find("CobittoTest").GetComponent<CobittoTestScript>().IsWritingTest = true;
         }
 
         static int CameraMaterials()
@@ -298,7 +297,7 @@ namespace Tests.World
         }
 
         [Fact]
-        public void MilerelImageView_ShowsTheImageReplacesTheThumbnailAndUploads()
+        public void MilerelImageView_PagesCallsShowTheImageReplaceTheThumbnailAndUpload()
         {
             string folder = Path.Combine(Path.GetTempPath(), "cobitto-world", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -307,19 +306,22 @@ namespace Tests.World
             string upload = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/upload/";
             free.Stop();
             using (HttpListener listener = new HttpListener())
-            using (App app = new App("Top"))
+            using (App app = new App("MilerelImageView"))
             {
                 listener.Prefixes.Add(upload);
                 listener.Start();
-                app.Inside(typeof(WorldTests), nameof(ShowDocumentImage), folder);
-                app.Do("wait 0.1");
-                Assert.Equal("3x2", app.Inside(typeof(WorldTests), nameof(ShownTexture), "face"));
+                app.Do("send MilerelImageView ShowText hello");
+                Assert.Contains("GUIText(\"hello\")", Objects(app, "MilerelImageView"));
 
-                app.Inside(typeof(WorldTests), nameof(ReplaceThumbnail), folder);
-                app.Do("wait 0.1");
-                Assert.Equal("4x5", app.Inside(typeof(WorldTests), nameof(ShownTexture), "{images}/thumbnail"));
+                app.Inside(typeof(WorldTests), nameof(WriteDocumentAndPng), folder);
+                app.Do("send MilerelImageView ShowDocumentImage " + new Uri(folder).AbsoluteUri + "?face");
+                Until(app, () => Objects(app, "MilerelImageView").Contains("GUITexture(3x2)"), app.Do("objects"));
 
-                app.Inside(typeof(WorldTests), nameof(UploadDocument), upload);
+                app.Do("send MilerelImageView ReplaceThumbnail " + new Uri(Path.Combine(folder, "new.png")).AbsoluteUri, "wait 0.1");
+                app.Do("send MilerelImageView ShowImage {images}/thumbnail");
+                Assert.Contains("GUITexture(4x5)", Objects(app, "MilerelImageView"));
+
+                app.Do("send MilerelImageView UploadDocument " + upload);
                 HttpListenerContext received = listener.GetContext();
                 string form = new StreamReader(received.Request.InputStream).ReadToEnd();
                 received.Response.Close();
@@ -331,10 +333,8 @@ namespace Tests.World
             Directory.Delete(folder, true);
         }
 
-        static MilerelImageViewScript viewer;
-
-        // A document with a 3x2 image "face" in index.xml and index.bin, shown by the page's call.
-        static void ShowDocumentImage(string folder)
+        // A document with a 3x2 image "face" in index.xml and index.bin, and a 4x5 PNG.
+        static void WriteDocumentAndPng(string folder)
         {
             Cbtx document = ReadPlaceholder("aspect", MaleBody);
             document.Images.Add(new Image { Name = "face", Width = 3, Height = 2, Format = Format.Rgba32, Data = new byte[24] });
@@ -342,55 +342,29 @@ namespace Tests.World
             {
                 File.WriteAllBytes(Path.Combine(folder, "index.bin"), CbtxZip.WriteCbtx(xml, document).ToArray());
             }
-            GameObject page = new GameObject("Page");
-            page.AddComponent<GUIText>();
-            page.AddComponent<GUITexture>();
-            viewer = page.AddComponent<MilerelImageViewScript>();
-            viewer.ShowDocumentImage(new Uri(folder).AbsoluteUri + "?face");
-        }
-
-        // A 4x5 PNG becomes the document's thumbnail, which is then shown.
-        static void ReplaceThumbnail(string folder)
-        {
             Texture2D png = new Texture2D(4, 5);
             png.SetPixels32(new Color32[20]);
             File.WriteAllBytes(Path.Combine(folder, "new.png"), png.EncodeToPNG());
-            viewer.ReplaceThumbnail(new Uri(Path.Combine(folder, "new.png")).AbsoluteUri);
-        }
-
-        // The named image of the document, as ShowImage shows it (or the error text).
-        static string ShownTexture(string name)
-        {
-            viewer.ShowImage(name);
-            Texture texture = viewer.guiTexture.texture;
-            return texture == null ? viewer.guiText.text : texture.width + "x" + texture.height;
-        }
-
-        static void UploadDocument(string uri)
-        {
-            typeof(MilerelImageViewScript).GetMethod("UploadDocument", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(viewer, new object[] { uri });
         }
 
         [Fact]
         public void Thumbnails_AndAspectSelectorBackground()
         {
-            using (App app = new App("Top"))
+            using (App app = new App("AspectSelector"))
             {
-                app.Inside(typeof(WorldTests), nameof(StartThumbnailsAndAspectSelector));
+                app.Inside(typeof(WorldTests), nameof(StartThumbnails));
                 app.Do("wait 0.2");
                 Assert.Equal("150x150 2x2", app.Inside(typeof(WorldTests), nameof(Thumbnails)));
-                app.Inside(typeof(WorldTests), nameof(SetAspectSelectorBackground));
+                app.Do("send AspectSelector SetBackground " + Stage);
                 Until(app, () => Objects(app, "Cobbito").Contains("(8 vertices"), app.Do("objects"));
             }
         }
 
         static Texture2D thumbnail;
-        static MonoBehaviour selector;
 
-        static void StartThumbnailsAndAspectSelector()
+        static void StartThumbnails()
         {
-            GameObject page = new GameObject("Page");
-            selector = (MonoBehaviour)page.AddComponent(typeof(Core).Assembly.GetType("AspectSelector"));
+            MonoBehaviour selector = GameObject.Find("AspectSelector").GetComponent<MonoBehaviour>();
             selector.StartCoroutine(Core.LoadThumbnailCoroutine("background", new DocumentLink { Id = new Guid(Stage) }, texture => thumbnail = texture));
         }
 
@@ -401,12 +375,6 @@ namespace Tests.World
                 Texture2D cached = Core.LoadCachedThumbnailImage(stream).ToTexture2D();
                 return thumbnail.width + "x" + thumbnail.height + " " + cached.width + "x" + cached.height;
             }
-        }
-
-        // The page's SendMessage("SetBackground", id).
-        static void SetAspectSelectorBackground()
-        {
-            selector.GetType().GetMethod("SetBackground", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(selector, new object[] { Stage });
         }
     }
 }

@@ -4,6 +4,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Tests.Groups
@@ -282,8 +283,13 @@ namespace Tests.Groups
                 PressAt(a, TalkField);
                 a.Do("type " + hello);
                 PressAt(a, Post);
-                Assert.True(a.WaitFor("Button \"" + hello + "\""), a.Screen);
-                Assert.Matches("Label \"\\d\\d:\\d\\d  \\d\\d/\\d\\d/\\d{4}\"", a.Screen);
+                // The posted message's row: its time above it (the talk field shows the text until the post is done).
+                for (int i = 0; !Regex.IsMatch(a.Screen, "Label \"\\d\\d:\\d\\d  \\d\\d/\\d\\d/\\d{4}\""); i++)
+                {
+                    Assert.True(i < 100, a.Screen);
+                    a.Do("wait 0.1");
+                }
+                Assert.Contains("Button \"" + hello + "\"", a.Screen);
 
                 for (int i = 1; i <= 6; i++)
                 {

@@ -262,7 +262,7 @@ namespace Tests.Friends
                 app.SignUp(App.NewName(), "password1");
                 app.Do("scene FriendChat");
                 app.WaitForScene("FriendChat");
-                Assert.Contains("Button \"[U,U] Hi\"", app.Screen);
+                Assert.True(app.WaitFor("Button \"[U,U] Hi\""), app.Screen);
                 app.Do("key Escape");
                 app.WaitForScene("Friends");
             }

@@ -144,7 +144,7 @@ namespace Tests.Groups
                 app.WaitForScene("AddGroupMembers");
                 Press(app, "Go to GroupTalk!");
                 app.WaitForScene("Messages");
-                Assert.Contains("Box \"" + name + "\"", app.Screen);
+                Assert.True(app.WaitFor("Box \"" + name + "\""), app.Screen);
                 app.Do("key Escape");
                 app.WaitForScene("Groups");
                 Assert.True(app.WaitFor("Button \"" + name + "\""), app.Screen);
@@ -178,7 +178,7 @@ namespace Tests.Groups
                 OpenSettings(a);
                 Press(a, "Edit Group");
                 a.WaitForScene("CreateGroup");
-                Assert.Contains("Box \"Edit Group\"", a.Screen);
+                Assert.True(a.WaitFor("Box \"Edit Group\""), a.Screen);
                 Assert.False(a.Enabled("Save"));
                 // A name the owner already uses is refused with the server's text.
                 Type(a, "Group Name", name + " taken");

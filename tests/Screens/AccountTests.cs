@@ -69,7 +69,7 @@ namespace Tests.Screens
                 app.Click("OK");
 
                 app.WaitForScene("Profile");
-                Assert.Contains("\"" + name + "\"", app.Screen);
+                Assert.True(app.WaitFor("\"" + name + "\""), app.Screen);
                 Assert.Equal(new[] { name, name + "@example.com", "password1" }, new[] { app.Pref("Account"), app.Pref("Email"), app.Pref("Password") });
             }
         }

@@ -63,11 +63,11 @@ namespace UnityEngine
             return m;
         }
 
-        static MethodInfo Find(Type type, string name)
+        static MethodInfo Find(Type type, string name, params Type[] parameters)
         {
             for (; type != null && type != typeof(MonoBehaviour); type = type.BaseType)
             {
-                MethodInfo method = type.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                MethodInfo method = type.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, parameters, null);
                 if (method != null)
                 {
                     return method;
@@ -77,7 +77,7 @@ namespace UnityEngine
         }
 
         // An exception in a message is logged and the frame goes on, as in Unity.
-        static object Send(MonoBehaviour behaviour, MethodInfo method)
+        static object Send(MonoBehaviour behaviour, MethodInfo method, params object[] arguments)
         {
             if (method == null)
             {
@@ -85,7 +85,7 @@ namespace UnityEngine
             }
             try
             {
-                return method.Invoke(behaviour, null);
+                return method.Invoke(behaviour, arguments);
             }
             catch (TargetInvocationException ex)
             {
@@ -96,22 +96,13 @@ namespace UnityEngine
 
         internal static void SendMessage(MonoBehaviour behaviour, string name, object value)
         {
-            for (Type type = behaviour.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            if (value == null)
             {
-                MethodInfo method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == (value == null ? 0 : 1) && (value == null || m.GetParameters()[0].ParameterType.IsInstanceOfType(value)));
-                if (method != null)
-                {
-                    try
-                    {
-                        method.Invoke(behaviour, value == null ? null : new[] { value });
-                    }
-                    catch (TargetInvocationException ex)
-                    {
-                        Debug.LogException(ex.InnerException);
-                    }
-                    return;
-                }
+                Send(behaviour, Find(behaviour.GetType(), name));
+            }
+            else
+            {
+                Send(behaviour, Find(behaviour.GetType(), name, value.GetType()), value);
             }
         }
 

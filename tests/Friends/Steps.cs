@@ -172,7 +172,7 @@ namespace Tests.Friends
             return (string)app.Inside(typeof(Steps), nameof(RelationInside), name);
         }
 
-        static Result<T> Wait<T>(Action<React<T>> call)
+        internal static Result<T> Wait<T>(Action<React<T>> call)
         {
             Result<T> result = null;
             Exception error = null;

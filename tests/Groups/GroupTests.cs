@@ -118,9 +118,25 @@ namespace Tests.Groups
             return g;
         }
 
+        // The names on the group rows, drawn enabled (the list is disabled while busy).
+        static string[] GroupRows(App app)
+        {
+            return Lines(app).Where(l => l.Contains("] Button \"") && l.EndsWith(" 512x72")).Select(l => l.Split('"')[1]).ToArray();
+        }
+
         static bool Shows(App app, string text)
         {
             return app.Screen.Contains("\"" + text + "\"");
+        }
+
+        // Waits for the list's reload: the screen idle (Back enabled: no busy, no dialog) without the text.
+        static void AssertGone(App app, string text)
+        {
+            for (int i = 0; !(app.Screen.Contains("<Back>\n") && !Shows(app, text)) && i < 100; i++)
+            {
+                app.Do("wait 0.1");
+            }
+            Assert.False(Shows(app, text), app.Screen);
         }
 
         [Fact]
@@ -241,9 +257,12 @@ namespace Tests.Groups
                 Press(b, "Search Groups");
                 Type(b, "Search Groups", tag);
                 PressAfter(b, "Search Groups", 1);
-                Assert.True(b.WaitFor("Button \"" + cats + "\""), b.Screen);
-                Assert.False(Shows(b, dogs));
-                Assert.False(Shows(b, alice + " secret"));
+                // The tag's reply replaces the Hot list (which shows the cats group too) with the cats group alone.
+                for (int i = 0; !GroupRows(b).SequenceEqual(new[] { cats }) && i < 100; i++)
+                {
+                    b.Do("wait 0.1");
+                }
+                Assert.Equal(new[] { cats }, GroupRows(b));
                 Assert.Equal(tag, Encoding.Unicode.GetString(Convert.FromBase64String(b.Pref("SearchGroupTag"))));
 
                 // Latest starts at its own first page (the newest group), not at the groups shown.
@@ -340,8 +359,7 @@ namespace Tests.Groups
                 Assert.True(b.WaitFor("This Group has been deleted."), b.Screen);
                 Assert.Equal("Groups", b.Scene);
                 Press(b, "OK");
-                b.Do("wait 1");
-                Assert.False(Shows(b, name));
+                AssertGone(b, name);
             }
         }
 
@@ -437,8 +455,7 @@ namespace Tests.Groups
                 Press(a, "Add");
                 Assert.True(a.WaitFor("has been added!"), a.Screen);
                 Press(a, "OK");
-                a.Do("wait 1");
-                Assert.False(Shows(a, bob));
+                AssertGone(a, bob);
                 Remote ra = new Remote(a);
                 Assert.Contains(bob, ra.Members(ra.Group(name), "Joined"));
             }
@@ -467,8 +484,7 @@ namespace Tests.Groups
                 Press(b, "Leave Group");
                 Press(b, "OK");
                 b.WaitForScene("Groups");
-                b.Do("wait 1");
-                Assert.False(Shows(b, name));
+                AssertGone(b, name);
                 Assert.DoesNotContain(bob, ra.Members(group, "Joined"));
 
                 OpenSettings(a);
@@ -476,8 +492,7 @@ namespace Tests.Groups
                 Press(a, "Delete Group");
                 Press(a, "OK");
                 a.WaitForScene("Groups");
-                a.Do("wait 1");
-                Assert.False(Shows(a, name));
+                AssertGone(a, name);
                 Assert.Null(ra.Group(name));
             }
         }
@@ -495,9 +510,9 @@ namespace Tests.Groups
 
                 app.Do("scene SetGroup");
                 app.WaitForScene("SetGroup");
-                Assert.True(app.WaitFor("] TextArea \"" + name + "\""), app.Screen);
-                string field = IndexOf(Lines(app).First(l => l.Contains("] TextArea \"" + name + "\"")));
-                app.Do("click " + field, "type " + alice + " new");
+                // The field takes a click once the screen's sign-in is done (busy draws it disabled).
+                Tests.Friends.Steps.ClickLine(app, "] TextArea \"" + name + "\"");
+                Assert.Empty(app.Do("type " + alice + " new"));
                 Assert.True(app.WaitFor("] TextArea \"" + alice + " new\""), app.Screen);
                 Press(app, "Rename");
                 app.WaitForScene("Messages");

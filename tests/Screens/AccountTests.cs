@@ -1,5 +1,6 @@
 // The start and the account screens, driven through the host's scene loading and the stand-in
 // engine against the server stand-in (issue 5).
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
@@ -18,7 +19,24 @@ namespace Tests.Screens
             app.Do("key RightArrow", "key RightArrow", "key Return");
             app.WaitForScene("Settings");
             app.Click("My Account");
+            WaitForAccount(app);
+        }
+
+        // Account signs out on entry, which its screen does not show, and the screens under it sign
+        // in on entry: a test goes on once the sign-out's answer is in.
+        static void WaitForAccount(App app)
+        {
             app.WaitForScene("Account");
+            for (int i = 0; (bool)app.Inside(typeof(AccountTests), nameof(SignedIn)); i++)
+            {
+                Assert.True(i < 100, "still signed in");
+                app.Do("wait 0.1");
+            }
+        }
+
+        static bool SignedIn()
+        {
+            return Core.Client.IsSignedIn;
         }
 
         static void Login(App app, string nameOrEmail, string password)
@@ -105,7 +123,11 @@ namespace Tests.Screens
             {
                 other.SignUp(name, "password1");
                 other.Inside(typeof(AccountTests), nameof(SetSearchUserName), "bob");
-                other.Do("wait 1");
+                for (int i = 0; (string)other.Inside(typeof(AccountTests), nameof(RemoteSearchUserName)) != "bob"; i++)
+                {
+                    Assert.True(i < 100, "not on the server");
+                    other.Do("wait 0.1");
+                }
             }
             using (App app = new App("Top"))
             {
@@ -125,6 +147,14 @@ namespace Tests.Screens
         static string SearchUserName()
         {
             return Core.SearchUserName;
+        }
+
+        // The server's SearchUserName, once it also holds the stamp that the next sign-in compares.
+        static string RemoteSearchUserName()
+        {
+            Dictionary<string, string> remote = Tests.Friends.Steps.Wait<Dictionary<string, string>>(r => Core.Client.GetKeyValues(null, r)).Content;
+            string name;
+            return remote.ContainsKey("LastUpdated") && remote.TryGetValue("SearchUserName", out name) ? name : null;
         }
 
         [Fact]
@@ -179,7 +209,7 @@ namespace Tests.Screens
                 Assert.True(app.WaitFor("Your email address has been changed."), app.Screen);
                 app.Click("OK");
                 app.Do("pad A");
-                app.WaitForScene("Account");
+                WaitForAccount(app);
 
                 app.Click("Change Password");
                 app.WaitForScene("ChangePassword");

@@ -2,7 +2,9 @@
 // scene, scene loading, Resources answers, typed commands), pointed at one server stand-in started
 // in this process on a free 127.0.0.1 port. Every App loads the host, the game and the stand-in
 // engine into a load context of its own, so each test starts from nothing as a new user would
-// (the engine and Core keep their state in statics) and tests may run side by side.
+// (the engine and Core keep their state in statics) and tests may run side by side. The contexts
+// are not unloaded: a program's network callbacks and timeouts run on after its test ends, and
+// unloading under them broke reflection in the other tests' contexts.
 using System;
 using System.IO;
 using System.Linq;
@@ -176,7 +178,6 @@ namespace Tests.Screens
             {
                 Do("quit");
             }
-            context.Unload();
             try
             {
                 Directory.Delete(folder, true);
@@ -215,10 +216,6 @@ namespace Tests.Screens
         sealed class Context : AssemblyLoadContext
         {
             static readonly string[] Shared = { "xunit", "Microsoft.", "testhost" };
-
-            public Context() : base(isCollectible: true)
-            {
-            }
 
             protected override Assembly Load(AssemblyName name)
             {

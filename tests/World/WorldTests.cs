@@ -1,6 +1,7 @@
 // The avatar world, the screens that change it and the dev scenes, run through the host on the
 // placeholder StreamingAssets and on documents the tests write (issue 8).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -48,8 +49,15 @@ namespace Tests.World
         {
             app.Do("scene GenderSelector");
             app.WaitForScene("GenderSelector");
-            app.Do("click " + Buttons(app, "400x380")[0]);
+            ClickFirst(app, "400x380");
             app.WaitForScene("Top");
+        }
+
+        // Clicks the first button of that size, once one is drawn enabled.
+        static void ClickFirst(App app, string size)
+        {
+            Until(app, () => Buttons(app, size).Length > 0, app.Screen);
+            Assert.Empty(app.Do("click " + Buttons(app, size)[0]));
         }
 
         // Room → Closet → the category folder at that position.
@@ -57,7 +65,7 @@ namespace Tests.World
         {
             app.Do("scene Room");
             app.WaitForScene("Room");
-            app.Do("click " + Buttons(app, "360x160")[0]);
+            ClickFirst(app, "360x160");
             app.WaitForScene("Closet");
             // The 20 category folders.
             Until(app, () => Buttons(app, "150x150").Length == 20, app.Screen);
@@ -85,6 +93,13 @@ namespace Tests.World
             }
         }
 
+        // The document ids of the look the server keeps for the signed-in account.
+        static string ServerLook()
+        {
+            List<User> users = Tests.Friends.Steps.Wait<List<User>>(r => Core.Client.GetUsers(true, true, r)).Content;
+            return string.Join(",", users[0].Avatars[0].Aspects[0].Models.Select(m => m.Id));
+        }
+
         static void SetPref(string key, string value)
         {
             PlayerPrefs.SetString(key, value);
@@ -105,8 +120,7 @@ namespace Tests.World
         {
             using (App app = new App("GenderSelector"))
             {
-                app.Do("wait 0.2");
-                app.Do("click " + Buttons(app, "400x380")[0]);
+                ClickFirst(app, "400x380");
                 app.WaitForScene("Top");
                 Assert.Equal("Male", app.Pref("Gender"));
                 Assert.Contains(MaleBody, app.Pref("Aspects"));
@@ -131,7 +145,7 @@ namespace Tests.World
                 app.Do("click " + tiles[2]);
                 Until(app, () => app.Pref("Aspects").Contains(Tops2), app.Pref("Aspects"));
                 Assert.DoesNotContain(Tops1, app.Pref("Aspects"));
-                app.Do("wait 1");
+                Until(app, () => ((string)app.Inside(typeof(WorldTests), nameof(ServerLook))).Contains(Tops2), "not on the server");
             }
             using (App app = new App("Top"))
             {
@@ -193,8 +207,8 @@ namespace Tests.World
                 Until(app, () => Objects(app, "MyRoom").Contains("(4 vertices"), Objects(app, "MyRoom"));
                 app.Do("scene BackgroundSelector");
                 app.WaitForScene("BackgroundSelector");
-                app.Do("wait 0.2");
                 // One tile, the size of its 150x150 thumbnail.
+                Until(app, () => Buttons(app, "150x150").Length > 0, app.Screen);
                 string[] tiles = Buttons(app, "150x150");
                 Assert.Single(tiles);
                 app.Do("click " + tiles[0]);
@@ -270,7 +284,7 @@ namespace Tests.World
             using (App app = new App("Top"))
             {
                 app.Inside(typeof(WorldTests), nameof(ReadPaged), folder);
-                app.Do("wait 0.1");
+                Until(app, () => (int)app.Inside(typeof(WorldTests), nameof(PagedVertices)) > 0, "not read");
                 Assert.Equal(6, app.Inside(typeof(WorldTests), nameof(PagedVertices)));
             }
             Directory.Delete(folder, true);
@@ -293,7 +307,7 @@ namespace Tests.World
 
         static int PagedVertices()
         {
-            return paged.Models[0].Vertices.Count;
+            return paged == null ? 0 : paged.Models[0].Vertices.Count;
         }
 
         [Fact]
@@ -317,7 +331,8 @@ namespace Tests.World
                 app.Do("send MilerelImageView ShowDocumentImage " + new Uri(folder).AbsoluteUri + "?face");
                 Until(app, () => Objects(app, "MilerelImageView").Contains("GUITexture(3x2)"), app.Do("objects"));
 
-                app.Do("send MilerelImageView ReplaceThumbnail " + new Uri(Path.Combine(folder, "new.png")).AbsoluteUri, "wait 0.1");
+                app.Do("send MilerelImageView ReplaceThumbnail " + new Uri(Path.Combine(folder, "new.png")).AbsoluteUri);
+                Until(app, () => Objects(app, "MilerelImageView").Contains("GUITexture(4x5)"), app.Do("objects"));
                 app.Do("send MilerelImageView ShowImage {images}/thumbnail");
                 Assert.Contains("GUITexture(4x5)", Objects(app, "MilerelImageView"));
 
@@ -353,7 +368,7 @@ namespace Tests.World
             using (App app = new App("AspectSelector"))
             {
                 app.Inside(typeof(WorldTests), nameof(StartThumbnails));
-                app.Do("wait 0.2");
+                Until(app, () => app.Inside(typeof(WorldTests), nameof(Thumbnails)) != null, "no thumbnail");
                 Assert.Equal("150x150 2x2", app.Inside(typeof(WorldTests), nameof(Thumbnails)));
                 app.Do("send AspectSelector SetBackground " + Stage);
                 Until(app, () => Objects(app, "Cobbito").Contains("(8 vertices"), app.Do("objects"));
@@ -370,6 +385,10 @@ namespace Tests.World
 
         static string Thumbnails()
         {
+            if (thumbnail == null)
+            {
+                return null;
+            }
             using (Stream stream = File.OpenRead(Path.Combine(UnityEngine.Application.streamingAssetsPath, "cache", "aspect", Tops2 + ".cosv", "thumbnail")))
             {
                 Texture2D cached = Core.LoadCachedThumbnailImage(stream).ToTexture2D();

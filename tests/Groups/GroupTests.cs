@@ -132,11 +132,7 @@ namespace Tests.Groups
         // Waits for the list's reload: the screen idle (Back enabled: no busy, no dialog) without the text.
         static void AssertGone(App app, string text)
         {
-            for (int i = 0; !(app.Screen.Contains("<Back>\n") && !Shows(app, text)) && i < 100; i++)
-            {
-                app.Do("wait 0.1");
-            }
-            Assert.False(Shows(app, text), app.Screen);
+            app.Until(() => app.Screen.Contains("<Back>\n") && !Shows(app, text), "still shows " + text);
         }
 
         [Fact]
@@ -258,11 +254,7 @@ namespace Tests.Groups
                 Type(b, "Search Groups", tag);
                 PressAfter(b, "Search Groups", 1);
                 // The tag's reply replaces the Hot list (which shows the cats group too) with the cats group alone.
-                for (int i = 0; !GroupRows(b).SequenceEqual(new[] { cats }) && i < 100; i++)
-                {
-                    b.Do("wait 0.1");
-                }
-                Assert.Equal(new[] { cats }, GroupRows(b));
+                b.Until(() => GroupRows(b).SequenceEqual(new[] { cats }), "not " + cats + " alone");
                 Assert.Equal(tag, Encoding.Unicode.GetString(Convert.FromBase64String(b.Pref("SearchGroupTag"))));
 
                 // Latest starts at its own first page (the newest group), not at the groups shown.

@@ -27,11 +27,7 @@ namespace Tests.Screens
         static void WaitForAccount(App app)
         {
             app.WaitForScene("Account");
-            for (int i = 0; (bool)app.Inside(typeof(AccountTests), nameof(SignedIn)); i++)
-            {
-                Assert.True(i < 100, "still signed in");
-                app.Do("wait 0.1");
-            }
+            app.Until(() => !(bool)app.Inside(typeof(AccountTests), nameof(SignedIn)), "still signed in");
         }
 
         static bool SignedIn()
@@ -123,11 +119,7 @@ namespace Tests.Screens
             {
                 other.SignUp(name, "password1");
                 other.Inside(typeof(AccountTests), nameof(SetSearchUserName), "bob");
-                for (int i = 0; (string)other.Inside(typeof(AccountTests), nameof(RemoteSearchUserName)) != "bob"; i++)
-                {
-                    Assert.True(i < 100, "not on the server");
-                    other.Do("wait 0.1");
-                }
+                other.Until(() => (string)other.Inside(typeof(AccountTests), nameof(RemoteSearchUserName)) == "bob", "not on the server");
             }
             using (App app = new App("Top"))
             {

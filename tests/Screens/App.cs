@@ -92,6 +92,15 @@ namespace Tests.Screens
             }
         }
 
+        /// <summary>Runs frames until the condition holds; fails with the text after 10 seconds.</summary>
+        public void Until(Func<bool> condition, string what)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(10); !condition(); Do("wait 0.1"))
+            {
+                Assert.True(DateTime.Now < end, what);
+            }
+        }
+
         /// <summary>Runs frames until the scene is loaded and drawn; fails after the seconds.</summary>
         public void WaitForScene(string name, double seconds = 10)
         {

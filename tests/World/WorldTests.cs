@@ -30,14 +30,6 @@ namespace Tests.World
             return app.Do("objects").Split('\n').FirstOrDefault(l => l.StartsWith(name + ":")) ?? string.Empty;
         }
 
-        static void Until(App app, Func<bool> condition, string what)
-        {
-            for (DateTime end = DateTime.Now.AddSeconds(10); !condition(); app.Do("wait 0.1"))
-            {
-                Assert.True(DateTime.Now < end, what);
-            }
-        }
-
         // The indices of the buttons of that size ("150x150"), as the screen lists them.
         static string[] Buttons(App app, string size)
         {
@@ -56,7 +48,7 @@ namespace Tests.World
         // Clicks the first button of that size, once one is drawn enabled.
         static void ClickFirst(App app, string size)
         {
-            Until(app, () => Buttons(app, size).Length > 0, app.Screen);
+            app.Until(() => Buttons(app, size).Length > 0, app.Screen);
             Assert.Empty(app.Do("click " + Buttons(app, size)[0]));
         }
 
@@ -68,7 +60,7 @@ namespace Tests.World
             ClickFirst(app, "360x160");
             app.WaitForScene("Closet");
             // The 20 category folders.
-            Until(app, () => Buttons(app, "150x150").Length == 20, app.Screen);
+            app.Until(() => Buttons(app, "150x150").Length == 20, app.Screen);
             app.Do("click " + Buttons(app, "150x150")[folder]);
         }
 
@@ -79,7 +71,7 @@ namespace Tests.World
             {
                 app.Inside(typeof(WorldTests), nameof(SetPref), "Gender", "Female");
                 app.WaitForScene("Top");
-                Until(app, () => Objects(app, "MyAvatar").Contains("SkinnedMeshRenderer(10 vertices, 6 triangles)"), Objects(app, "MyAvatar"));
+                app.Until(() => Objects(app, "MyAvatar").Contains("SkinnedMeshRenderer(10 vertices, 6 triangles)"), Objects(app, "MyAvatar"));
                 Assert.Contains("SkinnedMeshRenderer(4 vertices, 2 triangles)", Objects(app, "MyRoom"));
                 Assert.Equal(3, app.Inside(typeof(WorldTests), nameof(AvatarBones)));
 
@@ -126,7 +118,7 @@ namespace Tests.World
                 Assert.Contains(MaleBody, app.Pref("Aspects"));
                 Assert.Contains(Tops1, app.Pref("Aspects"));
                 Assert.Contains("Wallpaper(Clone) (inactive)", app.Do("objects"));
-                Until(app, () => Objects(app, "MyAvatar").Contains("(10 vertices, 6 triangles)"), Objects(app, "MyAvatar"));
+                app.Until(() => Objects(app, "MyAvatar").Contains("(10 vertices, 6 triangles)"), Objects(app, "MyAvatar"));
             }
         }
 
@@ -143,9 +135,9 @@ namespace Tests.World
                 string[] tiles = Buttons(app, "150x150");
                 Assert.Equal(3, tiles.Length);
                 app.Do("click " + tiles[2]);
-                Until(app, () => app.Pref("Aspects").Contains(Tops2), app.Pref("Aspects"));
+                app.Until(() => app.Pref("Aspects").Contains(Tops2), app.Pref("Aspects"));
                 Assert.DoesNotContain(Tops1, app.Pref("Aspects"));
-                Until(app, () => ((string)app.Inside(typeof(WorldTests), nameof(ServerLook))).Contains(Tops2), "not on the server");
+                app.Until(() => ((string)app.Inside(typeof(WorldTests), nameof(ServerLook))).Contains(Tops2), "not on the server");
             }
             using (App app = new App("Top"))
             {
@@ -155,10 +147,10 @@ namespace Tests.World
                 app.Fill("Password (8-16 characters)", "password1");
                 app.Click("Login");
                 app.WaitForScene("Top");
-                Until(app, () => app.Pref("Aspects").Contains(Tops2), app.Pref("Aspects"));
+                app.Until(() => app.Pref("Aspects").Contains(Tops2), app.Pref("Aspects"));
                 Assert.Equal("Male", app.Pref("Gender"));
                 // The avatar of the new install is built from the look the server keeps.
-                Until(app, () => Objects(app, "MyAvatar").Contains("(10 vertices, 6 triangles)"), Objects(app, "MyAvatar"));
+                app.Until(() => Objects(app, "MyAvatar").Contains("(10 vertices, 6 triangles)"), Objects(app, "MyAvatar"));
             }
         }
 
@@ -173,11 +165,11 @@ namespace Tests.World
                 string[] tiles = Buttons(app, "150x150");
                 Assert.Equal(3, tiles.Length);
                 app.Do("click " + tiles[2]);
-                Until(app, () => Objects(app, "MyAvatar").Contains("(14 vertices"), Objects(app, "MyAvatar"));
+                app.Until(() => Objects(app, "MyAvatar").Contains("(14 vertices"), Objects(app, "MyAvatar"));
                 Assert.Contains(Glasses, app.Pref("Aspects"));
 
                 app.Do("click " + tiles[1]);
-                Until(app, () => Objects(app, "MyAvatar").Contains("(10 vertices"), Objects(app, "MyAvatar"));
+                app.Until(() => Objects(app, "MyAvatar").Contains("(10 vertices"), Objects(app, "MyAvatar"));
                 Assert.DoesNotContain(Glasses, app.Pref("Aspects"));
             }
         }
@@ -189,7 +181,7 @@ namespace Tests.World
             {
                 ChooseMale(app);
                 OpenCloset(app, 0);
-                Until(app, () => Buttons(app, "150x150").Length == 3, app.Screen);
+                app.Until(() => Buttons(app, "150x150").Length == 3, app.Screen);
                 string first = app.Screen.Split('\n').First(l => l.EndsWith("150x150"));
                 Assert.Contains("@840,220 ", first);
                 app.Do("stick left 0 1", "wait 0.2", "stick left 0 0");
@@ -204,15 +196,15 @@ namespace Tests.World
             using (App app = new App("Top"))
             {
                 ChooseMale(app);
-                Until(app, () => Objects(app, "MyRoom").Contains("(4 vertices"), Objects(app, "MyRoom"));
+                app.Until(() => Objects(app, "MyRoom").Contains("(4 vertices"), Objects(app, "MyRoom"));
                 app.Do("scene BackgroundSelector");
                 app.WaitForScene("BackgroundSelector");
                 // One tile, the size of its 150x150 thumbnail.
-                Until(app, () => Buttons(app, "150x150").Length > 0, app.Screen);
+                app.Until(() => Buttons(app, "150x150").Length > 0, app.Screen);
                 string[] tiles = Buttons(app, "150x150");
                 Assert.Single(tiles);
                 app.Do("click " + tiles[0]);
-                Until(app, () => Objects(app, "MyRoom").Contains("(8 vertices"), Objects(app, "MyRoom"));
+                app.Until(() => Objects(app, "MyRoom").Contains("(8 vertices"), Objects(app, "MyRoom"));
             }
         }
 
@@ -223,12 +215,12 @@ namespace Tests.World
             {
                 Assert.True(app.WaitFor("\"5 item(s)\""), app.Screen);
                 app.Click("Tops 2");
-                Until(app, () => Objects(app, "Frenbee").Contains("(4 vertices"), Objects(app, "Frenbee"));
+                app.Until(() => Objects(app, "Frenbee").Contains("(4 vertices"), Objects(app, "Frenbee"));
 
                 app.Click("background");
                 Assert.True(app.WaitFor("\"2 item(s)\""), app.Screen);
                 app.Click("Plain Stage");
-                Until(app, () => Objects(app, "Frenbee").Contains("(8 vertices"), Objects(app, "Frenbee"));
+                app.Until(() => Objects(app, "Frenbee").Contains("(8 vertices"), Objects(app, "Frenbee"));
 
                 app.Click("animation");
                 Assert.True(app.WaitFor("Button \"Dress\""), app.Screen);
@@ -243,13 +235,13 @@ namespace Tests.World
                 using (App app = new App("CobittoTest"))
                 {
                     app.Do("mouse");
-                    Until(app, () => Objects(app, "CobittoTest").Contains("models = 1"), app.Do("objects"));
+                    app.Until(() => Objects(app, "CobittoTest").Contains("models = 1"), app.Do("objects"));
                     Assert.Equal(1, app.Inside(typeof(WorldTests), nameof(CameraMaterials)));
 
                     // The writing test is the scene's inspector setting.
                     app.Inside(typeof(WorldTests), nameof(SetWritingTest));
                     app.Do("mouse");
-                    Until(app, () => Objects(app, "CobittoTest").Contains("created CBTX file"), app.Do("objects"));
+                    app.Until(() => Objects(app, "CobittoTest").Contains("created CBTX file"), app.Do("objects"));
                     Assert.Equal(6, CbtxZip.Load("cobitto.unity.cbtx", string.Empty).Models[0].Vertices.Count);
                 }
             }
@@ -284,7 +276,7 @@ namespace Tests.World
             using (App app = new App("Top"))
             {
                 app.Inside(typeof(WorldTests), nameof(ReadPaged), folder);
-                Until(app, () => (int)app.Inside(typeof(WorldTests), nameof(PagedVertices)) > 0, "not read");
+                app.Until(() => (int)app.Inside(typeof(WorldTests), nameof(PagedVertices)) > 0, "not read");
                 Assert.Equal(6, app.Inside(typeof(WorldTests), nameof(PagedVertices)));
             }
             Directory.Delete(folder, true);
@@ -329,10 +321,10 @@ namespace Tests.World
 
                 app.Inside(typeof(WorldTests), nameof(WriteDocumentAndPng), folder);
                 app.Do("send MilerelImageView ShowDocumentImage " + new Uri(folder).AbsoluteUri + "?face");
-                Until(app, () => Objects(app, "MilerelImageView").Contains("GUITexture(3x2)"), app.Do("objects"));
+                app.Until(() => Objects(app, "MilerelImageView").Contains("GUITexture(3x2)"), app.Do("objects"));
 
                 app.Do("send MilerelImageView ReplaceThumbnail " + new Uri(Path.Combine(folder, "new.png")).AbsoluteUri);
-                Until(app, () => Objects(app, "MilerelImageView").Contains("GUITexture(4x5)"), app.Do("objects"));
+                app.Until(() => Objects(app, "MilerelImageView").Contains("GUITexture(4x5)"), app.Do("objects"));
                 app.Do("send MilerelImageView ShowImage {images}/thumbnail");
                 Assert.Contains("GUITexture(4x5)", Objects(app, "MilerelImageView"));
 
@@ -368,10 +360,10 @@ namespace Tests.World
             using (App app = new App("AspectSelector"))
             {
                 app.Inside(typeof(WorldTests), nameof(StartThumbnails));
-                Until(app, () => app.Inside(typeof(WorldTests), nameof(Thumbnails)) != null, "no thumbnail");
+                app.Until(() => app.Inside(typeof(WorldTests), nameof(Thumbnails)) != null, "no thumbnail");
                 Assert.Equal("150x150 2x2", app.Inside(typeof(WorldTests), nameof(Thumbnails)));
                 app.Do("send AspectSelector SetBackground " + Stage);
-                Until(app, () => Objects(app, "Cobbito").Contains("(8 vertices"), app.Do("objects"));
+                app.Until(() => Objects(app, "Cobbito").Contains("(8 vertices"), app.Do("objects"));
             }
         }
 

@@ -100,6 +100,11 @@ namespace Cyvanix.Cobitto
         /// </summary>
         public void ValidateHullVisibles()
         {
+            if (Models == null)
+            {
+                return;
+            }
+
             // Forwards to every model in list order.
             foreach (var model in Models)
             {

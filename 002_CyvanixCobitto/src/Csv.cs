@@ -137,9 +137,9 @@ public static class Csv
             switch (lines[i])
             {
                 case '"':
-                    // Inside or outside quotes, "" yields one literal quote; a lone quote toggles
-                    // quoted mode, so a"b"c decodes to abc.
-                    if (i < n - 1 && lines[i + 1] == '\"')
+                    // Inside quotes, "" yields one literal quote; any other quote toggles quoted
+                    // mode, so a"b"c decodes to abc and an empty quoted field "" to nothing.
+                    if (doublequoted && i < n - 1 && lines[i + 1] == '\"')
                     {
                         // ダブルクォーテーションがダブルクオートでエスケープされていた
                         text.Append("\"");
@@ -214,6 +214,10 @@ public static class Csv
                     break;
             }
         }
-        yield return text.ToString();
+        // Text that ends with an unquoted line end has no last field left to give.
+        if (n == 0 || text.Length > 0 || (lines[n - 1] != '\r' && lines[n - 1] != '\n'))
+        {
+            yield return text.ToString();
+        }
     }
 }

@@ -84,9 +84,9 @@ namespace Cyvanix.Cobitto
             var rootElement = document["CobittoRegistry"];
             if (rootElement != null)
             {
-                // A missing or unparsable Result is treated as Error, so the list is marked
-                // incomplete.
-                result.Result = Helper.Read<DocumentRegistryResult>(rootElement, "Result", DocumentRegistryResult.Error);
+                // A missing Result, as DocumentRegistryWriter writes none, reads as the default
+                // Success.
+                result.Result = Helper.Read<DocumentRegistryResult>(rootElement, "Result", DocumentRegistryResult.Success);
                 var errorNodes = rootElement.GetElementsByTagName("Error");
                 if (errorNodes.Count > 0)
                 {

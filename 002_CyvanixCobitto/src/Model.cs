@@ -725,7 +725,12 @@ namespace Cyvanix.Cobitto
 			Vector3	axis;
 			Helper.Cross(ref from, ref to, out axis);
 			// Parallel or opposite vectors give a zero cross product, so the axis has no
-			// direction.
+			// direction: any axis across from serves, for no turn or a half turn.
+			if(Helepr.LengthSquared(axis) == 0f)
+			{
+				Vector3 across = Math.Abs(from.x) < 0.9f ? new Vector3(1f, 0f, 0f) : new Vector3(0f, 1f, 0f);
+				Helper.Cross(ref from, ref across, out axis);
+			}
 			axis.Normalize();
 
 			float	cosine;

@@ -49,6 +49,14 @@ namespace Cyvanix.Cobitto
             result.x = Mathf.Sqrt(Mathf.Max(0, val1 - val3)) * 0.5f * Math.Sign(lM23 - lM32);
             result.y = Mathf.Sqrt(Mathf.Max(0, val2 + val4)) * 0.5f * Math.Sign(lM31 - lM13);
             result.z = Mathf.Sqrt(Mathf.Max(0, val2 - val4)) * 0.5f * Math.Sign(lM12 - lM21);
+            // A half turn's matrix is symmetric, so every difference is 0: its signs come from the
+            // sums instead, relative to the first component that is not 0.
+            if (lM23 == lM32 && lM31 == lM13 && lM12 == lM21)
+            {
+                result.x = Mathf.Sqrt(Mathf.Max(0, val1 - val3)) * 0.5f;
+                result.y = Mathf.Sqrt(Mathf.Max(0, val2 + val4)) * 0.5f * (result.x > 0f ? Math.Sign(lM12 + lM21) : 1);
+                result.z = Mathf.Sqrt(Mathf.Max(0, val2 - val4)) * 0.5f * (result.x > 0f ? Math.Sign(lM13 + lM31) : result.y > 0f ? Math.Sign(lM23 + lM32) : 1);
+            }
         }
     }
 }

@@ -107,6 +107,15 @@ class AspectSelector : MonoBehaviour
 			stream = File.OpenRead(path + ".000");
 		}
 		
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				stream.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+		
 		public override void Flush()
 		{
 			throw new NotSupportedException();

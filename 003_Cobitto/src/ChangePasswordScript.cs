@@ -113,7 +113,7 @@ public class ChangePasswordScript : SceneScript {
           Name = TextResource.button_clear,
           Width = 300.0f,
           Click = () => {
-            edit.Name = string.Empty;
+            // The name field is hidden, so the loaded name stays for IsValid.
             edit.Email = string.Empty;
             edit.Password = string.Empty;
           }

@@ -173,12 +173,13 @@ public class ClosetScript : SceneScript
         int scrollContantWidth = GridWidth * columnCount + 64;
         float scrollWidth = 780;
         this.scrollPosition = GUI.BeginScrollView(new Rect(840, 220, scrollContantWidth + 16, scrollWidth), this.scrollPosition,
-            new Rect(0, 0, scrollContantWidth, (this.list.Items.Count + 3) / 4 * GridWidth), true, true);
-        int selected = this.selectedIndex;
+            new Rect(0, 0, scrollContantWidth, (this.list.Items.Count + columnCount - 1) / columnCount * GridHeight), true, true);
+        // The view follows the tile the list has selected.
+        this.selectedIndex = this.list.SelectedIndex;
         this.list.OnGUI();
         // ScrollTo runs only in the Layout pass so it applies once per frame.
         if (Event.current.type == EventType.Layout)
-            GUI.ScrollTo(new Rect(0, (this.selectedIndex - 4) / 4 * GridWidth * 2, scrollContantWidth, GridHeight * 2));
+            GUI.ScrollTo(new Rect(0, (this.selectedIndex - columnCount) / columnCount * GridWidth * 2, scrollContantWidth, GridHeight * 2));
         GUI.EndScrollView();
         GUILayout.EndArea ();
         

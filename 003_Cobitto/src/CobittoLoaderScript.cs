@@ -182,10 +182,10 @@ public partial class CobittoLoaderScript : MonoBehaviour
 			Debug.LogError("Frenbee/Unlit shader not found.");
 			Debug.DebugBreak();
 		}
-		// Adds new components on every call, so running Initialize twice leaves duplicate
-		// MeshFilter and SkinnedMeshRenderer components.
-		gameObject.AddComponent(typeof(MeshFilter));
-		gameObject.AddComponent(typeof(SkinnedMeshRenderer));
+		// Adds only the components the object lacks, so running Initialize twice adds no second
+		// MeshFilter or SkinnedMeshRenderer.
+		if(GetComponent<MeshFilter>() == null) gameObject.AddComponent(typeof(MeshFilter));
+		if(GetComponent<SkinnedMeshRenderer>() == null) gameObject.AddComponent(typeof(SkinnedMeshRenderer));
 		
 		this.player.Sequencer = this.sequencer;
 		this.player.AnimationSampler = this.sampler;
@@ -465,6 +465,7 @@ public partial class CobittoLoaderScript : MonoBehaviour
 			// only the last model's triangles stay.
 			this.meshTriangles = triangles;
 			
+			mesh.subMeshCount = triangles.Length;
 			for(int i = 0, n = triangles.Length; i < n; i++)
 			{
 				mesh.SetTriangles(triangles[i], i);
@@ -847,7 +848,8 @@ public partial class CobittoLoaderScript : MonoBehaviour
 	{
 		// Morph normals rebuild the normal only at vertices listed in vertexCorners; every other
 		// normal keeps its current value.
-		if(this.UseMorphNormals)
+		// No corners are there when building them failed.
+		if(this.UseMorphNormals && this.vertexCorners != null)
 		{
 			int n = mesh.subMeshCount;
 			var vertices = mesh.vertices;
@@ -949,8 +951,8 @@ public partial class CobittoLoaderScript : MonoBehaviour
 				v1.Normalize();
 				
 				// Each triangle adds its face normal weighted by its corner angle. The clamp to
-				// [0,1] keeps Acos defined but treats obtuse corners as right angles.
-				result += Vector3.Cross(v0, v1).normalized * Mathf.Acos(Mathf.Clamp(Vector3.Dot(v0, v1), 0f, 1f));
+				// [-1,1] keeps Acos defined for rounding past either end.
+				result += Vector3.Cross(v0, v1).normalized * Mathf.Acos(Mathf.Clamp(Vector3.Dot(v0, v1), -1f, 1f));
 			}
 
 			// Normalizing a zero sum returns zero in Unity, so degenerate corners give a zero

@@ -74,6 +74,7 @@ public class CobittoTestScript : UnityEngine.MonoBehaviour
 			// read CBTX, convert to CBT, enable dynamic bone.
 			document = CbtxZip.ReadCbtx(stream, "index.xml", "index.bin", root, true);
 		}
+		www.Dispose();
 
 		// update information.
 		UpdateInfo(root, path, false);
@@ -135,6 +136,9 @@ public class CobittoTestScript : UnityEngine.MonoBehaviour
 				// position in model.Bones.
 				count = 0;
 
+				// indexFormat, before the vertices, which may be more than 16-bit indices reach
+				mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
+
 				// position, normal, uv
 				mesh.vertices = vertices;
 				mesh.normals = normals;
@@ -181,10 +185,8 @@ public class CobittoTestScript : UnityEngine.MonoBehaviour
 					yield return null;
 				}
 
-				// indexFormat
-				mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
-
 				// sub meshes
+				mesh.subMeshCount = model.Meshes.Count;
 				int subMesh = -1;
 				foreach (Mesh data in model.Meshes)
 				{
@@ -222,8 +224,8 @@ public class CobittoTestScript : UnityEngine.MonoBehaviour
 							String extension = Path.GetExtension(path);
 							// Replace removes every occurrence of the extension text, not only the
 							// trailing one, because Resources.Load takes a path without its
-							// extension.
-							if (extension != null) path = path.Replace(extension, "");
+							// extension; a path without one stays as it is.
+							if (!String.IsNullOrEmpty(extension)) path = path.Replace(extension, "");
 						}
 					}
 
@@ -243,10 +245,11 @@ public class CobittoTestScript : UnityEngine.MonoBehaviour
 				}
 			}
 
-			// mesh renderer
-			UnityEngine.MeshRenderer renderer = UnityEngine.Camera.main.gameObject.AddComponent<UnityEngine.MeshRenderer>();
-			// Each model adds another MeshRenderer to the main camera, so repeated runs keep
-			// adding disabled renderers.
+			// mesh renderer, on an object of the model's own that holds the mesh; repeated runs
+			// keep adding disabled objects.
+			UnityEngine.GameObject target = new UnityEngine.GameObject(model.Name);
+			target.AddComponent<UnityEngine.MeshFilter>().sharedMesh = mesh;
+			UnityEngine.MeshRenderer renderer = target.AddComponent<UnityEngine.MeshRenderer>();
 			renderer.materials = materials;
 			renderer.enabled = false;
 

@@ -51,7 +51,7 @@ public static class Core
 
 	public static Rect GetRect(float x, float y, float width, float height)
 	{
-		return new Rect(GetX(x), GetY(y), GetX(x + width), GetY(y + height));
+		return new Rect(GetX(x), GetY(y), GetX(width), GetY(height));
 	}
 
 	public static Vector2 Get(Vector2 point)
@@ -1110,11 +1110,11 @@ public static class Core
 			}
 			if(Input.GetKeyDown(KeyCode.PageDown) || ResourcesScript.GetButtonDown(Buttons.R1))
 			{
-				if(previous != null) previous();
+				if(next != null) next();
 			}
 			if(Input.GetKeyDown(KeyCode.PageUp) || ResourcesScript.GetButtonDown(Buttons.L1))
 			{
-				if(next != null) next();
+				if(previous != null) previous();
 			}
 		}
 	}
@@ -1461,7 +1461,7 @@ public static class Core
 	{
 		string path = CobittoLoaderScript.GetStreamingAssetsPath() + "cache/" + type + "/" + link.Id + ".cosv/thumbnail";
 		WWW www = new WWW(path);
-		yield return null;
+		yield return www;
 		using(MemoryStream stream = new MemoryStream(www.bytes))
 		{
 			result(LoadCachedThumbnailImage(stream).Resize(150, 150).ToTexture2D());
@@ -1472,7 +1472,7 @@ public static class Core
 	{
 		string path = CobittoLoaderScript.GetStreamingAssetsPath() + "cache/" + type + "/" + link.Id + ".cosv/thumbnail";
 		WWW www = new WWW(path);
-		yield return null;
+		yield return www;
 		using(MemoryStream stream = new MemoryStream(www.bytes))
 		{
 			result(LoadCachedThumbnailImage(stream).Resize(width, height).ToTexture2D());
@@ -1872,11 +1872,15 @@ public static class Core
 	{
 		UserTag tag = (UserTag)user.Tag ?? new UserTag();
 		Texture2D thumbnail = new Texture2D(1, 1);
-		string url = tag.UseOriginalSize ? user.Profile.Images.FirstOrDefault(i => i.DisplaySize.x >= 256 || i.DisplaySize.y >= 256).Link : user.Profile.Images.FirstOrDefault(i => i.DisplaySize.x < 256 && i.DisplaySize.y < 256).Link;
-		Debug.Log("GetThumbnailCoroutine: " + url);
-		WWW www = new WWW(url);
-		yield return www;
-		www.LoadImageIntoTexture(thumbnail);
+		ImageLink image = tag.UseOriginalSize ? user.Profile.Images.FirstOrDefault(i => i.DisplaySize.x >= 256 || i.DisplaySize.y >= 256) : user.Profile.Images.FirstOrDefault(i => i.DisplaySize.x < 256 && i.DisplaySize.y < 256);
+		// A profile without an image of that size keeps the blank thumbnail.
+		if(image != null)
+		{
+			Debug.Log("GetThumbnailCoroutine: " + image.Link);
+			WWW www = new WWW(image.Link);
+			yield return www;
+			www.LoadImageIntoTexture(thumbnail);
+		}
 		tag.Thumbnail = thumbnail;
 		Debug.Log(string.Format("GetThumbnailCoroutine {0}: {1}x{2}", user.AccountName, tag.Thumbnail.width, tag.Thumbnail.height));
 		if(user.TagChanged != null) user.TagChanged(user);

@@ -363,9 +363,12 @@ public class CreateGroupScript : SceneScript
 							Core.Group = react.Content;
 						}
 						Core.PopLevel("Groups");
-						// This sets the group again without the null check above, so a null
-						// Content clears Core.Group before the Messages screen is pushed.
-						Core.Group = react.Content;
+						// Set again after the pop, with the same null check, so a null Content
+						// keeps Core.Group for the Messages screen.
+						if (react.Content != null)
+						{
+							Core.Group = react.Content;
+						}
 						Core.PushLevel("Messages");
 						Core.PushLevel("AddGroupMembers");
 					}

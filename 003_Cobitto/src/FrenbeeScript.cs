@@ -45,14 +45,17 @@ public class FrenbeeScript : MonoBehaviour
             this.StartCoroutine(LoadLinks("aspect", (registry) =>
             {
                 this.AspectRegistry = registry;
-                if (this.Aspects == null) this.Aspects = AspectHelper.GetDefaultAspect(registry, Core.Gender);
+                if (this.Aspects != null) return;
+                this.Aspects = AspectHelper.GetDefaultAspect(registry, Core.Gender);
+                // An animation registry that came first left the avatar to these defaults.
+                if (this.AnimationRegistry != null) this.LoadAvatar();
             }));
             this.StartCoroutine(LoadLinks("animation", (registry) =>
                 {
                     this.AnimationRegistry = registry;
-                    // Avatar loading waits for the animation registry but not the aspect registry,
-                    // so it can run before AspectRegistry is set.
-                    this.LoadAvatar();
+                    // Avatar loading waits for the animation registry, and for the aspect registry
+                    // only when no aspects are saved, since the defaults come from it.
+                    if (this.Aspects != null) this.LoadAvatar();
                 }));
             this.StartCoroutine(LoadLinks("background", (registry) =>
                 {

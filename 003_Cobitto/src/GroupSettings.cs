@@ -37,9 +37,9 @@ public class GroupSettings : SceneScript {
 				new ItemFolder (2) { Name = TextResource.scene_change_wallpaper, IsCollapsed = ()=>true, Click = ()=>{Core.PushLevel("BackgroundSelector");} },
 				new ItemFolder (2) { 
 							GetName = new GetHandler<string>(
-								()=> Core.Group.Permission == GroupPermission.Public ? TextResource.button_make_public : TextResource.button_make_private),
+								()=> Core.Group.Permission == GroupPermission.Public ? TextResource.button_make_private : TextResource.button_make_public),
 									IsCollapsed = ()=>true,
-						Click = ()=>{Core.ShowDialog(Core.Group.Permission == GroupPermission.Public ? TextResource.group_to_make_public : TextResource.group_to_make_private, (react, ex)=>{
+						Click = ()=>{Core.ShowDialog(Core.Group.Permission == GroupPermission.Public ? TextResource.group_to_make_private : TextResource.group_to_make_public, (react, ex)=>{
 									if(Core.TestResult(react, ex))
 									{
 										// Copies every current field so the edit changes only the

@@ -29,12 +29,13 @@ class ItemCacheViewerScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Clears the selection first so a link from the previous tab is never loaded under the new
-    /// tab's type.
+    /// Clears the selection and the list first so a link from the previous tab is never loaded
+    /// under the new tab's type.
     /// </summary>
     private IEnumerator LoadLinks()
     {
         this.selectedLink = null;
+        this.links = null;
         WWW www = new WWW(CobittoLoaderScript.GetStreamingAssetsPath() + "cache/" + tabs[this.tabIndex] + "/registry.xml");
         yield return www;
         this.links = DocumentRegistryReader.Read(new MemoryStream(www.bytes));
@@ -58,8 +59,7 @@ class ItemCacheViewerScript : MonoBehaviour
         if (this.visible)
         {
             int tabIndex = GUILayout.SelectionGrid(this.tabIndex, tabs, 3, GUILayout.Width(240));
-            // A tab change reloads the registry; links stay on the old list until the new read
-            // finishes.
+            // A tab change reloads the registry; the list is empty until the new read finishes.
             if (tabIndex != this.tabIndex)
             {
                 this.tabIndex = tabIndex;

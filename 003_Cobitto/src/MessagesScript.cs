@@ -127,8 +127,6 @@ public class MessagesScript : SceneScript
     {
 		reloading = true;
 		direction = Direction.Next;
-		// Cleared before the request so the reply pins its own first message as the top.
-		ResetTopMessage();
 
 		Core.Client.GetGroupMessages(Core.Group.Id, Range.CreateDefault(MessagesPerPage),
             (react, ex) => Core.EnqueueTask(() =>
@@ -143,6 +141,9 @@ public class MessagesScript : SceneScript
 							return;
 						}
 						Debug.Log("Updated messages.");
+						// Cleared once the reply is taken, so it pins its own first message as the
+						// top, and a page turned meanwhile still stops this reload.
+						ResetTopMessage();
 						// Cleared so Page builds a fresh first page instead of merging with the
 						// page now shown.
 						Messages = new List<Message>(0);

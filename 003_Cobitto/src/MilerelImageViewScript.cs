@@ -90,7 +90,9 @@ public class MilerelImageViewScript : MonoBehaviour
             }
             finally
             {
-                // Cleared in finally so a failed parse is not retried every frame.
+                // Released and cleared in finally so a failed parse is not retried every frame.
+                xml.Dispose();
+                bin.Dispose();
                 xml = null;
                 bin = null;
             }
@@ -143,8 +145,9 @@ public class MilerelImageViewScript : MonoBehaviour
             }
             finally
             {
-                // Cleared whatever the outcome, so each requested thumbnail is applied at most
-                // once.
+                // Released and cleared whatever the outcome, so each requested thumbnail is
+                // applied at most once.
+                newThumbnail.Dispose();
                 newThumbnail = null;
             }
         }

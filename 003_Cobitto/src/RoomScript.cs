@@ -71,6 +71,9 @@ public class RoomScript : SceneScript
 						Core.ShowDialogToCreateAccount();
 					}
 				}, 360),
+				ItemFolder.EndHorizontal,
+				ItemFolder.EndVertical,
+				ItemFolder.EndArea,
 			}
 		};
 	}

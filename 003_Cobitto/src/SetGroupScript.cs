@@ -47,7 +47,7 @@ public class SetGroupScript : SceneScript
     {
         busy = true;
         // Sends the unchanged group first and only sends the edited copy if that call passes
-        // Core.Test.
+        // Core.Test; busy lasts until the last call answers.
         Core.Client.EditGroup(Core.Group, (react, ex) =>
         {
             if (Core.Test(react, ex))
@@ -68,7 +68,10 @@ public class SetGroupScript : SceneScript
 					busy = false;
                 });
             }
-			busy = false;
+            else
+            {
+                busy = false;
+            }
         });
     }
 

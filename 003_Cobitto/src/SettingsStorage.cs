@@ -65,8 +65,11 @@ public class SettingsStorage {
           switch (Math.Sign((remoteLastUpdated - localLastUpdated).Ticks)) {
           case -1:
             Debug.Log("Sync settings: Local is newer: Uploading.");
-            // Save only flushes the local store; the remote already holds each value from
-            // SetString.
+            // Edits made while the remote was out of reach never got there, so each remote key
+            // is sent its local value again, with a new stamp after it.
+            foreach (var item in react2.Content) {
+              if (item.Key != "LastUpdated") SetString(item.Key, GetString(item.Key, item.Value));
+            }
             Save();
             break;
           case +0:

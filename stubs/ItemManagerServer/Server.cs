@@ -194,12 +194,12 @@ namespace ItemManagerServer
             if (c.Is("POST", "api/v1/groups.xml")) return Reply.Xml(AddGroup(c, c["permission"]));
             if (c.Is("PUT", "api/v1/groups/*.xml")) return Reply.Xml(EditGroup(c));
             if (c.Is("DELETE", "api/v1/groups/*.xml")) return Reply.Xml(RemoveGroup(c));
-            if (c.Is("GET", "api/v1/groups.xml/*")) return Reply.Xml(GetGroupInfo(c));
             if (c.Is("GET", "api/v1/group.xml")) return Reply.Xml(FindGroups(c, Keyword(c["q"]), null));
             if (c.Is("GET", "api/v1/groups/rankings/keyword.xml")) return Reply.Xml(FindGroups(c, Keyword(c["q"]), null));
             if (c.Is("GET", "api/v1/groups/tags.xml")) return Reply.Xml(FindGroups(c, g => g.Permission == GroupPermission.Public && HasTag(g.Tags, c["name"]), null));
             if (c.Is("GET", "api/v1/groups/rankings/hot.xml")) return Reply.Xml(FindGroups(c, g => true, g => g.Posts.Count));
             if (c.Is("GET", "api/v1/groups/rankings/latest.xml")) return Reply.Xml(FindGroups(c, g => true, null));
+            if (c.Is("GET", "api/v1/groups/*.xml")) return Reply.Xml(GetGroupInfo(c));
             // Group members
             if (c.Is("GET", "api/v1/groups/*/members.xml")) return Reply.Xml(GetGroupMembers(c));
             if (c.Is("POST", "api/v1/groups/*/members.xml")) return Reply.Xml(AddGroupMember(c));

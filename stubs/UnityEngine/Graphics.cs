@@ -139,13 +139,23 @@ namespace UnityEngine
         public int subMeshCount
         {
             get { return subMeshes.Count; }
+            set
+            {
+                while (subMeshes.Count < value)
+                {
+                    subMeshes.Add(new int[0]);
+                }
+                subMeshes.RemoveRange(value, subMeshes.Count - value);
+            }
         }
 
+        /// <summary>As in Unity, a submesh past subMeshCount is refused with an error.</summary>
         public void SetTriangles(int[] triangles, int submesh)
         {
-            while (subMeshes.Count <= submesh)
+            if (submesh >= subMeshes.Count)
             {
-                subMeshes.Add(new int[0]);
+                Debug.LogError("Failed setting triangles. Submesh index is out of bounds.");
+                return;
             }
             subMeshes[submesh] = triangles ?? new int[0];
         }

@@ -36,15 +36,22 @@ namespace Tests.App
                 Core.Settings.Synchronize((result, ex) => done = true);
                 Assert.True(World.RunUntil(() => done));
                 Assert.Equal(expected, Core.Settings.GetString("SearchGroupTag", null));
+                if (remoteHoursNewer < 0)
+                {
+                    // The local value goes up again, with a new stamp.
+                    Assert.True(World.RunUntil(() => server.Posts.Count == 4));
+                    Assert.Contains("typed here", server.Posts[2]);
+                }
             }
         }
 
         // Answers the key-value paths of the item-manager protocol: GET gives the Remote pairs,
-        // POST is recorded.
-        sealed class KeyValueServer : IDisposable
+        // POST is recorded. A chunked answer carries no Content-Length.
+        internal sealed class KeyValueServer : IDisposable
         {
             readonly HttpListener listener = new HttpListener();
             public readonly string Url;
+            public bool Chunked;
             public readonly List<string> Posts = new List<string>();
             public readonly Dictionary<string, string> Remote = new Dictionary<string, string>();
 
@@ -86,7 +93,14 @@ namespace Tests.App
                         items = string.Concat(Remote.Select(p => "<Item Key=\"" + p.Key + "\">" + p.Value + "</Item>"));
                     }
                     byte[] answer = Encoding.UTF8.GetBytes("<Result><Message>Success</Message><Items Count=\"" + Remote.Count + "\">" + items + "</Items></Result>");
-                    context.Response.ContentLength64 = answer.Length;
+                    if (Chunked)
+                    {
+                        context.Response.SendChunked = true;
+                    }
+                    else
+                    {
+                        context.Response.ContentLength64 = answer.Length;
+                    }
                     context.Response.OutputStream.Write(answer, 0, answer.Length);
                     context.Response.Close();
                 }

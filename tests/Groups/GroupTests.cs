@@ -164,6 +164,8 @@ namespace Tests.Groups
                 Assert.EndsWith("Label \"1\"", lines[Array.FindIndex(lines, l => l.Contains("\"" + name + "\"")) + 1].Split(" @")[0]);
                 GroupInfo group = new Remote(app).Group(name);
                 Assert.Equal(new object[] { "All about cats", "cat,pets", 1, true, "Joined" }, new object[] { group.About, group.Tags, group.Count, group.IsOwner, group.MemberStatus });
+                // The library's group info call gives the same group.
+                Assert.Equal(new[] { name, "All about cats" }, new Remote(app).Info(group));
 
                 // The same owner cannot have two groups of one name.
                 Press(app, "Create Group");

@@ -49,6 +49,12 @@ namespace Tests.Groups
             return (string[])Run(nameof(GetMembers), group.Id, status);
         }
 
+        /// <summary>The name and about text that the group info call gives.</summary>
+        public string[] Info(GroupInfo group)
+        {
+            return (string[])Run(nameof(GetInfo), group.Id);
+        }
+
         public GroupInfo AddGroup(string name, string tag, bool isPublic = false)
         {
             Run(nameof(Call), isPublic ? "AddPublicGroup" : "AddGroup", name, tag);
@@ -100,6 +106,12 @@ namespace Tests.Groups
         {
             Group g = Wait<GroupRegistry>(r => Core.Client.FindLatestGroups(Range.CreateDefault(100), r)).Groups.FirstOrDefault(i => i.Name == name);
             return g == null ? null : new[] { g.Id.ToString(), g.About, string.Join(",", g.Tags), g.JoinedMemberCount.ToString(), g.IsOwner.ToString(), g.MemberStatus.ToString(), g.Permission.ToString() };
+        }
+
+        static string[] GetInfo(string id)
+        {
+            Group g = Wait<Group>(r => Core.Client.GetGroupInfo(new Guid(id), r));
+            return new[] { g.Name, g.About };
         }
 
         static string[] GetMembers(string id, string status)

@@ -115,6 +115,20 @@ public class AnimationRuleTests
         CbtxSamples.Near(Compose(ex, ey, ez), result);
     }
 
+    // A rotation's matrix, in the library's row-vector layout, comes back as the rotation.
+    [Theory]
+    [InlineData(0.6f, 0f, 0f, 0.8f)]
+    [InlineData(0.6f, -0.8f, 0f, 0f)]  // half turns: every off-diagonal difference is 0
+    [InlineData(0f, 0.6f, -0.8f, 0f)]  // x is 0, so z's sign is taken relative to y
+    public void MatricesGiveBackTheirRotation(float x, float y, float z, float w)
+    {
+        var rotation = new Quaternion(x, y, z, w);
+
+        var read = DualQuaternion.CreateFromMatrix(DualQuaternion.CreateFromRotation(rotation).AsMatrix);
+
+        CbtxSamples.Near(rotation, read.Real);
+    }
+
     [Fact]
     public void InverseKinematicsKeepsALimitedLinkWithinItsAngles()
     {

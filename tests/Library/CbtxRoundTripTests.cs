@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Linq;
+using System.Xml;
 using Cyvanix.Cobitto;
+using Cyvanix.Cobitto.Net;
 using Xunit;
 using Vector3 = UnityEngine.Vector3;
 using Vector4 = UnityEngine.Vector4;
@@ -165,6 +168,40 @@ public class CbtxRoundTripTests
         Assert.Equal(written.Avatars.Select(Describe), read.Avatars.Select(Describe));
     }
 
+    [Fact]
+    public void UsersAreWrittenAsTheClientReadsThemWithoutTheirPasswords()
+    {
+        var users = new List<User>
+        {
+            new User { AccountName = "ann", DisplayName = "Ann", Id = Guid.NewGuid(), Thumbnail = "ann.png",
+                       Profile = new Profile { Name = "Ann A", Title = "Cook", AboutMe = "Soup", Thumbnail = "p.png", Account = new Account { Name = "ann", Email = "ann@example.com", Password = "secret12" } } },
+            new User { AccountName = "bob", DisplayName = "Bob", Id = Guid.NewGuid(), Thumbnail = "bob.png" },
+        };
+        var document = new XmlDocument();
+
+        new CbtxWriter().Write(document, users);
+
+        Assert.Equal(users.Select(Describe), ItemManagerClient.ReadUsers(document.DocumentElement, 2).Select(Describe));
+        Assert.DoesNotContain("secret12", document.OuterXml);
+    }
+
+    [Fact]
+    public void FloatBuffersUseAPointInACommaCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var document = new XmlDocument();
+            var root = document.AppendChild(document.CreateElement("Root"));
+            Assert.Equal("1.5,2,", CbtxWriter.WriteBufferCommaSplit((XmlElement)root, new List<float> { 1.5f, 2f }, "Values").InnerText);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
     // Each Describe lists every stored value of an object as text, so two objects compare in one
     // assertion and a failure shows what differs. "R" keeps every bit of a float.
     static string F(float value) { return value.ToString("R", System.Globalization.CultureInfo.InvariantCulture); }
@@ -174,6 +211,11 @@ public class CbtxRoundTripTests
     static string J(params object[] values) { return string.Join(" ", values.Select(v => v == null ? "null" : v.ToString())); }
     static string C(SingleCurve c) { return c == null ? "-" : J(c.X0, c.Y0, c.X1, c.Y1); }
 
+    static string Describe(User u)
+    {
+        var p = u.Profile;
+        return J(u.AccountName, u.DisplayName, u.Id, u.Thumbnail, p == null ? "-" : J(p.Name, p.Title, p.AboutMe, p.Thumbnail, p.Account == null ? "-" : p.Account.Email));
+    }
     static string Describe(Image i) { return J(i.Name, i.Width, i.Height, i.Depth, i.LevelCount, i.Format, F(i.GammaValue), Convert.ToBase64String(i.Data)); }
     static string Describe(Model m) { return J(m.Name, m.Source, m.Visible, m.DrawingStyle, D(m.Transform)); }
     static string Describe(Vertex v) { return J(V(v.Position), V(v.Normal), F(v.TextureCoordinate.x), F(v.TextureCoordinate.y), V(v.BoneIndices.ToVector4()), V(v.BoneWeights)); }

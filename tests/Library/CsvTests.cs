@@ -6,9 +6,10 @@ public class CsvTests
     [Fact]
     public void EncodedLinesDecodeBackToTheirFields()
     {
-        var first = new[] { "a,b", "say \"hi\"", "", "two\r\nlines" };
+        var first = new[] { "a,b", "say \"hi\"", "", "two\r\nlines", "\"" };
         var second = new[] { "plain", "x" };
-        var text = first.EncodeCsvLine() + "\r\n" + second.EncodeCsvLine();
+        // The last line ends with a line break too, as CSV text mostly does.
+        var text = first.EncodeCsvLine() + "\r\n" + second.EncodeCsvLine() + "\r\n";
 
         Assert.Equal(first, text.DecodeCsvLine());
         var rows = text.DecodeCsvLines().ToList();

@@ -205,9 +205,13 @@ namespace Tests.Screens
 
                 app.Click("Change Password");
                 app.WaitForScene("ChangePassword");
+                // Clear empties the password only: the hidden account name stays for Save.
+                app.Click("Clear");
                 app.Fill(PasswordField, "password2");
                 app.Click("Save");
                 Assert.True(app.WaitFor("Your password has been changed."), app.Screen);
+                // The passwords went in the request's body, not in its logged address.
+                Assert.DoesNotContain("password2", app.Log);
                 Assert.Equal(new[] { "new." + name + "@example.com", "password2" }, new[] { app.Pref("Email"), app.Pref("Password") });
             }
             using (App app = new App("Top"))

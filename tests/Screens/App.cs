@@ -140,6 +140,19 @@ namespace Tests.Screens
             }
         }
 
+        /// <summary>What the program has logged so far (the host's log.txt).</summary>
+        public string Log
+        {
+            get
+            {
+                using (FileStream file = new FileStream(Path.Combine(folder, "log.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (StreamReader reader = new StreamReader(file))
+                {
+                    return reader.ReadToEnd();
+                }
+            }
+        }
+
         /// <summary>A PlayerPrefs string of the program.</summary>
         public string Pref(string key)
         {

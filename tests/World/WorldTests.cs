@@ -74,6 +74,8 @@ namespace Tests.World
                 app.Until(() => Objects(app, "MyAvatar").Contains("SkinnedMeshRenderer(10 vertices, 6 triangles)"), Objects(app, "MyAvatar"));
                 Assert.Contains("SkinnedMeshRenderer(4 vertices, 2 triangles)", Objects(app, "MyRoom"));
                 Assert.Equal(3, app.Inside(typeof(WorldTests), nameof(AvatarBones)));
+                // One submesh for each mesh of the joined parts, each with its material.
+                Assert.Equal(new[] { 2, 2 }, app.Inside(typeof(WorldTests), nameof(AvatarSubMeshes)));
 
                 float[] angles = new float[3];
                 for (int i = 0; i < angles.Length; i++)
@@ -100,6 +102,12 @@ namespace Tests.World
         static int AvatarBones()
         {
             return GameObject.Find("MyAvatar").GetComponent<SkinnedMeshRenderer>().bones.Length;
+        }
+
+        static int[] AvatarSubMeshes()
+        {
+            GameObject avatar = GameObject.Find("MyAvatar");
+            return new[] { avatar.GetComponent<MeshFilter>().sharedMesh.subMeshCount, avatar.GetComponent<SkinnedMeshRenderer>().materials.Length };
         }
 
         static float SpineAngle()
@@ -236,7 +244,11 @@ namespace Tests.World
                 {
                     app.Do("mouse");
                     app.Until(() => Objects(app, "CobittoTest").Contains("models = 1"), app.Do("objects"));
-                    Assert.Equal(1, app.Inside(typeof(WorldTests), nameof(CameraMaterials)));
+                    // The model's mesh is drawn by a renderer of its own, and a second read adds another.
+                    Assert.Equal(new[] { 6, 1 }, app.Inside(typeof(WorldTests), nameof(ModelMesh)));
+                    app.Do("mouse");
+                    app.Until(() => Objects(app, "CobittoTest").Contains("test count = 2\\npath = \\n"), app.Do("objects"));
+                    Assert.Equal(2, app.Do("objects").Split('\n').Count(l => l.StartsWith("Female Body: ") && l.Contains("MeshFilter(6 vertices")));
 
                     // The writing test is the scene's inspector setting.
                     app.Inside(typeof(WorldTests), nameof(SetWritingTest));
@@ -256,9 +268,10 @@ namespace Tests.World
             GameObject.Find("CobittoTest").GetComponent<CobittoTestScript>().IsWritingTest = true;
         }
 
-        static int CameraMaterials()
+        static int[] ModelMesh()
         {
-            return Camera.main.GetComponent<MeshRenderer>().materials.Length;
+            GameObject model = GameObject.Find("Female Body");
+            return new[] { model.GetComponent<MeshFilter>().sharedMesh.vertices.Length, model.GetComponent<MeshRenderer>().materials.Length };
         }
 
         static Cbtx ReadPlaceholder(string type, string id)

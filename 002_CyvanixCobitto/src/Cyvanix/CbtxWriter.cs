@@ -351,9 +351,8 @@ namespace Cyvanix
                 var builder = new StringBuilder();
                 foreach (float currentValue in value)
                 {
-                    // StringBuilder.Append(float) formats with the current culture, so the decimal
-                    // separator follows the thread culture.
-                    builder.Append((float)currentValue);
+                    // Invariant, so the decimal separator is always a point and never a comma.
+                    builder.Append(currentValue.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     builder.Append(',');
                 }
                 xmlBufferElement.InnerText = builder.ToString();
@@ -1303,12 +1302,10 @@ namespace Cyvanix
             {
                 if (value == null) return;
 
-                // The name, email and password attributes are added to the parent, not to the new
-                // Account element.
-                Helper.AppendChild(parent, "Account");
-                Helper.AppendAttribute(parent, "Name", value.Name);
-                Helper.AppendAttribute(parent, "Email", value.Email);
-                Helper.AppendAttribute(parent, "Password", value.Password);
+                // The password is not written: a document is no place for it.
+                var element = Helper.AppendChild(parent, "Account");
+                Helper.AppendAttribute(element, "Name", value.Name);
+                Helper.AppendAttribute(element, "Email", value.Email);
             }
 
             void Write(XmlElement parent, Profile value)
@@ -1316,12 +1313,10 @@ namespace Cyvanix
                 if (value == null) return;
 
                 var element = Helper.AppendChild(parent, "Profile");
-                // These attributes go on the parent. The new Profile element only receives the
-                // nested Account.
-                Helper.AppendAttribute(parent, "Name", value.Name);
-                Helper.AppendAttribute(parent, "Title", value.Title);
-                Helper.AppendAttribute(parent, "AbountMe", value.AboutMe);
-                Helper.AppendAttribute(parent, "Thumbnail", value.Thumbnail);
+                Helper.AppendAttribute(element, "Name", value.Name);
+                Helper.AppendAttribute(element, "Title", value.Title);
+                Helper.AppendAttribute(element, "AboutMe", value.AboutMe);
+                Helper.AppendAttribute(element, "Thumbnail", value.Thumbnail);
                 Write(element, value.Account);
             }
 
@@ -1330,12 +1325,10 @@ namespace Cyvanix
                 if (value == null) return;
 
                 var element = Helper.AppendChild(parent, "User");
-                // These attributes go on the parent. The new User element only receives the nested
-                // Profile and Avatars.
-                Helper.AppendAttribute(parent, "AccountName", value.AccountName);
-                Helper.AppendAttribute(parent, "Name", value.DisplayName);
-                Helper.AppendAttribute(parent, "Id", value.Id.ToString());
-                Helper.AppendAttribute(parent, "Thumbnail", value.Thumbnail);
+                Helper.AppendAttribute(element, "AccountName", value.AccountName);
+                Helper.AppendAttribute(element, "Name", value.DisplayName);
+                Helper.AppendAttribute(element, "Id", value.Id.ToString());
+                Helper.AppendAttribute(element, "Thumbnail", value.Thumbnail);
                 Write(element, value.Profile);
                 Write(element, value.Avatars);
             }
@@ -1554,6 +1547,10 @@ namespace Cyvanix
                 {
                     // A fresh stream for each call, so offsets start at 0 for every document.
                     binaryStream = new MemoryStream();
+                }
+                else
+                {
+                    binaryStream = null;
                 }
 
                 var xmlDocument = new XmlDocument();

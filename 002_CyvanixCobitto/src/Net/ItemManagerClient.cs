@@ -92,7 +92,7 @@ namespace Cyvanix.Cobitto.Net
 				Id=element.ReadGuid("Id"),
 				Style=element.Read<TopicStyle>("Style",TopicStyle.Default),
 				Channel=element.Read<Channel>("Channel",Channel.Public),
-				Category=element.ReadString("Channel"),
+				Category=element.ReadString("Category"),
 				Sender=element.ReadGuid("Sender"),
 				Receiver=element.ReadGuid("Receiver"),
 				Content=element.InnerText,
@@ -256,7 +256,7 @@ namespace Cyvanix.Cobitto.Net
 		public void IsAccountAvailable(Account account,React<bool> react){
 			var request=Request("GET","api/v1/tokens/account_available.xml",string.Format("account_name={0}",account.Name));
 			ToResult(request,(react2,ex)=>{
-				react2.Content=react2.Message=="Available";
+				if(react2!=null){react2.Content=react2.Message=="Available";}
 				react(react2,ex);
 			});
 		}
@@ -264,7 +264,7 @@ namespace Cyvanix.Cobitto.Net
 		public void SignOut(React<bool> react){
 			var request=Request("DELETE","api/v1/tokens/sign_out.xml");
 			ToResult(request,(react2,ex)=>{
-				if(react2.Content){authenticationToken=null;}
+				if(react2!=null && react2.Content){authenticationToken=null;}
 				react(react2,ex);
 			});
 		}
@@ -301,28 +301,27 @@ namespace Cyvanix.Cobitto.Net
 						throw new Exception(""+httpResponse.StatusCode);
 					}
 					using(var sourceStream=response.GetResponseStream()){
-						var bytes=new byte[(int)response.ContentLength];
-						var begin=0;
-						while(begin<bytes.Length){
-							var d=sourceStream.Read(bytes,begin,bytes.Length-begin);
-							begin+=d;
-						}
-						return new MemoryStream(bytes);
+						return ReadAll(sourceStream);
 					}
 				}
 			}catch(WebException ex){
+				// A timeout or a refused connection has no response to read.
+				if(ex.Response==null) throw;
 				using(var response=ex.Response){
 					using(var sourceStream=response.GetResponseStream()){
-						var bytes=new byte[(int)response.ContentLength];
-						var begin=0;
-						while(begin<bytes.Length){
-							var d=sourceStream.Read(bytes,begin,bytes.Length-begin);
-							begin+=d;
-						}
-						return new MemoryStream(bytes);
+						return ReadAll(sourceStream);
 					}
 				}
 			}
+		}
+		
+		// Reads to the end: a chunked answer has no length (-1), and an answer cut short ends the read
+		// instead of waiting for bytes that never come.
+		private static MemoryStream ReadAll(Stream sourceStream){
+			var stream=new MemoryStream();
+			sourceStream.CopyTo(stream);
+			stream.Position=0L;
+			return stream;
 		}
 
 		private static void RequestStreamCallback(IAsyncResult result){
@@ -352,13 +351,7 @@ namespace Cyvanix.Cobitto.Net
 					}
 					try{
 						using(var sourceStream=response.GetResponseStream()){
-							var bytes=new byte[(int)response.ContentLength];
-							var begin=0;
-							while(begin<bytes.Length){
-								var d=sourceStream.Read(bytes,begin,bytes.Length-begin);
-								begin+=d;
-							}
-							var stream=new MemoryStream(bytes);
+							var stream=ReadAll(sourceStream);
 							LogAsText(stream);
 							requestResult.React(stream,null);
 						}
@@ -368,13 +361,7 @@ namespace Cyvanix.Cobitto.Net
 						try{
 							var httpResponse2=(HttpWebResponse)ex2.Response;
 							using(var sourceStream=httpResponse2.GetResponseStream()){
-								var bytes=new byte[(int)httpResponse2.ContentLength];
-								var begin=0;
-								while(begin<bytes.Length){
-									var d=sourceStream.Read(bytes,begin,bytes.Length-begin);
-									begin+=d;
-								}
-								var stream=new MemoryStream(bytes);
+								var stream=ReadAll(sourceStream);
 								LogAsText(stream);
 								requestResult.React(stream,ex2);
 							}
@@ -395,13 +382,7 @@ namespace Cyvanix.Cobitto.Net
 				else{
 					try{
 						using(var sourceStream=response.GetResponseStream()){
-							var bytes=new byte[(int)response.ContentLength];
-							var begin=0;
-							while(begin<bytes.Length){
-								var d=sourceStream.Read(bytes,begin,bytes.Length-begin);
-								begin+=d;
-							}
-							var stream=new MemoryStream(bytes);
+							var stream=ReadAll(sourceStream);
 							LogAsText(stream);
 							requestResult.React(stream,null);
 						}
@@ -590,7 +571,7 @@ namespace Cyvanix.Cobitto.Net
 			}
 			public void Append(string name,string data,string fileName=null){
 				if(closed)throw new InvalidOperationException("Already closed by GetBytes.");
-				Log(string.Format("MultipartFormData.Append {0}={1}",name,name=="auth_token"?"***":data));
+				Log(string.Format("MultipartFormData.Append {0}={1}",name,name=="auth_token"||name.EndsWith("password")?"***":data));
 				Bounds();
 				var bytes=encoding.GetBytes("\r\nContent-Disposition: form-data; name=\""+name+(string.IsNullOrEmpty(fileName)?"\"\r\n\r\n":"\"; filename=\""+fileName+"\"\r\n\r\n")+data+"\r\n");
 				stream.Write(bytes,0,bytes.Length);
@@ -732,16 +713,17 @@ namespace Cyvanix.Cobitto.Net
 		}
 		
 		public void EditPassword(string newPassword,React<bool> react){
-			var query=new Query();
-			if(password!=null)query.Append("old_password",password);
-			if(newPassword!=null)query.Append("new_password",newPassword);
-			var request=Request("PUT",string.Format("api/v1/tokens/{0}.xml",accountName),query);
-			ToResult(request,(react2,ex)=>{
+			// The passwords go in the body, not in the URL that servers and proxies log.
+			var data=new MultipartFormData(DateTime.Now.ToString());
+			data.Append("auth_token",authenticationToken);
+			if(password!=null)data.Append("old_password",password);
+			if(newPassword!=null)data.Append("new_password",newPassword);
+			RequestPost(string.Format("api/v1/tokens/{0}.xml",accountName),data,(request,ex)=>ToResult(request,(react2,ex2)=>{
 				if(react2!=null && react2.Content){
 					password=newPassword;
 				}
-				react(react2,ex);
-			});
+				react(react2,ex2);
+			},ex),false,"PUT");
 		}
 		
 		public void EditProfile(Profile profile,string email,byte[] thumbnail,React<Profile> react){
@@ -929,7 +911,7 @@ namespace Cyvanix.Cobitto.Net
 
 
 		public void FindFriends(string name, FriendStatus status, Range range,React<Friends> react){
-			var request=Request("GET","api/v1/friends/search.xml",string.Format("name={0}&status={1}&range={2}",name,Helper.ToCsv(status),range));
+			var request=Request("GET","api/v1/friends/search.xml",string.Format("name={0}&status={1}&range={2}",Uri.EscapeDataString(name),Helper.ToCsv(status),range));
 			ToFriends(request,react);
 		}
 		private void ToFriends(HttpWebRequest request,React<Friends> react){
@@ -1109,7 +1091,7 @@ namespace Cyvanix.Cobitto.Net
 		}
 		
 		public IAsyncResult GetGroupInfo(Guid groupId,React<Group> react){
-			var request=Request("GET","api/v1/groups.xml/"+groupId);
+			var request=Request("GET",string.Format("api/v1/groups/{0}.xml",groupId));
 			return ToStream(request,(stream,ex)=>{
 				if(ex!=null){
 					react(null,ex);
@@ -1118,6 +1100,7 @@ namespace Cyvanix.Cobitto.Net
 					try{
 						XmlDocument document;
 						var result=ToResult<Group>(stream,out document);
+						result.Content=ReadGroup(document.DocumentElement["Group"]);
 						react(result,ex);
 					}catch(Exception ex2){
 						react(null,ex2);
@@ -1476,12 +1459,12 @@ namespace Cyvanix.Cobitto.Net
 		}
 		
 		private void RequestPost(string path,MultipartFormData data,Action<HttpWebRequest,Exception> react,
-		                         bool allowAutoRedirect=false){
+		                         bool allowAutoRedirect=false,string method="POST"){
 			var request=(HttpWebRequest)WebRequest.Create(ServerUri+path);
 			request.Timeout=UploadRequestTimeoutMilliseconds;
 			request.ReadWriteTimeout=UploadReadWriteTimeoutMilliseconds;
 			var postData=data.GetBytes();
-			request.Method="POST";
+			request.Method=method;
 			request.ContentType="multipart/form-data; boundary="+data.Boundary;
 			request.ContentLength=postData.Length;
 			request.AllowAutoRedirect=allowAutoRedirect;

@@ -77,11 +77,11 @@ namespace Cyvanix.Cobitto
                         document.Images.AddRange(documents.Where(item => item.Images != null).SelectMany(i => i.Images));
                         AspectHelper.ApplyAvatarSettings(document, documents);
 
-                        // Grouping uses the documents themselves, so only the same cached instance
-                        // listed twice is reported as a conflict.
-                        foreach (var group in documents.GroupBy(i => i).Where(g => g.Count() > 1))
+                        // Grouping uses the documents' identities, so two parts with one Id are
+                        // reported as a conflict.
+                        foreach (var group in documents.GroupBy(i => i.Id).Where(g => g.Count() > 1))
                         {
-                            log.AppendFormat("An identity {0} is conflicted.", group.Key.Id);
+                            log.AppendFormat("An identity {0} is conflicted.", group.Key);
                         }
 
                         response(null);

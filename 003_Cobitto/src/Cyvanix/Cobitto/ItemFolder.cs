@@ -148,11 +148,11 @@ namespace Cyvanix.Cobitto {
       };
     }
     public static ItemFolder BeginScrollView(float width, float height) {
+      // Each instance keeps the offset its view was scrolled to.
+      Vector2 scrollPosition = Vector2.zero;
       return new ItemFolder(0) {
         GUI = delegate (ItemFolder item, bool selected) {
-          // The scroll position is always zero and the returned one is discarded, so this view
-          // never keeps a scrolled offset.
-          GUILayout.BeginScrollView(Vector2.zero, new GUILayoutOption[]{GUILayout.Width(width), GUILayout.Height(height)});
+          scrollPosition = GUILayout.BeginScrollView(scrollPosition, new GUILayoutOption[]{GUILayout.Width(width), GUILayout.Height(height)});
           return false;
         }
       };

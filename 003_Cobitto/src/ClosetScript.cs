@@ -174,12 +174,12 @@ public class ClosetScript : SceneScript
         float scrollWidth = 780;
         this.scrollPosition = GUI.BeginScrollView(new Rect(840, 220, scrollContantWidth + 16, scrollWidth), this.scrollPosition,
             new Rect(0, 0, scrollContantWidth, (this.list.Items.Count + columnCount - 1) / columnCount * GridHeight), true, true);
-        // The view follows the tile the list has selected.
-        this.selectedIndex = this.list.SelectedIndex;
+        int selected = this.selectedIndex;
         this.list.OnGUI();
-        // ScrollTo runs only in the Layout pass so it applies once per frame.
+        // ScrollTo runs only in the Layout pass so it applies once per frame; the view follows the
+        // tile the list has selected.
         if (Event.current.type == EventType.Layout)
-            GUI.ScrollTo(new Rect(0, (this.selectedIndex - columnCount) / columnCount * GridWidth * 2, scrollContantWidth, GridHeight * 2));
+            GUI.ScrollTo(new Rect(0, (this.list.SelectedIndex - columnCount) / columnCount * GridWidth * 2, scrollContantWidth, GridHeight * 2));
         GUI.EndScrollView();
         GUILayout.EndArea ();
         

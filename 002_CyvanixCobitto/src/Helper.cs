@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Cyvanix.Cobitto
 {
-  public static class Helper
+  public static partial class Helper
   {
     public const float TwoPi = 6.2831855f;
     public const float Pi = 3.1415927f;
@@ -532,7 +532,7 @@ namespace Cyvanix.Cobitto
 
       // The identity has a zero vector part. The axis then stays zero instead of being normalized
       // into NaN.
-      if (0 < Helepr.LengthSquared(axis))
+      if (0 < Helper.LengthSquared(axis))
       {
         axis.Normalize();
       }
@@ -545,7 +545,7 @@ namespace Cyvanix.Cobitto
     /// </summary>
     public static void CreateMatrixFromDualQuaternion(ref DualQuaternion value, out Matrix4x4 result)
     {
-      var lengthSquared = Helepr.LengthSquared(value.Real);
+      var lengthSquared = Helper.LengthSquared(value.Real);
       var invLengthSquared = 1f / lengthSquared;
       var p0 = value.Real.w;
       var p1 = value.Real.x;

@@ -121,7 +121,7 @@ namespace Cyvanix.Cobitto
                 var origin = GetWorldPosition(bone);
                 var toTarget = GetWorldPosition(bones[constraint.TargetBone]) - origin;
                 var toGoal = goal - origin;
-                if (Helepr.LengthSquared(toTarget) == 0f || Helepr.LengthSquared(toGoal) == 0f)
+                if (Helper.LengthSquared(toTarget) == 0f || Helper.LengthSquared(toGoal) == 0f)
                 {
                     continue;
                 }
@@ -135,7 +135,7 @@ namespace Cyvanix.Cobitto
                 }
                 Vector3 axis;
                 Helper.Cross(ref toTarget, ref toGoal, out axis);
-                if (Helepr.LengthSquared(axis) == 0f)
+                if (Helper.LengthSquared(axis) == 0f)
                 {
                     continue;
                 }

@@ -367,7 +367,7 @@ namespace Cyvanix.Cobitto
 				}
 
 				translation			= Helper.Translation (bm);
-				speed				= Helper.Clamp(Helepr.Length(translation), 0f, boneSpeedLimitPerFrame);
+				speed				= Helper.Clamp(Helper.Length(translation), 0f, boneSpeedLimitPerFrame);
 				if(speed >= boneSpeedLimitPerFrame)
 				{
 					// Avoids normalizing a zero vector when the speed limit is zero.
@@ -540,7 +540,7 @@ namespace Cyvanix.Cobitto
 		public static DualQuaternion CreateFromAxisAnglePosition(Vector3 axis, float angle, Vector3 position)
 		{
 			// A zero-length axis gives no rotation instead of an undefined axis.
-			return CreateFromRotationPosition(Helepr.LengthSquared(axis) == 0f ? QuaternionHelper.Identity : QuaternionHelper.CreateFromAxisAngle(axis, angle), position);
+			return CreateFromRotationPosition(Helper.LengthSquared(axis) == 0f ? QuaternionHelper.Identity : QuaternionHelper.CreateFromAxisAngle(axis, angle), position);
 		}
 
 		#region Multiply
@@ -623,7 +623,7 @@ namespace Cyvanix.Cobitto
 		{
 			// Divides by the squared norm so non-unit real parts still invert; a zero real part
 			// divides by zero.
-			var square = 1f / Helepr.LengthSquared(a.Real);
+			var square = 1f / Helper.LengthSquared(a.Real);
 			float product;
 			Helper.Dot(ref a.Real, ref a.Dual, out product);
 			// Corrects the dual part for a non-unit real part; it is zero when real and dual are
@@ -713,7 +713,7 @@ namespace Cyvanix.Cobitto
 		}
 		public static DualQuaternion	CreateFromToRotation(Vector3 from, Vector3 to)
 		{
-			if(Helepr.LengthSquared(from) == 0f || Helepr.LengthSquared(to) == 0f)
+			if(Helper.LengthSquared(from) == 0f || Helper.LengthSquared(to) == 0f)
 			{
 				return	Identity;
 			}
@@ -726,7 +726,7 @@ namespace Cyvanix.Cobitto
 			Helper.Cross(ref from, ref to, out axis);
 			// Parallel or opposite vectors give a zero cross product, so the axis has no
 			// direction: any axis across from serves, for no turn or a half turn.
-			if(Helepr.LengthSquared(axis) == 0f)
+			if(Helper.LengthSquared(axis) == 0f)
 			{
 				Vector3 across = Math.Abs(from.x) < 0.9f ? new Vector3(1f, 0f, 0f) : new Vector3(0f, 1f, 0f);
 				Helper.Cross(ref from, ref across, out axis);

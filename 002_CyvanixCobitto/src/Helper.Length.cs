@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Cyvanix.Cobitto
 {
-    public static class Helepr
+    public static partial class Helper
     {
         public static float Length(this Vector3 a)
         {

@@ -7,7 +7,7 @@ namespace Cyvanix.Cobitto
     /// Unity C# ではほとんどのプロパティを XmlIgnore で除外しているので
     /// もしそういったのが出てきたら本クラスに互換プロパティを作る。
     /// </summary>
-    public class CbtxQuatenion
+    public class CbtxQuaternion
     {
         public UnityEngine.Quaternion Value;
 
@@ -71,7 +71,7 @@ namespace Cyvanix.Cobitto
         /// <summary>
         /// Converting a null wrapper throws NullReferenceException.
         /// </summary>
-        public static implicit operator UnityEngine.Quaternion(CbtxQuatenion value)
+        public static implicit operator UnityEngine.Quaternion(CbtxQuaternion value)
         {
             return value.Value;
         }
@@ -80,11 +80,11 @@ namespace Cyvanix.Cobitto
         /// Each conversion allocates a new wrapper that holds its own copy of the struct, so later
         /// edits to either side do not affect the other.
         /// </summary>
-        public static implicit operator CbtxQuatenion(UnityEngine.Quaternion value)
+        public static implicit operator CbtxQuaternion(UnityEngine.Quaternion value)
         {
-            CbtxQuatenion quatenion = new CbtxQuatenion();
-            quatenion.Value = value;
-            return quatenion;
+            CbtxQuaternion quaternion = new CbtxQuaternion();
+            quaternion.Value = value;
+            return quaternion;
         }
 
     }

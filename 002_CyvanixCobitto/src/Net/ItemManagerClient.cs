@@ -651,7 +651,7 @@ namespace Cyvanix.Cobitto.Net
 				var document=new XmlDocument();
 				document.AppendChild(document.CreateXmlDeclaration("1.0","UTF-8",null));
 				new CbtxWriter().Write(document,users);
-				var documentText=DocumentRegistryHelper1.ToXmlString(document);
+				var documentText=DocumentRegistryHelper.ToXmlString(document);
 				Log(documentText);
 				data.AppendAsBinary("users",documentText,"users.xml");
 			}

@@ -6,7 +6,7 @@ namespace Cyvanix.Cobitto
     /// <summary>
     /// DocumentRegistry関連の静的メソッドを格納します。
     /// </summary>
-    public static class DocumentRegistryHelper1
+    public static class DocumentRegistryHelper
     {
         /// <summary>
         /// DocumentRegistryクラスをXMLファイルに保存します。

@@ -17,7 +17,7 @@ namespace Cyvanix.Cobitto
         /// <summary>
         /// Compile must run before UpdateTransform, because it fills in Offset and Duration.
         /// </summary>
-        public void SetAnimationSequnece(AnimationSequence sequence, AnimationPlayer player)
+        public void SetAnimationSequence(AnimationSequence sequence, AnimationPlayer player)
         {
             this.SourceSequence = sequence;
             this.Sequence.Compile(sequence);

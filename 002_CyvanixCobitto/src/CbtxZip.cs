@@ -20,7 +20,7 @@ namespace Cyvanix.Cobitto
 
 		public static Cbtx ReadCbtx (Stream stream, string zipCbtxmlEntryName, string zipBinaryEntryName, string rootPath, bool createNewGuidIfNotExists)
 		{
-			// Unfortunately, Unity's Mono implementation does not have Seek(), so Ionic.Zip.ZipionputStream.Read() causes ArgumentException.
+			// Unfortunately, Unity's Mono implementation does not have Seek(), so Ionic.Zip.ZipInputStream.Read() causes ArgumentException.
 			// That's why we have to wrap it by .net MemoryStream which inherits Seek() method.
 			
 			// Zip.ZipInputStream in Ionic.Zip library does not open ZIP stream with flag ZipFlags.UNSUPPORTED(1 << 11), so we should use ZipFile.
@@ -85,7 +85,7 @@ namespace Cyvanix.Cobitto
 				z.CompressionLevel = Ionic.Zlib.CompressionLevel.None;
 			
 			MemoryStream xmlStream = new MemoryStream(); // workaround for Unity. It causes NotSupportedException if zipping this stream directly.
-			var cw = new CbtxWriter () { UserBinaryBuffer = useBinaryBuffer, UseXmlDeclaration = useXmlDeclaration, UseLayoutsCollection = useLayoutsCollection };
+			var cw = new CbtxWriter () { UseBinaryBuffer = useBinaryBuffer, UseXmlDeclaration = useXmlDeclaration, UseLayoutsCollection = useLayoutsCollection };
 			using (cw) {
 				// LastUpdated is set before writing so the saved XML carries the save time; the
 				// caller's document object is changed too.
@@ -110,7 +110,7 @@ namespace Cyvanix.Cobitto
 		/// </summary>
 		public static MemoryStream WriteCbtx (Stream xmlStream, Cbtx document, bool useBinaryBuffer = true, bool useXmlDeclaration = true, bool useLayoutsCollection = true)
 		{
-			var cw = new CbtxWriter () { UserBinaryBuffer = useBinaryBuffer, UseXmlDeclaration = useXmlDeclaration, UseLayoutsCollection = useLayoutsCollection };
+			var cw = new CbtxWriter () { UseBinaryBuffer = useBinaryBuffer, UseXmlDeclaration = useXmlDeclaration, UseLayoutsCollection = useLayoutsCollection };
 			using (cw) {
 				document.LastUpdated = DateTime.UtcNow;
 				return cw.Write (xmlStream, document);

@@ -859,10 +859,10 @@ namespace Cyvanix.Cobitto
     /// Accepts "1,2" or "1x2"; 'x' is only used when there is no comma. At most two parts are
     /// split, so extra parts stay in the second and fail to parse. Fewer than two throw.
     /// </summary>
-    public static Vector2 ReadVector2(this System.Xml.XmlElement node, string name, Vector2 defualtValue)
+    public static Vector2 ReadVector2(this System.Xml.XmlElement node, string name, Vector2 defaultValue)
     {
       var a = node.Attributes[name];
-      if(a == null) return defualtValue;
+      if(a == null) return defaultValue;
       var value = a.Value;
       var values = value.Contains(',') ?
         value.Split(separator, 2, StringSplitOptions.RemoveEmptyEntries) :
@@ -871,20 +871,20 @@ namespace Cyvanix.Cobitto
       return new Vector2(float.Parse(values[0], culture), float.Parse(values[1], culture));
     }
 
-    public static Vector3 ReadVector3(this System.Xml.XmlElement node, string name, Vector3 defualtValue)
+    public static Vector3 ReadVector3(this System.Xml.XmlElement node, string name, Vector3 defaultValue)
     {
       var a = node.Attributes[name];
-      if(a == null) return defualtValue;
+      if(a == null) return defaultValue;
       var value = a.Value;
       var values = value.Split(separator, 3, StringSplitOptions.RemoveEmptyEntries);
       var culture = System.Globalization.CultureInfo.InvariantCulture;
       return new Vector3(float.Parse(values[0], culture), float.Parse(values[1], culture), float.Parse(values[2], culture));
     }
 
-    public static Vector4 ReadVector4(this System.Xml.XmlElement node, string name, Vector4 defualtValue)
+    public static Vector4 ReadVector4(this System.Xml.XmlElement node, string name, Vector4 defaultValue)
     {
       var a = node.Attributes[name];
-      if(a == null) return defualtValue;
+      if(a == null) return defaultValue;
       var value = a.Value;
       var values = value.Split(separator, 4, StringSplitOptions.RemoveEmptyEntries);
       var culture = System.Globalization.CultureInfo.InvariantCulture;

@@ -8,7 +8,7 @@ namespace Cyvanix.Cobitto
         public bool Fan { get; set; }
         public bool Star { get; set; }
         public int FanCount { get; set; }
-        public int StartCount { get; set; }
+        public int StarCount { get; set; }
         public int YouRockCount { get; set; }
     }
 }

@@ -553,7 +553,7 @@ public class MessagesScript : SceneScript
                                 if (Core.Test(react2, ex2))
                                 {
                                     Core.EnterBusy();
-                                    Core.Client.RemoveGroupMesssage(Core.Group.Id, message.Id,
+                                    Core.Client.RemoveGroupMessage(Core.Group.Id, message.Id,
                                         (react3, ex3) =>
                                         {
                                             Core.LeaveBusy();

@@ -105,7 +105,7 @@ public class PlaybackTests
         var model = CbtxSamples.Model();
         var sequencer = new AnimationSequencer { Enabled = true };
         var player = new AnimationPlayer { Model = model, Sequencer = sequencer, IsPlaying = true };
-        sequencer.SetAnimationSequnece(sequence, player);
+        sequencer.SetAnimationSequence(sequence, player);
         Assert.Equal(1.5f, sequence.Notes[1].Offset);
         Assert.Equal(3.5f, sequence.Duration);
 

@@ -14,13 +14,13 @@ namespace Cyvanix
         /// <summary>
         /// Writes avatar content as one XML document. Bulk data goes either into a side binary
         /// stream, which Write(Stream, Cbtx) returns, or inline as Base64, chosen by
-        /// UserBinaryBuffer. Each buffer element points at a layout that describes its record
+        /// UseBinaryBuffer. Each buffer element points at a layout that describes its record
         /// shape.
         /// </summary>
         public class CbtxWriter : IDisposable
         {
             /// <summary>
-            /// Created only by Write(Stream, Cbtx), and only when UserBinaryBuffer is set. It stays
+            /// Created only by Write(Stream, Cbtx), and only when UseBinaryBuffer is set. It stays
             /// null otherwise, and WriteBufferBinary must not run before it exists. Dispose
             /// releases it, so the stream returned by Write must be used before this writer is
             /// disposed.
@@ -33,7 +33,7 @@ namespace Cyvanix
             /// BinaryCount. When false, the bytes are inlined as Base64 text. Read this flag before
             /// Write(Stream, Cbtx) starts, because that is where the stream gets created.
             /// </summary>
-            public bool UserBinaryBuffer = true;
+            public bool UseBinaryBuffer = true;
             /// <summary>
             /// When true, each buffer carries only a "Layouts" attribute holding an index into the
             /// LayoutsCollection written under the root. When false, the layout definitions are
@@ -426,7 +426,7 @@ namespace Cyvanix
                 Helper.AppendAttribute(parent, "BinaryCount", value.LongLength);
 
                 // Requires binaryStream to exist, which holds only after Write(Stream, Cbtx) has
-                // created it with UserBinaryBuffer set.
+                // created it with UseBinaryBuffer set.
                 binaryStream.Write(value, 0, value.Length);
 
                 Helper.AppendAttribute(parent, "Encoding", "Binary");
@@ -438,7 +438,7 @@ namespace Cyvanix
             /// </summary>
             public void WriteBuffer(XmlElement parent, byte[] value)
             {
-                if (UserBinaryBuffer)
+                if (UseBinaryBuffer)
                 {
                     WriteBufferBinary(parent, value);
                     return;
@@ -1538,12 +1538,12 @@ namespace Cyvanix
 
             /// <summary>
             /// Writes the XML to the given stream and returns the side binary stream, or null when
-            /// UserBinaryBuffer is false. The caller must store the returned bytes together with
+            /// UseBinaryBuffer is false. The caller must store the returned bytes together with
             /// the XML, because BinaryStart offsets count from that stream's start.
             /// </summary>
             public MemoryStream Write(Stream stream, Cbtx document)
             {
-                if (UserBinaryBuffer)
+                if (UseBinaryBuffer)
                 {
                     // A fresh stream for each call, so offsets start at 0 for every document.
                     binaryStream = new MemoryStream();

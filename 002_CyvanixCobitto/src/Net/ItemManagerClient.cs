@@ -149,7 +149,7 @@ namespace Cyvanix.Cobitto.Net
 			if(syncEx!=null) throw syncEx;
 			var stream=ToMemoryStream(syncRequest);
 			var rs=UpdateSignInState(stream);
-			if(rs.MesssageCode!=MessageCode.Success){
+			if(rs.MessageCode!=MessageCode.Success){
 				throw new Exception("Message: "+rs.Message);
 			}		
 		}
@@ -198,7 +198,7 @@ namespace Cyvanix.Cobitto.Net
 			lock(this){
 				XmlDocument document;
 				var result=ToResult<bool>(resultStream,out document);
-				result.Content=result.Error==null && result.MesssageCode==MessageCode.Success;
+				result.Content=result.Error==null && result.MessageCode==MessageCode.Success;
 				var cobittoElement=document.DocumentElement;
 				var authTokenElement=cobittoElement["AuthToken"];
 				authenticationToken=authTokenElement==null?null:authTokenElement.InnerText;
@@ -1023,12 +1023,12 @@ namespace Cyvanix.Cobitto.Net
 			            (request,ex)=>ToResult(request,react,ex));
 		}
 		
-		public IAsyncResult RemoveGroupMesssage(Guid groupId,Guid messageId,React<bool> react){
+		public IAsyncResult RemoveGroupMessage(Guid groupId,Guid messageId,React<bool> react){
 			var request=Request("DELETE",string.Format("api/v1/groups/{0}/messages/{1}.xml",groupId,messageId));
 			return ToResult(request,react);
 		}
 
-		public IAsyncResult ClearGroupMesssages(Guid groupId,React<bool> react){
+		public IAsyncResult ClearGroupMessages(Guid groupId,React<bool> react){
 			var request=Request("DELETE",string.Format("api/v1/groups/{0}/messages/destroy_all.xml",groupId));
 			return ToResult(request,react);
 		}
@@ -1224,7 +1224,7 @@ namespace Cyvanix.Cobitto.Net
 		private static Result<bool> ToResult(Stream stream){
 			XmlDocument document;
 			var result=ToResult<bool>(stream,out document);
-			result.Content=result.Error==null && result.MesssageCode==MessageCode.Success;
+			result.Content=result.Error==null && result.MessageCode==MessageCode.Success;
 			return result;
 		}
 		

@@ -34,11 +34,11 @@ namespace Cyvanix.Cobitto.Net
 
         MessageCode code;
 
-        public MessageCode MesssageCode { get { return code; } }
+        public MessageCode MessageCode { get { return code; } }
 
         string message;
         /// <summary>
-        /// Setting Message is the only place the code is updated, so MesssageCode always matches
+        /// Setting Message is the only place the code is updated, so MessageCode always matches
         /// the last message that was set.
         /// </summary>
         public string Message

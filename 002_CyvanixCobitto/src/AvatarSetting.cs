@@ -197,7 +197,7 @@ namespace Cyvanix.Cobitto
         public void ReferenceMaterial(Cbtx document, Cbtx sourceDocument)
         {
             // Counts replaced meshes so that a Target matching nothing produces a warning.
-            int materialshitHitCount = 0;
+            int materialHitCount = 0;
             if (document.Models == null) return;
 
             // The material is taken from sourceDocument by the Source prefix. If none is found,
@@ -217,12 +217,12 @@ namespace Cyvanix.Cobitto
                     // shows on each of them.
                     mesh.Material = material;
                     mesh.Material.Invalidate();
-                    materialshitHitCount++;
+                    materialHitCount++;
                     Log(string.Format("ReferenceMaterial {0} to {1}", this, mesh.Name));
                 }
             }
 
-            if (materialshitHitCount == 0)
+            if (materialHitCount == 0)
             {
                 LogWarning(string.Format("ReferenceMaterial: target not found at {0}", this));
             }

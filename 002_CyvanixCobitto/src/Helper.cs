@@ -38,15 +38,15 @@ namespace Cyvanix.Cobitto
     {
       Vector3 v0, v1, v2, v3;
 
-      var num1 = ((2f - amount) * amount - 1f) * amount * 0.5f;
-      var num2 = ((3f * amount - 5f) * amount * amount + 2f) * 0.5f;
-      var num3 = ((4f - 3f * amount) * amount + 1f) * amount * 0.5f;
-      var num4 = (amount - 1f) * amount * amount * 0.5f;
+      var weightA = ((2f - amount) * amount - 1f) * amount * 0.5f;
+      var weightB = ((3f * amount - 5f) * amount * amount + 2f) * 0.5f;
+      var weightC = ((4f - 3f * amount) * amount + 1f) * amount * 0.5f;
+      var weightD = (amount - 1f) * amount * amount * 0.5f;
 
-      Multiply(ref a, num1, out v0);
-      Multiply(ref b, num2, out v1);
-      Multiply(ref c, num3, out v2);
-      Multiply(ref d, num4, out v3);
+      Multiply(ref a, weightA, out v0);
+      Multiply(ref b, weightB, out v1);
+      Multiply(ref c, weightC, out v2);
+      Multiply(ref d, weightD, out v3);
 
       Add(ref v0, ref v1, out v0);
       Add(ref v2, ref v3, out v2);
@@ -130,10 +130,10 @@ namespace Cyvanix.Cobitto
 
     public static void DistanceSquared(ref Vector3 a, ref Vector3 b, out float result)
     {
-      var num1 = a.x - b.x;
-      var num2 = a.y - b.y;
-      var num3 = a.z - b.z;
-      result = (num1 * num1) + (num2 * num2) + (num3 * num3);
+      var dx = a.x - b.x;
+      var dy = a.y - b.y;
+      var dz = a.z - b.z;
+      result = (dx * dx) + (dy * dy) + (dz * dz);
     }
 
     public static void Slerp(ref Quaternion a, ref Quaternion b, float amount, out Quaternion result)
@@ -166,11 +166,11 @@ namespace Cyvanix.Cobitto
     /// </summary>
     public static void Normalize(ref Quaternion a)
     {
-      var num2 = 1f / (Mathf.Sqrt((a.x * a.x) + (a.y * a.y) + (a.z * a.z) + (a.w * a.w)));
-      a.x = a.x * num2;
-      a.y = a.y * num2;
-      a.z = a.z * num2;
-      a.w = a.w * num2;
+      var invLength = 1f / (Mathf.Sqrt((a.x * a.x) + (a.y * a.y) + (a.z * a.z) + (a.w * a.w)));
+      a.x = a.x * invLength;
+      a.y = a.y * invLength;
+      a.z = a.z * invLength;
+      a.w = a.w * invLength;
     }
 
     /// <summary>
@@ -178,9 +178,9 @@ namespace Cyvanix.Cobitto
     /// </summary>
     public static void Inverse(ref Quaternion a, out Quaternion result)
     {
-      var num = 1f / ((a.x * a.x) + (a.y * a.y) + (a.z * a.z) + (a.w * a.w));
+      var invLengthSquared = 1f / ((a.x * a.x) + (a.y * a.y) + (a.z * a.z) + (a.w * a.w));
 
-      result = new Quaternion(-a.x * num, -a.y * num, -a.z * num, a.w * num);
+      result = new Quaternion(-a.x * invLengthSquared, -a.y * invLengthSquared, -a.z * invLengthSquared, a.w * invLengthSquared);
     }
 
     public static float ToDegrees(this float radians)
@@ -579,10 +579,10 @@ namespace Cyvanix.Cobitto
     /// <summary>
     /// A document has no OwnerDocument, so it needs its own overload to create the element.
     /// </summary>
-    public static System.Xml.XmlElement AppendChild(this System.Xml.XmlDocument element, string name)
+    public static System.Xml.XmlElement AppendChild(this System.Xml.XmlDocument document, string name)
     {
-      var node = element.CreateElement(name);
-      element.AppendChild(node);
+      var node = document.CreateElement(name);
+      document.AppendChild(node);
       return node;
     }
 
@@ -1175,10 +1175,10 @@ namespace Cyvanix.Cobitto
       else
       {
         // All other limits use the XZY order, and the rotation is rebuilt as Y * Z * X.
-        Matrix4x4 q1;
-        MatrixHelper.CreateFromQuaternion(ref q, out q1);
+        Matrix4x4 m;
+        MatrixHelper.CreateFromQuaternion(ref q, out m);
         Vector3 eulerAngles;
-        CreateEulerAngleXZY(ref q1, out eulerAngles);
+        CreateEulerAngleXZY(ref m, out eulerAngles);
         Clamp(ref eulerAngles, ref minimumAngle, ref maximumAngle, out eulerAngles);
         result =
           QuaternionHelper.CreateFromAxisAngle(Vector3Helper.UnitY, eulerAngles.y) *

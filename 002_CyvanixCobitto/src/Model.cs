@@ -623,21 +623,21 @@ namespace Cyvanix.Cobitto
 		{
 			// Divides by the squared norm so non-unit real parts still invert; a zero real part
 			// divides by zero.
-			var square = 1f / Helper.LengthSquared(a.Real);
+			var invLengthSquared = 1f / Helper.LengthSquared(a.Real);
 			float product;
 			Helper.Dot(ref a.Real, ref a.Dual, out product);
 			// Corrects the dual part for a non-unit real part; it is zero when real and dual are
 			// orthogonal, as for a unit transform.
-			var factor = -2.0f * product * square * square;
+			var factor = -2.0f * product * invLengthSquared * invLengthSquared;
 			result = new DualQuaternion(
-				-a.Real.x * square,
-				-a.Real.y * square,
-				-a.Real.z * square,
-				a.Real.w * square,
-				-a.Dual.x * square - a.Real.x * factor,
-				-a.Dual.y * square - a.Real.y * factor,
-				-a.Dual.z * square - a.Real.z * factor,
-				a.Dual.w * square + a.Real.w * factor);
+				-a.Real.x * invLengthSquared,
+				-a.Real.y * invLengthSquared,
+				-a.Real.z * invLengthSquared,
+				a.Real.w * invLengthSquared,
+				-a.Dual.x * invLengthSquared - a.Real.x * factor,
+				-a.Dual.y * invLengthSquared - a.Real.y * factor,
+				-a.Dual.z * invLengthSquared - a.Real.z * factor,
+				a.Dual.w * invLengthSquared + a.Real.w * factor);
 		}
 
 		#endregion

@@ -43,17 +43,17 @@ namespace Cyvanix.Cobitto.Net
 		private volatile HttpWebRequest syncRequest;
 		private volatile Exception syncEx;
 
-		public void GetForums(string tag,Range range,React<GroupRegistry> result){
+		public void GetForums(string tag,Range range,React<GroupRegistry> react){
 			var query=new Query();
 			query.Append("tag",tag);
 			query.Append("range",range);
 			var request=Request("GET","api/v1/forums.xml",query);
 			ToStream(request,(stream,ex)=>{
 				if(stream==null){
-					result(null,ex);
+					react(null,ex);
 				}
 				else{
-					result(ToResultGroupRegistry(stream),ex);
+					react(ToResultGroupRegistry(stream),ex);
 				}
 			});
 		}
@@ -82,8 +82,8 @@ namespace Cyvanix.Cobitto.Net
 			var request=Request("PUT",string.Format("api/v1/forum_folders/{0}.xml",folder.Id),query);
 			ToResult(request,react);
 		}
-		public IAsyncResult RemoveForumFolder(Guid forumId,React<bool> react){
-			var request=Request("DELETE",string.Format("api/v1/forum_folders/{0}.xml",forumId));
+		public IAsyncResult RemoveForumFolder(Guid folderId,React<bool> react){
+			var request=Request("DELETE",string.Format("api/v1/forum_folders/{0}.xml",folderId));
 			return ToResult(request,react);
 		}
 		private static Topic ReadTopic(XmlElement element)
@@ -123,15 +123,15 @@ namespace Cyvanix.Cobitto.Net
 		
 		
 
-		public void GetTopics(React<List<Topic>> result)
+		public void GetTopics(React<List<Topic>> react)
 		{
 			var request=Request("GET","topics.xml");
 			ToStream(request,(stream,ex)=>{
 				if(stream==null){
-					result(null,ex);
+					react(null,ex);
 				}
 				else{
-					result(ToResultTopics(stream),ex);
+					react(ToResultTopics(stream),ex);
 				}
 			});
 		}
@@ -325,26 +325,26 @@ namespace Cyvanix.Cobitto.Net
 		}
 
 		private static void RequestStreamCallback(IAsyncResult result){
-			var requestResult=(RequestState)result.AsyncState;
+			var requestState=(RequestState)result.AsyncState;
 			try{
-				using(var stream=requestResult.Request.EndGetRequestStream(result)){
-					requestResult.React(stream,null);
+				using(var stream=requestState.Request.EndGetRequestStream(result)){
+					requestState.React(stream,null);
 				}
 			}catch(Exception ex){
 				Log("Exception at RequestStreamCallback");
 				Log(ex);
-				requestResult.React(null,ex);
+				requestState.React(null,ex);
 			}
 		}
 
 		private static void ResponseStreamCallback(IAsyncResult result){
-			var requestResult=(RequestState)result.AsyncState;
-			if(requestResult.React==null){
+			var requestState=(RequestState)result.AsyncState;
+			if(requestState.React==null){
 				Log("ResponseStreamCallback: react is null.");
 			}
 			Log("ResponseStreamCallback");
 				try{
-				using(var response=requestResult.Request.EndGetResponse(result)){
+				using(var response=requestState.Request.EndGetResponse(result)){
 					var httpResponse=(HttpWebResponse)response;
 					if(httpResponse.StatusCode!=HttpStatusCode.OK){
 						Log(""+httpResponse.StatusCode);
@@ -353,7 +353,7 @@ namespace Cyvanix.Cobitto.Net
 						using(var sourceStream=response.GetResponseStream()){
 							var stream=ReadAll(sourceStream);
 							LogAsText(stream);
-							requestResult.React(stream,null);
+							requestState.React(stream,null);
 						}
 					}catch(WebException ex2){
 						Log("Exception at 1");
@@ -363,11 +363,11 @@ namespace Cyvanix.Cobitto.Net
 							using(var sourceStream=httpResponse2.GetResponseStream()){
 								var stream=ReadAll(sourceStream);
 								LogAsText(stream);
-								requestResult.React(stream,ex2);
+								requestState.React(stream,ex2);
 							}
 						}catch(Exception ex6){
 							Log("Exception at 6");
-							requestResult.React(null,ex6);
+							requestState.React(null,ex6);
 						}
 					}
 				}
@@ -377,28 +377,28 @@ namespace Cyvanix.Cobitto.Net
 				var response=(HttpWebResponse)ex2.Response;
 				if(response==null){
 					Log("without response");
-					requestResult.React(null,ex2);
+					requestState.React(null,ex2);
 				}
 				else{
 					try{
 						using(var sourceStream=response.GetResponseStream()){
 							var stream=ReadAll(sourceStream);
 							LogAsText(stream);
-							requestResult.React(stream,null);
+							requestState.React(stream,null);
 						}
 					}catch(Exception ex3){
 						Log("Exception at 3");
 						Log(ex3);
-						requestResult.React(null,ex3);
+						requestState.React(null,ex3);
 					}
 				}
 			}catch(Exception ex5){
 				Log("Exception at 5");
 				Log(ex5);
-				requestResult.React(null,ex5);
+				requestState.React(null,ex5);
 			}
 			finally{
-				requestResult.Request.Abort();
+				requestState.Request.Abort();
 			}
 		}
 		
@@ -1283,25 +1283,25 @@ namespace Cyvanix.Cobitto.Net
 			return CreateGroupRegistryFromDocument(document);
 		}
 		
-		public void GetGroups(Range range,React<GroupRegistry> result){
+		public void GetGroups(Range range,React<GroupRegistry> react){
 			var request=Request("GET","api/v1/groups.xml",range.ToString("range"));
 			ToStream(request,(stream,ex)=>{
 				if(stream==null){
-					result(null,ex);
+					react(null,ex);
 				}
 				else{
-					result(ToResultGroupRegistry(stream),ex);
+					react(ToResultGroupRegistry(stream),ex);
 				}
 			});
 		}
-		public void GetGroups(React<GroupRegistry> result){
+		public void GetGroups(React<GroupRegistry> react){
 			var request=Request("GET","api/v1/groups.xml");
 			ToStream(request,(stream,ex)=>{
 				if(stream==null){
-					result(null,ex);
+					react(null,ex);
 				}
 				else{
-					result(ToResultGroupRegistry(stream),ex);
+					react(ToResultGroupRegistry(stream),ex);
 				}
 			});
 		}

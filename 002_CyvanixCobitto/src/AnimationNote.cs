@@ -66,7 +66,7 @@ namespace Cyvanix.Cobitto
         {
             return new AnimationNote()
             {
-                Transform = (CbtxDualQuaternion)this.Transform.Value,
+                Transform = this.Transform.Value,
                 Animation = this.Animation,
                 Fade = this.Fade.Clone(),
                 Duration = this.Duration,

@@ -22,7 +22,7 @@ namespace Cyvanix.Cobitto
             player.Model.UpdateBones();
 
             var spineBone = player.Model.Bones.Find(item => item.Names.Default == "Spine");
-            return (DualQuaternion)spineBone.WorldTransform;
+            return spineBone.WorldTransform;
         }
         #endregion
 

@@ -884,8 +884,7 @@ namespace Cyvanix.Cobitto
 
         private byte[] ReadBase64FromText(XmlElement parent)
         {
-            byte[] data = Convert.FromBase64String(parent.InnerText);
-            return data;
+            return Convert.FromBase64String(parent.InnerText);
         }
 
         private Layout ReadLayout(XmlElement parent)
@@ -984,7 +983,7 @@ namespace Cyvanix.Cobitto
                     });
             }
 
-            Morph morph = new Morph()
+            return new Morph()
             {
                 Names = new Names()
                 {
@@ -994,7 +993,6 @@ namespace Cyvanix.Cobitto
                 Style = Helper.Read(parent, "Style", MorphStyle.Absolute),
                 Vertices = vertices,
             };
-            return morph;
         }
 
         private List<Morph> ReadMorphs(XmlElement parent)

@@ -715,8 +715,7 @@ namespace Cyvanix.Cobitto
     {
       var a = node.Attributes[name];
       if(a == null) return null;
-      var value = a.Value;
-      return value;
+      return a.Value;
     }
 
     public static List<string> ReadStringsFromCsv(this System.Xml.XmlElement node, string name)
@@ -746,8 +745,7 @@ namespace Cyvanix.Cobitto
       var value = a.Value;
       try
       {
-        var guid = new Guid(value);
-        return guid;
+        return new Guid(value);
       }
       catch { }
 
@@ -1021,7 +1019,7 @@ namespace Cyvanix.Cobitto
       if(bone.ParentIndex < 0)
         result = QuaternionHelper.Identity;
       else
-        bones[(int)bone.ParentIndex].GetInverseWorldRotation(out result);
+        bones[bone.ParentIndex].GetInverseWorldRotation(out result);
     }
 
     /// <summary>
@@ -1035,7 +1033,7 @@ namespace Cyvanix.Cobitto
         return b;
       DualQuaternion result;
       DualQuaternion.Multiply(
-        ref bones[(int)bone.ParentIndex].InverseBindPose.Value,
+        ref bones[bone.ParentIndex].InverseBindPose.Value,
         ref b,
         out result);
       return result;

@@ -690,8 +690,7 @@ namespace Cyvanix.Cobitto
 		
 		public override string ToString()
 		{
-			string representation = string.Format("({0:0.00}, {1:0.00}, {2:0.00}, {3:0.00}) + e({4:0.00}, {5:0.00}, {6:0.00}, {7:0.00})", Real.x, Real.y, Real.z, Real.w, Dual.x, Dual.y, Dual.z, Dual.w);
-			return representation;
+			return string.Format("({0:0.00}, {1:0.00}, {2:0.00}, {3:0.00}) + e({4:0.00}, {5:0.00}, {6:0.00}, {7:0.00})", Real.x, Real.y, Real.z, Real.w, Dual.x, Dual.y, Dual.z, Dual.w);
 		}
 
 		#region Convert
@@ -767,11 +766,10 @@ namespace Cyvanix.Cobitto.Net
 
 		public static Range	CreateDefault(int count = 10)
 		{
-			var instance = new Range(){
+			return new Range(){
 				Base = null,
 				Count = count,
 				IncludeBase = true};
-			return	instance;
 		}
 		
 		public Guid Id

@@ -19,7 +19,7 @@ namespace Cyvanix.Cobitto
             }
             for (int i = 0; i < model.Bones.Count; i++)
             {
-                this.Transforms[i] = (DualQuaternion)model.Bones[i].Transform;
+                this.Transforms[i] = model.Bones[i].Transform;
             }
         }
         /// <summary>

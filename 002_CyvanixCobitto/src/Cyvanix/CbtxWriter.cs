@@ -472,7 +472,7 @@ namespace Cyvanix
                     {
                         for (int current = 0; current < value.Count; current++)
                         {
-                            writer.Write((int)(value[current]));
+                            writer.Write(value[current]);
                         }
                         bufferStream.Flush();
 

@@ -13,10 +13,9 @@ namespace Cyvanix.Cobitto.Net
 
 		public static Friends	CreateEmpty()
 		{
-			var instance	= new Friends(){
+			return new Friends(){
 				Items = new List<Friend>()
 			};
-			return	instance;
 		}
 	}
 

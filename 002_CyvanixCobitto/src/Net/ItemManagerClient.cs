@@ -88,7 +88,7 @@ namespace Cyvanix.Cobitto.Net
 		}
 		private static Topic ReadTopic(XmlElement element)
 		{
-			var topic=new Topic{
+			return new Topic{
 				Id=element.ReadGuid("Id"),
 				Style=element.Read<TopicStyle>("Style",TopicStyle.Default),
 				Channel=element.Read<Channel>("Channel",Channel.Public),
@@ -98,7 +98,6 @@ namespace Cyvanix.Cobitto.Net
 				Content=element.InnerText,
 				LastUpdated=element.ReadDateTime("LastUpdated")
 			};
-			return topic;
 		}
 		private static List<Topic> ReadTopics(XmlElement element){
 			var topics=new List<Topic>();
@@ -444,8 +443,7 @@ namespace Cyvanix.Cobitto.Net
 			return ToMemoryStream(request);
 		}
 		public DocumentRegistry GetMilerelItemRegistry(string query){
-			var result=DocumentRegistryReader.Read(GetMilerelItemRegistryStream(query));
-			return result;
+			return DocumentRegistryReader.Read(GetMilerelItemRegistryStream(query));
 		}
 		
 		public MemoryStream DownloadMilerelItemStream(Uri uri){
@@ -1206,12 +1204,11 @@ namespace Cyvanix.Cobitto.Net
 			document=new XmlDocument();
 			document.Load(stream);
 			var cobittoElement=document.DocumentElement;
-			var result=new Result<T>{
+			return new Result<T>{
 				Message=cobittoElement["Message"].InnerText,
 				Error=ReadError(cobittoElement["Error"]),
 				Source=stream
 			};
-			return result;
 		}
 		
 		public static Error ReadError(XmlElement _error){
@@ -1337,8 +1334,7 @@ namespace Cyvanix.Cobitto.Net
 					XmlDocument document;
 					var result=ToResult<Group>(stream,out document);
 					var cobittoElement=document["Result"];
-					var groupsElement=cobittoElement["Group"];
-					result.Content=ReadGroup(groupsElement);
+					result.Content=ReadGroup(cobittoElement["Group"]);
 					react(result,ex);
 				}			
 			});

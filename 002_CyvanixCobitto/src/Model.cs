@@ -727,7 +727,7 @@ namespace Cyvanix.Cobitto
 			// direction: any axis across from serves, for no turn or a half turn.
 			if(Helper.LengthSquared(axis) == 0f)
 			{
-				Vector3 across = Math.Abs(from.x) < 0.9f ? new Vector3(1f, 0f, 0f) : new Vector3(0f, 1f, 0f);
+				Vector3 across = Math.Abs(from.x) < 0.9f ? Vector3Helper.UnitX : Vector3Helper.UnitY;
 				Helper.Cross(ref from, ref across, out axis);
 			}
 			axis.Normalize();

@@ -37,7 +37,7 @@ public static class Core
 	static List<User> users = new List<User>{ new User { Avatars = new List<Avatar>{ CreateEmptyAvatar() } } };
 	public static readonly ItemManagerClient Client = new ItemManagerClient();
 	static readonly Account account = new Account();
-	public static readonly Regex AccoutNamePattern = new Regex(@"[a-z][0-9a-z_]{3,15}", RegexOptions.IgnoreCase);
+	public static readonly Regex AccountNamePattern = new Regex(@"[a-z][0-9a-z_]{3,15}", RegexOptions.IgnoreCase);
 	public static readonly Regex EmailPattern = new Regex(@"[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+(?:[a-z]{2}|com|org|net|edu|gov|mil|biz|info|mobi|name|aero|asia|jobs|museum)\b", RegexOptions.IgnoreCase);
 	public static readonly Regex PasswordPattern = new Regex(@"[\u0020-\u007e]{8,16}", RegexOptions.IgnoreCase);
 	static ResourcesScript script;
@@ -179,7 +179,7 @@ public static class Core
 
 	public static bool IsValidAccountName(string accountName)
 	{
-		return !string.IsNullOrEmpty(accountName) && IsCompleteMatch(AccoutNamePattern, accountName);
+		return !string.IsNullOrEmpty(accountName) && IsCompleteMatch(AccountNamePattern, accountName);
 	}
 	
 	public static bool IsValidEmailAddress(string email)
@@ -775,7 +775,7 @@ public static class Core
 		return string.Format("{0}-{1}", group.Number.Substring(0, sep), group.Number.Substring(sep));
 	}
 
-	public static void OnLogGUI2()
+	public static void OnLogGUI()
 	{
 		if(!Debug.isDebugBuild){
 			return;
@@ -1306,7 +1306,7 @@ public static class Core
 	}
 
 	[System.Obsolete]
-	public static bool MemberGUIOld(ItemFolder item, bool selected, GetListHandler<bool, Member, MemberStatus> GetFriends)
+	public static bool MemberGUIOld(ItemFolder item, bool selected, GetListHandler<bool, Member, MemberStatus> getList)
 	{
 		Member member = (Member)item.Tag;
 		User user = member.User;
@@ -1353,7 +1353,7 @@ public static class Core
 		return UserGUI(item, friend, friend.Status, user, selected, getList);
 	}
 	
-	public static bool UserGUI<T, TStatus>(ItemFolder item, Friend friend, FriendStatus status, User user, bool selected, GetListHandler<bool, T, TStatus> GetFriends) where TStatus : struct
+	public static bool UserGUI<T, TStatus>(ItemFolder item, Friend friend, FriendStatus status, User user, bool selected, GetListHandler<bool, T, TStatus> getList) where TStatus : struct
 	{
 		ResourcesScript script = ResourcesScript;
 		EnterGUI(item.Enabled, selected);
@@ -1944,12 +1944,12 @@ public static class Core
 		}
 	}
 
-	public static void ProcessUserLoading(MonoBehaviour behaviuor)
+	public static void ProcessUserLoading(MonoBehaviour behaviour)
 	{
 		lock(loadingUsers)
 		{
 			loadingUsers.ForEach(user =>{
-				behaviuor.StartCoroutine(GetThumbnailCoroutine(user));
+				behaviour.StartCoroutine(GetThumbnailCoroutine(user));
 			});
 			loadingUsers.Clear();
 		}

@@ -44,7 +44,7 @@ public class HeaderScript : MonoBehaviour
 
 	void OnGUI()
 	{
-		Core.OnLogGUI2();
+		Core.OnLogGUI();
 		Core.SetGUIMatrix();
 		Core.OnHeaderGUI();
 	}

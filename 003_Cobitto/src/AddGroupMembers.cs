@@ -136,10 +136,10 @@ public class AddGroupMembers : SceneScript
 	/// </summary>
 	private bool GetCandidates<T>(Result<T> react, Exception ex, Friend target, Cyvanix.Cobitto.Net.MemberStatus willBe)
 	{
-		bool group = Core.GroupTalkTest(react, ex);
-		Core.RemoveTargetIfLeft(candidates, Cyvanix.Cobitto.Net.MemberStatus.NotJoined, group, target, willBe);
+		bool done = Core.GroupTalkTest(react, ex);
+		Core.RemoveTargetIfLeft(candidates, Cyvanix.Cobitto.Net.MemberStatus.NotJoined, done, target, willBe);
 		GetCandidates(Direction.Current);
-		return group;
+		return done;
 	}
 
 	/// <summary>

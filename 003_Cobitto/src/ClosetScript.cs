@@ -170,16 +170,16 @@ public class ClosetScript : SceneScript
         
         int columnCount = 5;
         // 5 columns × 198 + 64 = 1054 pixels of content width.
-        int scrollContantWidth = GridWidth * columnCount + 64;
-        float scrollWidth = 780;
-        this.scrollPosition = GUI.BeginScrollView(new Rect(840, 220, scrollContantWidth + 16, scrollWidth), this.scrollPosition,
-            new Rect(0, 0, scrollContantWidth, (this.list.Items.Count + columnCount - 1) / columnCount * GridHeight), true, true);
+        int scrollContentWidth = GridWidth * columnCount + 64;
+        float scrollHeight = 780;
+        this.scrollPosition = GUI.BeginScrollView(new Rect(840, 220, scrollContentWidth + 16, scrollHeight), this.scrollPosition,
+            new Rect(0, 0, scrollContentWidth, (this.list.Items.Count + columnCount - 1) / columnCount * GridHeight), true, true);
         int selected = this.selectedIndex;
         this.list.OnGUI();
         // ScrollTo runs only in the Layout pass so it applies once per frame; the view follows the
         // tile the list has selected.
         if (Event.current.type == EventType.Layout)
-            GUI.ScrollTo(new Rect(0, (this.list.SelectedIndex - columnCount) / columnCount * GridWidth * 2, scrollContantWidth, GridHeight * 2));
+            GUI.ScrollTo(new Rect(0, (this.list.SelectedIndex - columnCount) / columnCount * GridWidth * 2, scrollContentWidth, GridHeight * 2));
         GUI.EndScrollView();
         GUILayout.EndArea ();
         

@@ -221,7 +221,7 @@ public partial class CobittoLoaderScript : MonoBehaviour
 		StartCoroutine(e);
 	}
 
-	private void LoadSequenceDocument2(string root, string path)
+	private void LoadPagedSequenceDocument(string root, string path)
 	{
         PagedAssetsHelper.ReadPagedCbtx(this, root, path, result =>
         {
@@ -238,7 +238,7 @@ public partial class CobittoLoaderScript : MonoBehaviour
 	{
 		if(this.paged)
 		{
-			LoadSequenceDocument2(root, path);
+			LoadPagedSequenceDocument(root, path);
 		}
 		else
 		{
@@ -367,8 +367,8 @@ public partial class CobittoLoaderScript : MonoBehaviour
 
 	void UpdateUnityBones()
 	{
-		var mesh = GetComponent<SkinnedMeshRenderer>();
-		var bones = mesh.bones;
+		var renderer = GetComponent<SkinnedMeshRenderer>();
+		var bones = renderer.bones;
 		UpdateUnityBones(bones, player.Model);
 	}
 	
@@ -414,8 +414,8 @@ public partial class CobittoLoaderScript : MonoBehaviour
 		
 		foreach(var model in document.Models)
 		{
-			var meshFilters = this.GetComponent<MeshFilter>();
-			var mesh = meshFilters.sharedMesh;
+			var meshFilter = this.GetComponent<MeshFilter>();
+			var mesh = meshFilter.sharedMesh;
 			
 			// Clears the triangles of the mesh being replaced, if any, before a new Mesh takes its
 			// place.
@@ -471,7 +471,7 @@ public partial class CobittoLoaderScript : MonoBehaviour
 				mesh.SetTriangles(triangles[i], i);
 			}
 			
-			meshFilters.sharedMesh = mesh;
+			meshFilter.sharedMesh = mesh;
 			
 			// materials
 			
@@ -631,23 +631,23 @@ public partial class CobittoLoaderScript : MonoBehaviour
 	{
 		// Runs conversion and then logging as a single coroutine, so the log follows the finished
 		// mesh.
-		Do(UpdateInfo2(document, root, fileName, useFileInfo));
+		Do(UpdateInfoCoroutine(document, root, fileName, useFileInfo));
 	}
 	
-	IEnumerator UpdateInfo2(Cbtx document, string root, string fileName, bool useFileInfo)
+	IEnumerator UpdateInfoCoroutine(Cbtx document, string root, string fileName, bool useFileInfo)
 	{
 		foreach(var e in Pass(Convert(document)))
 		{
 			yield return e;
 		}
 		
-		foreach(var e in Pass(UpdateInfo3(root, fileName, useFileInfo)))
+		foreach(var e in Pass(LogInfo(root, fileName, useFileInfo)))
 		{
 			yield return e;
 		}
 	}
 	
-	IEnumerator UpdateInfo3(string root, string fileName, bool useFileInfo)
+	IEnumerator LogInfo(string root, string fileName, bool useFileInfo)
 	{
 		// info
 		if(!useFileInfo)
@@ -1015,12 +1015,12 @@ public partial class CobittoLoaderScript : MonoBehaviour
 		UnityEngine.Debug.Log(string.Format("corners {0} : {1}", count, s.ToString()));
 
 		int errors = 0;
-		int canditates = 0;
+		int candidates = 0;
 		for(int i = 0; i < vertexCorners.Length; i++)
 		{
 			if(nonBoundaryVertices[i])
 			{
-				canditates++;
+				candidates++;
 
 				// Fewer than one triangle pair cannot define a normal; such vertices are counted
 				// as errors and skipped.
@@ -1037,12 +1037,12 @@ public partial class CobittoLoaderScript : MonoBehaviour
 
 		if(errors > 0)
 		{
-			UnityEngine.Debug.LogError(string.Format("Invalid VertexCorners: {0} error(s) in {1} item(s).", errors, canditates));
+			UnityEngine.Debug.LogError(string.Format("Invalid VertexCorners: {0} error(s) in {1} item(s).", errors, candidates));
 			UnityEngine.Debug.Log(string.Format("Meshes: {0}", n));
 		}
 		else
 		{
-			UnityEngine.Debug.Log(string.Format("VertexCorners: {0} item(s).", canditates));
+			UnityEngine.Debug.Log(string.Format("VertexCorners: {0} item(s).", candidates));
 		}
 	}
 	
@@ -1114,10 +1114,10 @@ public partial class CobittoLoaderScript : MonoBehaviour
 	{
 		var edgeCounts = new Dictionary<Edge, int>(EdgeEqualityComparer.Instance);
 
-		foreach(var Edge in GetEdges(meshTriangles))
+		foreach(var edge in GetEdges(meshTriangles))
 		{
 			int v;
-			edgeCounts[Edge] = edgeCounts.TryGetValue(Edge, out v) ? v + 1 : 1;
+			edgeCounts[edge] = edgeCounts.TryGetValue(edge, out v) ? v + 1 : 1;
 		}
 
 		// An edge used by one triangle only is on an open boundary. Interior edges of a closed

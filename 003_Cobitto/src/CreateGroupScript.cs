@@ -103,8 +103,8 @@ public class CreateGroupScript : SceneScript
 			return false;
 		}
 		int i;
-		int num = Math.Min(a.Count, b.Count);
-		for (i = 0; i < num; i++)
+		int count = Math.Min(a.Count, b.Count);
+		for (i = 0; i < count; i++)
 		{
 			if (a[i] != b[i])
 			{

@@ -104,15 +104,15 @@ public struct ErrorCode {
     if (value[2] != '.' || value[5] != '.' || value[8] != '.') {
       return null;
     }
-    var i = new ErrorCode();
-    i.Version = ToCode(value[1]);
-    i.Resource = ToCode(value[3], value[4]);
-    i.Action = ToCode(value[6], value[7]);
-    i.Message = ToCode(value[9], value[10], value[11], value[12]);
+    var code = new ErrorCode();
+    code.Version = ToCode(value[1]);
+    code.Resource = ToCode(value[3], value[4]);
+    code.Action = ToCode(value[6], value[7]);
+    code.Message = ToCode(value[9], value[10], value[11], value[12]);
     // Only a 14th character is parsed; otherwise the slot gets the error marker.
-    i.HashValue = (value.Length < 4 + 2 + 2 + 4 + 1 + 1) ? Error : ToCode(value[13]);
-    Debug.Log(string.Format("ErrorCode parsed {0}->{1}", value, i));
-    return i;
+    code.HashValue = (value.Length < 4 + 2 + 2 + 4 + 1 + 1) ? Error : ToCode(value[13]);
+    Debug.Log(string.Format("ErrorCode parsed {0}->{1}", value, code));
+    return code;
   }
   private static bool IsValid1(byte value) {
     return value <= 10;

@@ -25,15 +25,15 @@ public class GroupsScript : SceneScript {
 		const int W = 1920;
 		const int H = 1080;
 		var scr = Screen.height;
-		var w = scr / (float)H;
-		var w1 = w / (float)W;
-		var h1 = w / (float)H;
-		var xMin = Mathf.Round(left * w);
-		var xMax = Mathf.Round((left + width) * w);
-		var yMin = Mathf.Round(top * w);
-		var yMax = Mathf.Round((top + height) * w);
+		var scale = scr / (float)H;
+		var w1 = scale / (float)W;
+		var h1 = scale / (float)H;
+		var xMin = Mathf.Round(left * scale);
+		var xMax = Mathf.Round((left + width) * scale);
+		var yMin = Mathf.Round(top * scale);
+		var yMax = Mathf.Round((top + height) * scale);
 		
-		var r = new Rect(xMin / w, yMin / w, (xMax - xMin) / w, (yMax - yMin) / w);
+		var r = new Rect(xMin / scale, yMin / scale, (xMax - xMin) / scale, (yMax - yMin) / scale);
 		// Logs the design, pixel and snapped edges on every call.
 		Debug.Log(string.Format("{0},{1},{2},{3} => {4},{5},{6},{7} => {8},{9},{10},{11}", left, top, left + width, top + height, xMin, yMin, xMax, yMax, r.xMin, r.yMin, r.xMax, r.yMax));
 		return r;

@@ -36,7 +36,7 @@ public class MessagesScript : SceneScript
 
     private Vector2 scrollPosition;
     private Vector2 goalScrollPosition;
-    private Vector2? sc;
+    private Vector2? pendingScrollPosition;
     private Cyvanix.Cobitto.ItemList list;
     private string text = string.Empty; 
     private DateTime lastPost = new DateTime();
@@ -313,10 +313,10 @@ public class MessagesScript : SceneScript
 					GUI = (item, selected) => {
 						// The pending position is applied only on a Layout event, so Layout and
 						// the Repaint after it see the same scroll position.
-						if (sc.HasValue && Event.current.type == EventType.Layout)
+						if (pendingScrollPosition.HasValue && Event.current.type == EventType.Layout)
 						{
-							scrollPosition = sc.Value;
-							sc = null;
+							scrollPosition = pendingScrollPosition.Value;
+							pendingScrollPosition = null;
 						}
 						GUI.EndScrollView();
 						// OnPageGUI returns the paging direction; Direction.None sends no request.
@@ -357,7 +357,7 @@ public class MessagesScript : SceneScript
                 Core.EnterGUI(item.Enabled, selected);
 
                 GUILayout.BeginHorizontal(GUILayout.Width(1728));
-                Rect thumbRect = new Rect();
+                Rect tipRect = new Rect();
 
                 bool isMine = Core.IsMine(message);
                 if (!isMine)
@@ -370,7 +370,7 @@ public class MessagesScript : SceneScript
                     Rect thumbnailRect = GUILayoutUtility.GetLastRect();
                     // The left balloon tip is drawn 96 to the right of and 48 below the
                     // thumbnail's top-left corner.
-                    thumbRect = new Rect(thumbnailRect.xMin + 96, thumbnailRect.yMin + 48, 30, 24);
+                    tipRect = new Rect(thumbnailRect.xMin + 96, thumbnailRect.yMin + 48, 30, 24);
                     GUILayout.Space(30);
                 }
                 else
@@ -411,7 +411,7 @@ public class MessagesScript : SceneScript
                 }
                 else
                 {
-                    GUI.Label(thumbRect, "", BaloonTipLeftStyle);
+                    GUI.Label(tipRect, "", BaloonTipLeftStyle);
                 }
                 GUILayout.EndHorizontal();
 				// Row rects are final only during Repaint, so the goal is taken from the selected

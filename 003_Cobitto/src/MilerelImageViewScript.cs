@@ -29,15 +29,15 @@ public class MilerelImageViewScript : MonoBehaviour
             }
 
             CbtxWriter writer = new CbtxWriter();
-            MemoryStream outstream1 = new MemoryStream();
-            // The writer fills outstream1 with the XML part and returns a second stream holding
+            MemoryStream xmlStream = new MemoryStream();
+            // The writer fills xmlStream with the XML part and returns a second stream holding
             // the binary part; both go into the same form.
-            MemoryStream outstream2 = writer.Write(outstream1, document);
+            MemoryStream binStream = writer.Write(xmlStream, document);
 
             WWWForm form = new WWWForm();
             form.AddField("Id", document.Id.ToString());
-            form.AddBinaryData("Xml", outstream1.ToArray(), "index.xml", "application/xml");
-            form.AddBinaryData("Bin", outstream2.ToArray(), "index.bin", "application/octet-stream");
+            form.AddBinaryData("Xml", xmlStream.ToArray(), "index.xml", "application/xml");
+            form.AddBinaryData("Bin", binStream.ToArray(), "index.bin", "application/octet-stream");
 
             upload = new WWW(uri, form);
         }
@@ -53,11 +53,11 @@ public class MilerelImageViewScript : MonoBehaviour
         Application.ExternalCall("OnUnityLoaded");
     }
 
-    void ShowException(string ex)
+    void ShowException(string message)
     {
-        this.guiText.text = ex;
-        Debug.Log(ex);
-        Application.ExternalCall("OnFailed", ex);
+        this.guiText.text = message;
+        Debug.Log(message);
+        Application.ExternalCall("OnFailed", message);
     }
 
     /// <summary>

@@ -221,7 +221,7 @@ public static class TextResource
 	public static readonly string scene_create_group  = "Create Group";
 	public static readonly string scene_edit_group  = "Edit Group";
 	public static readonly string scene_group_info  = "About Group";
-	public static readonly string scene_my_rooom = "My Room";
+	public static readonly string scene_my_room = "My Room";
 	public static readonly string scene_my_account  = "My Account";
 	public static readonly string scene_forums = "Forums";
 	public static readonly string scene_friends = "Friends";

@@ -35,27 +35,27 @@ public class TopScript : SceneScript
 		if (FirstEditionLayout)
 		{
 			// first edition
-			float Left1 = 388f, Left2 = 778f, Left3 = 1170f, Right = 752f;
+			float Left1 = 388f, Left2 = 778f, Left3 = 1170f, Top = 752f;
 			float W = 360f, H = 160f;
 			this.list = new ItemList(3)
 			{
 				Items = new List<ItemFolder>()
 				{
-					CreateItem("FRIENDS", Left1, Right, W, H, Friends, FriendsFocused, () =>
+					CreateItem("FRIENDS", Left1, Top, W, H, Friends, FriendsFocused, () =>
 					{
 						if (Core.HasAccount)
 							Core.PushLevel("Friends");
 						else
 							Core.ShowDialogToCreateAccount();
 					}),
-					CreateItem("GROUPS", Left2, Right, W, H, Groups, GroupsFocused, () =>
+					CreateItem("GROUPS", Left2, Top, W, H, Groups, GroupsFocused, () =>
 					{
 						if (Core.HasAccount)
 							Core.PushLevel("Groups");
 						else
 							Core.ShowDialogToCreateAccount();
 					}),
-					CreateItem("SETTINGS", Left3, Right, W, H, Settings, SettingsFocused, () =>
+					CreateItem("SETTINGS", Left3, Top, W, H, Settings, SettingsFocused, () =>
 					{
 						Core.PushLevel("Settings");
 					}),

@@ -43,8 +43,7 @@ class AspectSelector : MonoBehaviour
             {
                 background = value;
 
-                var io = backgroundGameObject.GetComponent<CobittoLoaderScript>();
-                io.Load("background", background);
+                backgroundGameObject.GetComponent<CobittoLoaderScript>().Load("background", background);
             }
         }
         

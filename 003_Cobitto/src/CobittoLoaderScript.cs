@@ -405,7 +405,6 @@ public partial class CobittoLoaderScript : MonoBehaviour
 	
 	IEnumerator Convert(Cbtx document)
 	{
-		var acs = document;
 		
 		var textures = new Dictionary<Image, Texture>();
 		
@@ -480,22 +479,21 @@ public partial class CobittoLoaderScript : MonoBehaviour
 			for(int i = 0, n = model.Meshes.Count; i < n; i++)
 			{
 				var cm = model.Meshes[i];
-				var m = cm.Material;
-				var texture = GetTextureFromMaterial(m, textures, this.context);
+				var texture = GetTextureFromMaterial(cm.Material, textures, this.context);
 				
 				var material = new Material(model.DrawingStyle == DrawingStyle.Unlit ? this.unlitShader : this.defaultShader);
 				{
 					material.name = cm.Name;
 					material.color = new Color(cm.Material.DiffuseColor.x, cm.Material.DiffuseColor.y, cm.Material.DiffuseColor.z, cm.Material.Alpha);
 					material.mainTexture = texture;
-					material.mainTextureOffset = acs.RuntimePreference.TextureOffset.RGB;
-					material.mainTextureScale = acs.RuntimePreference.TextureScale.RGB;
+					material.mainTextureOffset = document.RuntimePreference.TextureOffset.RGB;
+					material.mainTextureScale = document.RuntimePreference.TextureScale.RGB;
 					// The document has no per-mesh switch for animated transparency, so it stays off.
 					material.SetFloat("_AllowTransparentAnimation", 0f);
 					
-					if(acs.RuntimePreference.IsTransparent)
+					if(document.RuntimePreference.IsTransparent)
 					{
-						material.color = new Color(1, 1, 1, acs.RuntimePreference.Opacity);
+						material.color = new Color(1, 1, 1, document.RuntimePreference.Opacity);
 					}
 					
 					if(this.defaultShader != null && material.shader == null)

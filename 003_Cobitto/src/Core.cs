@@ -72,7 +72,7 @@ public static class Core
 	public static Gender Gender{
 		get{
 			try{
-				return (Gender) (byte) Enum.Parse (typeof(Gender), PlayerPrefs.GetString ("Gender"));
+				return (Gender) Enum.Parse (typeof(Gender), PlayerPrefs.GetString ("Gender"));
 			}catch{
 				return Gender.None;
 			}
@@ -305,7 +305,7 @@ public static class Core
 	public static bool SignIn(Account account, bool showError, React<bool> react)
 	{
 		EnterBusy();
-		bool signin = SignInInternal(account, (react2, ex2) =>{
+		return SignInInternal(account, (react2, ex2) =>{
 			if(showError ? Test(react2, ex2) : TestResult(react2, ex2)){
 				Settings.Synchronize((react3, ex3)=>{
 					react(react2, ex3);
@@ -319,7 +319,6 @@ public static class Core
 				}
 			}
 		});
-		return signin;
 	}
 	
 	static bool SignInInternal(Account account, React<bool> react)
@@ -418,8 +417,7 @@ public static class Core
 		GUIStyle style = GetStyle(button);
 		if(style != null)
 		{
-			Vector2 p = GUIUtility.GUIToScreenPoint(new Vector2(x, y) * (Height / Screen.height));
-			AddGuide(new Guide{ Style = style, Position = p });
+			AddGuide(new Guide{ Style = style, Position = GUIUtility.GUIToScreenPoint(new Vector2(x, y) * (Height / Screen.height)) });
 		}
 	}
 
@@ -1978,8 +1976,7 @@ public static class Core
 	
 	public static void ShowMyProfile()
 	{
-		Friend f = new Friend{ User = Client.User, Id = Client.User == null ? Guid.Empty : Client.User.Id, Status = FriendStatus.Me };
-		ShowProfile(f);
+		ShowProfile(new Friend{ User = Client.User, Id = Client.User == null ? Guid.Empty : Client.User.Id, Status = FriendStatus.Me });
 	}
 
 	public static void ShowProfile(Member member, Profile profile)
@@ -2288,12 +2285,10 @@ public static class Core
 	public static bool WallpaperVisible
 	{
 		get{
-			GameObject o = GetWallpaperGameObject();
-			return o.activeSelf;
+			return GetWallpaperGameObject().activeSelf;
 		}
 		set{
-			GameObject o = Core.GetWallpaperGameObject();
-			o.SetActive(value);
+			Core.GetWallpaperGameObject().SetActive(value);
 		}
 	}
 	public static bool WorldVisible

@@ -10,7 +10,6 @@ using GroupAdministrator = Cyvanix.Cobitto.User;
 using ItemFolder = Cyvanix.Cobitto.ItemFolder;
 using ItemList = Cyvanix.Cobitto.ItemList;
 using MemberStatus = Cyvanix.Cobitto.Net.MemberStatus;
-using Options = UnityEngine.GUILayoutOption;
 
 public class CreateGroupScript : SceneScript
 {
@@ -157,14 +156,14 @@ public class CreateGroupScript : SceneScript
 				{
 					GUI = (item, selected) =>
 					{
-						GUILayout.BeginHorizontal((Options)GUILayout.Width(300f));
+						GUILayout.BeginHorizontal(GUILayout.Width(300f));
 						GUILayout.Label(TextResource.group_name, resources.LabelStyle);
 						if (Editable)
 						{
 							GUILayout.Label(TextResource.group_name_info, resources.LabelStyle);
 						}
 						GUILayout.EndHorizontal();
-						edit.Name = Core.TextArea(edit.Name, ref selected, Editable, 32, false, false, selected && Editable ? resources.EditableTextAreaStyle : resources.TextAreaStyle, (Options)GUILayout.Width(Core.ListItemWidth), (Options)GUILayout.Height(96f));
+						edit.Name = Core.TextArea(edit.Name, ref selected, Editable, 32, false, false, selected && Editable ? resources.EditableTextAreaStyle : resources.TextAreaStyle, GUILayout.Width(Core.ListItemWidth), GUILayout.Height(96f));
 						return selected;
 					},
 				},
@@ -175,14 +174,14 @@ public class CreateGroupScript : SceneScript
 				{
 					GUI = (item, selected) =>
 					{
-						GUILayout.BeginHorizontal((Options)GUILayout.Width(300f));
+						GUILayout.BeginHorizontal(GUILayout.Width(300f));
 						GUILayout.Label(TextResource.group_about, resources.LabelStyle);
 						if (Editable)
 						{
 							GUILayout.Label(TextResource.group_about_info, resources.LabelStyle);
 						}
 						GUILayout.EndHorizontal();
-						edit.About = Core.TextArea(edit.About, ref selected, Editable, 150, false, false, selected && Editable ? resources.EditableTextAreaStyle : resources.TextAreaStyle, (Options)GUILayout.Width(1728f), (Options)GUILayout.Height(168f));
+						edit.About = Core.TextArea(edit.About, ref selected, Editable, 150, false, false, selected && Editable ? resources.EditableTextAreaStyle : resources.TextAreaStyle, GUILayout.Width(1728f), GUILayout.Height(168f));
 						return selected;
 					},
 				},
@@ -315,20 +314,20 @@ public class CreateGroupScript : SceneScript
 				// pair up.
 				if (index == 0)
 				{
-					GUILayout.BeginHorizontal((Options)GUILayout.Width(300f));
+					GUILayout.BeginHorizontal(GUILayout.Width(300f));
 					GUILayout.Label(TextResource.group_tags, resources.LabelStyle);
 					if (Editable)
 					{
 						GUILayout.Label(TextResource.group_tags_info, resources.LabelStyle);
 					}
 					GUILayout.EndHorizontal();
-					GUILayout.BeginHorizontal((Options)GUILayout.Width(500f));
+					GUILayout.BeginHorizontal(GUILayout.Width(500f));
 				}
 				else if (index == 5)
 				{
-					GUILayout.BeginHorizontal((Options)GUILayout.Width(500f));
+					GUILayout.BeginHorizontal(GUILayout.Width(500f));
 				}
-				edit.Tags[index] = Core.TextArea(edit.Tags[index], ref selected, Editable, 32, false, false, selected && Editable ? resources.EditableTextAreaStyle : resources.TextAreaStyle, (Options)GUILayout.Width(300f), (Options)GUILayout.Height(96f));
+				edit.Tags[index] = Core.TextArea(edit.Tags[index], ref selected, Editable, 32, false, false, selected && Editable ? resources.EditableTextAreaStyle : resources.TextAreaStyle, GUILayout.Width(300f), GUILayout.Height(96f));
 				if (index == 4)
 				{
 					GUILayout.EndHorizontal();

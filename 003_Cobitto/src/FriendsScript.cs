@@ -128,7 +128,6 @@ public class FriendsScript : SceneScript
         }
 
         var resourcesScript = Core.ResourcesScript;
-        var subList = this.list;
 
         var listItems = new List<ItemFolder>();
         listItems.Add(ItemFolder.BeginArea(new Rect(180f, 272f, 736f, 660f)));
@@ -143,7 +142,7 @@ public class FriendsScript : SceneScript
         // The Begin/End entries must stay balanced: the tab column's BeginVertical and BeginArea
         // close in the first Concat, and the pane's BeginArea closes after the rows or the empty
         // notice.
-        subList.Items = listItems
+        this.list.Items = listItems
             .Concat(new ItemFolder[] { ItemFolder.EndVertical, ItemFolder.EndArea })
             .Concat(new ItemFolder[] { ItemFolder.BeginArea(new Rect(916f, 268f, 824f, 642f), resourcesScript.PaneStyle) })
             .Concat(this.friends.Items.Select((item) => Core.CreateFriendItem(item, this.GetFriends)))

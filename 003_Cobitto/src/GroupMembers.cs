@@ -50,10 +50,10 @@ public class GroupMembers : SceneScript
         var list = new ItemList(0);
         // BeginArea must stay first and EndArea last so the layout area is always closed, even
         // when members is empty and only the notice is added.
-        list.Items = ((IEnumerable<ItemFolder>)new ItemFolder[]
+        list.Items = new ItemFolder[]
             { ItemFolder.BeginArea(new UnityEngine.Rect(548F, 340F, 824F, 634F), resourcesScript.PaneStyle)
-            , new ItemFolder(ItemType.Button){Name=TextResource.button_add_group_members, Width = 750F, Height = (float?)96F, IsCollapsed=()=>Core.Group.Permission == GroupPermission.Private && !Core.Group.IsOwner || !Core.AddGroupMembersEnabled, Click=()=>Core.PushLevel("AddGroupMembers")}
-            }).Concat(members.Select(member=>Core.CreateMemberItem(member, GetMembers)))
+            , new ItemFolder(ItemType.Button){Name=TextResource.button_add_group_members, Width = 750F, Height = 96F, IsCollapsed=()=>Core.Group.Permission == GroupPermission.Private && !Core.Group.IsOwner || !Core.AddGroupMembersEnabled, Click=()=>Core.PushLevel("AddGroupMembers")}
+            }.Concat(members.Select(member=>Core.CreateMemberItem(member, GetMembers)))
                 .Concat(Core.CreateNoticeIfEmpty(members))
                 .Concat(new ItemFolder[]{ItemFolder.EndArea})
                 .ToList();
@@ -367,7 +367,6 @@ public class GroupMembers : SceneScript
     /// </summary>
     static bool GetFriends(Result<bool> react, Exception ex, Friend target, FriendStatus willBe)
     {
-        var done= Core.Test(react, ex);
-        return done;
+        return Core.Test(react, ex);
     }
 }

@@ -24,10 +24,9 @@ public class GroupsScript : SceneScript {
 	public static Rect Rect(int left, int top, int width, int height) {
 		const int W = 1920;
 		const int H = 1080;
-		var scr = Screen.height;
-		var scale = scr / (float)H;
-		var w1 = scale / (float)W;
-		var h1 = scale / (float)H;
+		var scale = Screen.height / (float)H;
+		var w1 = scale / W;
+		var h1 = scale / H;
 		var xMin = Mathf.Round(left * scale);
 		var xMax = Mathf.Round((left + width) * scale);
 		var yMin = Mathf.Round(top * scale);

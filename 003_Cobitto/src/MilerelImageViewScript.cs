@@ -194,8 +194,7 @@ public class MilerelImageViewScript : MonoBehaviour
         try
         {
             // Parsing through Uri rejects relative or malformed strings before any request starts.
-            Uri u = new Uri(uri);
-            newThumbnail = new WWW(u.AbsoluteUri);
+            newThumbnail = new WWW(new Uri(uri).AbsoluteUri);
         }
         catch (System.Security.SecurityException)
         {

@@ -30,9 +30,7 @@ public class ProfileScript : SceneScript
 
 	private bool GetFriends(Result<bool> react, System.Exception ex, Friend target, FriendStatus willBe)
 	{
-		bool post = Core.Test(react, ex);
-
-		return post;
+		return Core.Test(react, ex);
 	}
 
 	/// <summary>

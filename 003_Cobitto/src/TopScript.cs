@@ -140,8 +140,7 @@ public class TopScript : SceneScript
                     // Millisecond wraps every second, giving one full sine cycle per second with 4
                     // units of bob.
                     float ta = (System.DateTime.Now.Millisecond / 1000f) * Mathf.PI * 2f;
-                    float ty = Mathf.Sin(ta) * 4f;
-                    dy = ty;
+                    dy = Mathf.Sin(ta) * 4f;
                 }
 				// Falls back to the shared Style when the per-item style is not assigned.
 				if (Core.Button(new Rect(x, y + dy, w, h), (selected ? focusedStyle : style) ?? Style, selected, Buttons.O, KeyCode.Return) != InputDeviceType.None)

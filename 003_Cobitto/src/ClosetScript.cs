@@ -164,7 +164,7 @@ public class ClosetScript : SceneScript
     
     void OnGUI()
     {
-        GUILayout.BeginArea (new Rect(0, 0, 1920, 1080));
+        GUILayout.BeginArea (new Rect(0, 0, Core.Width, Core.Height));
         Core.SetGUIMatrix();
         Core.OnBackGUI();
         

@@ -163,7 +163,7 @@ public class CreateGroupScript : SceneScript
 							GUILayout.Label(TextResource.group_name_info, resources.LabelStyle);
 						}
 						GUILayout.EndHorizontal();
-						edit.Name = Core.TextArea(edit.Name, ref selected, Editable, 32, false, false, selected && Editable ? resources.EditableTextAreaStyle : resources.TextAreaStyle, GUILayout.Width(Core.ListItemWidth), GUILayout.Height(96f));
+						edit.Name = Core.TextArea(edit.Name, ref selected, Editable, Core.GroupNameMaximumLength, false, false, selected && Editable ? resources.EditableTextAreaStyle : resources.TextAreaStyle, GUILayout.Width(Core.ListItemWidth), GUILayout.Height(96f));
 						return selected;
 					},
 				},
@@ -181,7 +181,7 @@ public class CreateGroupScript : SceneScript
 							GUILayout.Label(TextResource.group_about_info, resources.LabelStyle);
 						}
 						GUILayout.EndHorizontal();
-						edit.About = Core.TextArea(edit.About, ref selected, Editable, 150, false, false, selected && Editable ? resources.EditableTextAreaStyle : resources.TextAreaStyle, GUILayout.Width(1728f), GUILayout.Height(168f));
+						edit.About = Core.TextArea(edit.About, ref selected, Editable, Core.GroupAboutMaximumLength, false, false, selected && Editable ? resources.EditableTextAreaStyle : resources.TextAreaStyle, GUILayout.Width(1728f), GUILayout.Height(168f));
 						return selected;
 					},
 				},
@@ -327,7 +327,7 @@ public class CreateGroupScript : SceneScript
 				{
 					GUILayout.BeginHorizontal(GUILayout.Width(500f));
 				}
-				edit.Tags[index] = Core.TextArea(edit.Tags[index], ref selected, Editable, 32, false, false, selected && Editable ? resources.EditableTextAreaStyle : resources.TextAreaStyle, GUILayout.Width(300f), GUILayout.Height(96f));
+				edit.Tags[index] = Core.TextArea(edit.Tags[index], ref selected, Editable, Core.GroupTagMaximumLength, false, false, selected && Editable ? resources.EditableTextAreaStyle : resources.TextAreaStyle, GUILayout.Width(300f), GUILayout.Height(96f));
 				if (index == 4)
 				{
 					GUILayout.EndHorizontal();

@@ -115,13 +115,13 @@ public struct ErrorCode {
     return code;
   }
   private static bool IsValid1(byte value) {
-    return value <= 10;
+    return value <= Wildcard;
   }
   private static bool IsValid2(byte value) {
-    return ((value >> 4) <= 10) && ((value & 0xF) <= 10);
+    return ((value >> 4) <= Wildcard) && ((value & 0xF) <= Wildcard);
   }
   private static bool IsValid4(ushort value) {
-    return ((value >> 12) <= 10) && (((value >> 8) & 0xF) <= 10) && (((value >> 4) & 0xF) <= 10) && ((value & 0xF) <= 10);
+    return ((value >> 12) <= Wildcard) && (((value >> 8) & 0xF) <= Wildcard) && (((value >> 4) & 0xF) <= Wildcard) && ((value & 0xF) <= Wildcard);
   }
   private bool IsValid {
     get {

@@ -138,7 +138,7 @@ public class FindGroupsScript : SceneScript
 					GUILayout.BeginHorizontal();
 					// The text field opens a horizontal row that the Search button joins. The
 					// later vertical item closes the row.
-					groupTag = Core.TextArea(groupTag, ref selected, true, 32, false, false, selected ? script.EditableTextAreaStyle : script.TextAreaStyle, GUILayout.Width(592));
+					groupTag = Core.TextArea(groupTag, ref selected, true, Core.GroupTagMaximumLength, false, false, selected ? script.EditableTextAreaStyle : script.TextAreaStyle, GUILayout.Width(592));
 					return selected;
 				}
 			},

@@ -460,7 +460,7 @@ public class FriendsScript : SceneScript
             {
                 // Input is capped at 150 characters; while Tag is null the default text is shown
                 // and written back on the first draw.
-                item.Tag = Core.TextArea(item.Tag as string ?? string.Format(TextResource.default_friend_request_text, friend.User.DisplayName), ref selected, true, 150, false, false, selected ? script.EditableTextAreaStyle : script.TextAreaStyle, GUILayout.Height(416));
+                item.Tag = Core.TextArea(item.Tag as string ?? string.Format(TextResource.default_friend_request_text, friend.User.DisplayName), ref selected, true, Core.FriendRequestTextMaximumLength, false, false, selected ? script.EditableTextAreaStyle : script.TextAreaStyle, GUILayout.Height(416));
                 return selected;
             }
         };

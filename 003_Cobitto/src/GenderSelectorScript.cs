@@ -161,7 +161,7 @@ public class GenderSelectorScript : SceneScript {
                             GUI = delegate(ItemFolder item, bool selected)
                             {
                                 // Names are capped at 16 characters.
-                                frenbeeName = Core.TextArea(NameRect, frenbeeName, ref selected, true, 16, false, false, NameStyle);
+                                frenbeeName = Core.TextArea(NameRect, frenbeeName, ref selected, true, Core.FrenbeeNameMaximumLength, false, false, NameStyle);
                                 return selected;
                             }
                         },

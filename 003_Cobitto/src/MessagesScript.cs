@@ -239,7 +239,7 @@ public class MessagesScript : SceneScript
             Messages = new List<Message>(0);
         }
 
-        Rect bodyRect = new Rect(0, 428, 1920, 589);
+        Rect bodyRect = new Rect(0, 428, Core.Width, 589);
         list = new Cyvanix.Cobitto.ItemList(0)
         {
             Items = new[] {

@@ -183,7 +183,7 @@ public class ProfileScript : SceneScript
 						edit.Profile.Name ?? string.Empty,
 						ref selected,
 						editable: Core.UserIsMine,
-						maxLength: 16, multiline: false, secure: false,
+						maxLength: Core.FrenbeeNameMaximumLength, multiline: false, secure: false,
 						style: selected ? script.EditableTextAreaStyle : TextFieldStyle);
 
 					// Closes the layout groups opened by the first two items, so these three items
@@ -265,7 +265,7 @@ public class ProfileScript : SceneScript
 						edit.Profile.AboutMe,
 						ref selected,
 						Core.UserIsMine, 
-						150, false, false,
+						Core.UserAboutMaximumLength, false, false,
 						selected && Core.UserIsMine ? script.EditableTextAreaStyle : script.TextAreaStyle,
 						GUILayout.Height(338 - 84));
 

@@ -36,7 +36,7 @@ public class ProgressScript : MonoBehaviour
 		
 		GUI.matrix = 
 			Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Core.GetGUIScale()) *
-			Matrix4x4.TRS((alignCenter ? new Vector3(1920f, 1080f, 0f) * 0.5f : new Vector3(1920f, 0f, 0f)) + position, Quaternion.Euler(0f, 0f, delta), Vector3.one) *
+			Matrix4x4.TRS((alignCenter ? new Vector3(Core.Width, Core.Height, 0f) * 0.5f : new Vector3(Core.Width, 0f, 0f)) + position, Quaternion.Euler(0f, 0f, delta), Vector3.one) *
 			Matrix4x4.TRS(center, Quaternion.identity, Vector3.one);
 
 		GUI.DrawTexture(new Rect(0f, 0f, size.x, size.y), ProgressTexture);

@@ -22,6 +22,6 @@ public class StaticWallpaperScript : MonoBehaviour
 
         // Coordinates assume a 1920x1080 virtual screen, scaled to the real screen by
         // Core.SetGUIMatrix.
-        GUI.DrawTexture(new Rect(0, 0, 1920, 1080), Image);
+        GUI.DrawTexture(new Rect(0, 0, Core.Width, Core.Height), Image);
     }
 }

@@ -105,9 +105,9 @@ class Status : MonoBehaviour
 
         // Header spans the right 700 pixels of the 1920-wide virtual screen: x = 1920 - 700 =
         // 1220.
-        GUI.DrawTexture(new Rect(1920 - width, 0, width, 212), HeaderTexture);
+        GUI.DrawTexture(new Rect(Core.Width - width, 0, width, 212), HeaderTexture);
 
-        GUI.DrawTexture(new Rect(0, 0, 1920, 160), StatusTexture);
+        GUI.DrawTexture(new Rect(0, 0, Core.Width, 160), StatusTexture);
 
         if (FriendsInbox)
         {

@@ -26,6 +26,6 @@ public class WallpaperScript : MonoBehaviour
         float aspect = 16.0f / 9.0f;
 
         // Tile counts of 20*16/9 ≈ 35.6 across by 20 down keep the tiles square on a 16:9 screen.
-        GUI.DrawTextureWithTexCoords(new Rect(0, 0, 1920, 1080), Image, new Rect(t, 0, 20 * aspect, 20));
+        GUI.DrawTextureWithTexCoords(new Rect(0, 0, Core.Width, Core.Height), Image, new Rect(t, 0, 20 * aspect, 20));
     }
 }

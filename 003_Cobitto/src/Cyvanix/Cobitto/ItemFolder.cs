@@ -281,7 +281,7 @@ namespace Cyvanix.Cobitto {
     public static ItemFolder BeginDialogButtonsArea {
       get {
         // The bottom 288 pixels of a 1920x1080 layout: y = 1080 - 288 = 792.
-        return BeginArea(new Rect(0, 1080 - 288, 1920, 288));
+        return BeginArea(new Rect(0, Core.Height - 288, Core.Width, 288));
       }
     }
     #endregion
